@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class JsonAndroidPayload
+{
+    public string json;
+    public string signature;
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class JsonReceipt
+{
+    public string Store;
+    public string TransactionID;
+    public string Payload;
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+using TMPro;
+
+public class SaveDebugComponent : MonoBehaviour
+{
+    public TextMeshProUGUI label;
+    /// <summary>
+    /// Save name given to Init and passed on to the cheat manager's load and delete.
+    /// </summary>
+    private string name;
+
+    public void Init(string save)
+    {
+        name = save;
+        label.text = save;
+    }
+
+    public void Load()
+    {
+        CheatManager.Instance.LoadSave(name);
+    }
+
+    public void Delete()
+    {
+        CheatManager.Instance.DeleteSave(name);
+    }
+}
