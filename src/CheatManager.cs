@@ -51,27 +51,27 @@ public class CheatManager : ManagerBase
 
     public void CreateNewSave(string name)
     {
-        if (Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.Saves == null)
+        if (ModelManager.Instance.Saves == null)
         {
-            Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.Saves = new List<string>();
+            ModelManager.Instance.Saves = new List<string>();
         }
 
         // Names are kept unique in Saves, but the local debug save is written again even when the
         // name already exists, overwriting it.
-        if (!Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.Saves.Exists(x => x == name))
+        if (!ModelManager.Instance.Saves.Exists(x => x == name))
         {
-            Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.Saves.Add(name);
+            ModelManager.Instance.Saves.Add(name);
         }
 
-        Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.SaveLocalForDebug(name);
+        ModelManager.Instance.SaveLocalForDebug(name);
         Presenter.SetMessage("Save created.");
-        Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.SaveGame(false);
+        ModelManager.Instance.SaveGame(false);
     }
 
     public void LoadSave(string name)
     {
         Presenter.SetMessage("Loading...");
-        if (Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.LoadLocalForDebug(name))
+        if (ModelManager.Instance.LoadLocalForDebug(name))
         {
             Presenter.SetMessage("Save loaded!");
         }
@@ -83,15 +83,15 @@ public class CheatManager : ManagerBase
 
     public void DeleteSave(string name)
     {
-        if (Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.Saves == null)
+        if (ModelManager.Instance.Saves == null)
         {
-            Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.Saves = new List<string>();
+            ModelManager.Instance.Saves = new List<string>();
         }
 
-        if (Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.Saves.Exists(x => x == name))
+        if (ModelManager.Instance.Saves.Exists(x => x == name))
         {
             // Removes the name from the list only; no local save data is touched here.
-            Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.Saves.Remove(name);
+            ModelManager.Instance.Saves.Remove(name);
         }
         
         // Rebuilds the panel's list so the removed entry disappears.
@@ -142,12 +142,12 @@ public class CheatManager : ManagerBase
 
     public void ChangeDiamonds(int value)
     {
-        Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.AddDiamond(value);
+        ModelManager.Instance.AddDiamond(value);
     }
     
     public void ChangeTickets(int value)
     {
-        Assets._CrimeStories._Scripts.Managers.ModelManager.Instance.AddKeys(value);
+        ModelManager.Instance.AddKeys(value);
     }
 
     public interface IOnChangeScene : IEventObserver

@@ -1,12 +1,12 @@
 using Assets._CrimeStories._Scripts;
 using Assets._CrimeStories._Scripts.AssetBundles;
 using Assets._CrimeStories._Scripts.Managers;
-using Assets._CrimeStories._Scripts.Managers.AssetBundleManager;
-using Assets._CrimeStories._Scripts.Managers.AuthManager;
-using Assets._CrimeStories._Scripts.Managers.DeltaDNAManager;
-using Assets._CrimeStories._Scripts.Managers.MenuManager;
-using Assets._CrimeStories._Scripts.Managers.SettingsManager;
-using Assets._CrimeStories._Scripts.Managers.SocialsManager;
+using static Assets._CrimeStories._Scripts.Managers.AssetBundleManager;
+using static Assets._CrimeStories._Scripts.Managers.AuthManager;
+using static Assets._CrimeStories._Scripts.Managers.DeltaDNAManager;
+using static Assets._CrimeStories._Scripts.Managers.MenuManager;
+using static Assets._CrimeStories._Scripts.Managers.SettingsManager;
+using static Assets._CrimeStories._Scripts.Managers.SocialsManager;
 using Assets._CrimeStories._Scripts.Menu;
 using Assets._CrimeStories._Scripts.Model;
 using Assets._CrimeStories._Scripts.Observers.Events;

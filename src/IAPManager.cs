@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets._CrimeStories._Scripts.IAP;
 using Assets._CrimeStories._Scripts.Managers;
-using Assets._CrimeStories._Scripts.Managers.DeltaDNAManager;
+using static Assets._CrimeStories._Scripts.Managers.DeltaDNAManager;
 using Assets._CrimeStories._Scripts.Observers.Events;
 using UniRx;
 using UnityEngine;

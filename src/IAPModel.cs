@@ -58,7 +58,7 @@ public class IAPModel : BaseDeltaModel
     public IAPModel(int index, Dictionary<string, object> parameters)
     {
         var real = string.Empty;
-        TryGetValue($"iap_offer_{index}", parameters, out real);
+        TryGetValue($"iap_offer_{index}", parameters, ref real);
 
         var splited = real.Split(new [] {";?/"}, System.StringSplitOptions.RemoveEmptyEntries);
 

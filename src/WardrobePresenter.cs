@@ -1,5 +1,6 @@
 using Assets._CrimeStories._Scripts.Observers.Events;
 using PixelCrushers.DialogueSystem;
+using System;
 using System.Linq;
 using UniRx;
 using UnityEngine;

@@ -22,13 +22,13 @@ namespace Assets._CrimeStories._Scripts.AssetBundles
 
 		public virtual void Delete(BundleInfo bundleInfo)
 		{
-			DBTableBlob blobTable = GetTable<byte[]>();
+			var blobTable = GetTable<byte[]>();
 			blobTable.Remove(bundleInfo.Path);
 		}
 
 		public virtual bool Exist(BundleInfo bundleInfo)
 		{
-			DBTableBlob blobTable = GetTable<byte[]>();
+			var blobTable = GetTable<byte[]>();
 			return blobTable.Contains(bundleInfo.Path);
 		}
 
@@ -42,7 +42,7 @@ namespace Assets._CrimeStories._Scripts.AssetBundles
 				yield break;
 			}
 
-			DBTableBlob blobTable = GetTable<byte[]>();
+			var blobTable = GetTable<byte[]>();
 			byte[] data = blobTable.Get(bundleInfo.Path);
 
 			// Loads from memory without a CRC, unlike the file store, so the stored bytes are not

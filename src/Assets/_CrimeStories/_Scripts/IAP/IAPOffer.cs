@@ -18,7 +18,7 @@ namespace Assets._CrimeStories._Scripts.IAP
         {
             {
                 var real = string.Empty;
-                TryGetValue($"iap_{type}_offer_{index}", parameters, out real);
+                TryGetValue($"iap_{type}_offer_{index}", parameters, ref real);
 
                 var splited = real.Split(new[] {";?/"}, System.StringSplitOptions.RemoveEmptyEntries);
 

@@ -1,0 +1,9 @@
+namespace Assets._CrimeStories._Scripts
+{
+    public enum EManagerInitState
+    {
+        NotInitialized,
+        Initialized,
+        Error
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections;
+
+namespace Assets._CrimeStories._Scripts.Observers
+{
+    public interface IBindable
+    {
+        IEnumerator Bind();
+    }
+}

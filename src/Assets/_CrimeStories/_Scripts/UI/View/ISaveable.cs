@@ -1,0 +1,6 @@
+namespace Assets._CrimeStories._Scripts.UI.View
+{
+    public interface ISaveable
+    {
+    }
+}

@@ -1,0 +1,7 @@
+public enum ETransactionResult
+{
+    Ongoing,
+    Success,
+    Error,
+    Cancelled
+}

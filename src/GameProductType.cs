@@ -1,0 +1,6 @@
+public enum GameProductType
+{
+    none,
+    diamond,
+    key
+}

@@ -1,0 +1,5 @@
+public interface IAnimateObject
+{
+    void Show();
+    void Hide();
+}

@@ -1,0 +1,8 @@
+using System.IO;
+
+public interface IStreamSerializable<T>
+{
+    Stream Serialize();
+
+    T Deserialzie(Stream stream);
+}

@@ -1,0 +1,11 @@
+using System;
+using UniRx;
+
+public interface ITransaction : IDisposable
+{
+    ReactiveProperty<ETransactionResult> Result { get; }
+
+    event Action<ITransaction> RequestTransactionStart;
+
+    void Start();
+}

@@ -1,0 +1,4 @@
+public interface IValidation
+{
+    bool Validate();
+}
