@@ -1,7 +1,6 @@
 using Assets._CrimeStories._Scripts.Observers.Events;
 using Assets._CrimeStories._Scripts.Observers.Methods;
 using PixelCrushers.DialogueSystem;
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

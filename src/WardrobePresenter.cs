@@ -1,6 +1,5 @@
 using Assets._CrimeStories._Scripts.Observers.Events;
 using PixelCrushers.DialogueSystem;
-using System;
 using System.Linq;
 using UniRx;
 using UnityEngine;

@@ -1,5 +1,4 @@
 // Stand-in for UniRx's operators and AddTo (UniRx), written for this project on System.Reactive; not UniRx's code.
-// Subscribe(Action<T>) is System.Reactive's own (namespace System).
 using System;
 using System.Reactive.Disposables;
 using UnityEngine;
@@ -8,6 +7,9 @@ namespace UniRx
 {
     public static class Observable
     {
+        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) =>
+            System.ObservableExtensions.Subscribe(source, onNext);
+
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) =>
             System.Reactive.Linq.Observable.Where(source, predicate);
 

@@ -37,7 +37,6 @@ namespace UnityEngine
         public static int touchCount { get; set; }
         public static bool multiTouchEnabled { get; set; } = true;
         public static bool GetKeyDown(KeyCode key) => EngineLoop.keys.Contains(key);
-        public static bool GetKey(KeyCode key) => GetKeyDown(key);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
     }
 
@@ -50,12 +49,9 @@ namespace UnityEngine
         static void Set(string key, object v) { D[key] = v; Save(); }
         public static void Save() => System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(D));
         public static bool HasKey(string key) => D.ContainsKey(key);
-        public static void DeleteKey(string key) { D.Remove(key); Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
         public static int GetInt(string key, int defaultValue = 0) => D.TryGetValue(key, out var v) ? Convert.ToInt32(v) : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => D.TryGetValue(key, out var v) ? Convert.ToSingle(v) : defaultValue;
         public static string GetString(string key, string defaultValue = "") => D.TryGetValue(key, out var v) ? Convert.ToString(v) : defaultValue;
     }
 }

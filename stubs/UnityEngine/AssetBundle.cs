@@ -7,6 +7,7 @@
 // - "GameObject" (a prefab): a template outside the scene named after the asset, with
 //   "components": [{"type": "...", "json": {...}}] filled by JsonUtility and
 //   "children": [{"name": "...", "components": [...], "children": [...]}]; Instantiate brings it to life.
+// - A component type: such a prefab holding that component first.
 // - Any other engine-object type (Sprite, AudioClip, Texture2D...): a blank placeholder with that name.
 using System;
 using System.Collections.Generic;
@@ -76,7 +77,12 @@ namespace UnityEngine
         {
             var t = Find((string)a["type"]);
             Object o;
-            if (t == typeof(GameObject)) o = Prefab(EngineLoop.CreatePrefab(name), a);
+            if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
+            {
+                var g = EngineLoop.CreatePrefab(name);
+                if (t != typeof(GameObject)) g.AddComponent(t);
+                o = Prefab(g, a);
+            }
             else if (typeof(ScriptableObject).IsAssignableFrom(t))
             {
                 o = ScriptableObject.CreateInstance(t);

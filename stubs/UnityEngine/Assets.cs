@@ -27,9 +27,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Rect rect { get; private set; } = new Rect(0, 0, 100, 100);
-        public Texture2D texture { get; private set; }
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / 100, rect.height / 100, 0));
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { rect = rect };
     }
 
     public struct Bounds
@@ -48,11 +47,9 @@ namespace UnityEngine
         Dictionary<string, object> values = new Dictionary<string, object>();
         public Shader shader { get; set; }
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; values = new Dictionary<string, object>(source.values); }
         public void SetFloat(string name, float value) => values[name] = value;
         public float GetFloat(string name) => values.TryGetValue(name, out var v) ? (float)v : 0;
         public void SetColor(string name, Color value) => values[name] = value;
-        public Color GetColor(string name) => values.TryGetValue(name, out var v) ? (Color)v : default;
     }
 
     public class Mesh : Object
@@ -60,10 +57,7 @@ namespace UnityEngine
         public Vector3[] vertices { get; set; } = new Vector3[0];
     }
 
-    public class AudioClip : Object
-    {
-        public float length { get; set; }
-    }
+    public class AudioClip : Object { }
 
     public class TextAsset : Object
     {

@@ -6,7 +6,6 @@ namespace UnityEngine
         Material m;
         public Material sharedMaterial { get => m ??= new Material((Shader)null); set => m = value; }
         public Material material { get => sharedMaterial; set => m = value; }
-        public bool enabled { get; set; } = true;
     }
 
     public class SpriteRenderer : Renderer
@@ -38,22 +37,18 @@ namespace UnityEngine
         public float volume { get; set; } = 1;
         public bool mute { get; set; }
         public bool loop { get; set; }
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = clip;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
+        public void Stop() { }
     }
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
     }
 
     public sealed class Animator : Behaviour
     {
-        public string state { get; private set; }
-        public void Play(string stateName) => state = stateName;
+        public void Play(string stateName) { }
     }
 
     public sealed class Animation : Behaviour { }

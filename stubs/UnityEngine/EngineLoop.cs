@@ -41,8 +41,12 @@ namespace UnityEngine
             Resume(false);
             Each("LateUpdate");
             Resume(true);
-            foreach (var o in doomed.ToList()) Kill(o);
-            doomed.Clear();
+            while (doomed.Count > 0)
+            {
+                var d = doomed.ToList();
+                doomed.Clear();
+                d.ForEach(Kill);
+            }
             keys.Clear();
             if (QuitRequested && !quitSent)
             {
@@ -58,11 +62,12 @@ namespace UnityEngine
         {
             foreach (var g in objects.ToList()) Kill(g);
             objects.Clear(); live.Clear(); routines.Clear(); doomed.Clear(); keys.Clear(); filling.Clear();
-            Time.time = 0; Time.frameCount = 0; Time.timeScale = 1;
+            Time.time = 0; Time.frameCount = 0;
             QuitRequested = quitSent = false;
             Random.rng = new System.Random(0);
             PlayerPrefs.data = null;
             Input.touchCount = 0;
+            RenderTexture.active = null;
         }
 
         static void Each(string message, params object[] args)
@@ -194,7 +199,7 @@ namespace UnityEngine
 
         static GameObject Shell(GameObject g, Dictionary<object, object> map)
         {
-            var n = new GameObject(g.name) { tag = g.tag, layer = g.layer, placeholder = g.placeholder, self = g.self };
+            var n = new GameObject(g.name) { placeholder = g.placeholder, self = g.self };
             map[g] = n;
             map[g.transform] = n.transform;
             foreach (var c in g.components.Skip(1))
@@ -323,59 +328,27 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        Func<bool> f;
-        public WaitUntil(Func<bool> predicate) { f = predicate; }
-        public override bool keepWaiting => !f();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        Func<bool> f;
-        public WaitWhile(Func<bool> predicate) { f = predicate; }
-        public override bool keepWaiting => f();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
-        bool d;
-        public bool isDone => d;
-        public float progress => d ? 1 : 0;
-        public event Action<AsyncOperation> completed;
-        internal void Finish() { d = true; completed?.Invoke(this); }
+        public bool isDone { get; private set; }
+        internal void Finish() => isDone = true;
     }
 
     public static class Time
     {
         public static float time { get; internal set; }
         public static int frameCount { get; internal set; }
-        public static float timeScale { get; set; } = 1;
-        public static float deltaTime => EngineLoop.DeltaTime * timeScale;
-        public static float unscaledDeltaTime => EngineLoop.DeltaTime;
-        public static float unscaledTime => time;
-        public static float realtimeSinceStartup => time;
+        public static float deltaTime => EngineLoop.DeltaTime;
     }
 
     public static class Debug
     {
         static void W(string level, object m) => Console.WriteLine(level + m);
         public static void Log(object message) => W("", message);
-        public static void Log(object message, Object context) => W("", message);
         public static void LogFormat(string format, params object[] args) => W("", string.Format(format, args));
         public static void LogWarning(object message) => W("Warning: ", message);
-        public static void LogWarning(object message, Object context) => W("Warning: ", message);
         public static void LogWarningFormat(string format, params object[] args) => W("Warning: ", string.Format(format, args));
         public static void LogError(object message) => W("Error: ", message);
-        public static void LogError(object message, Object context) => W("Error: ", message);
         public static void LogErrorFormat(string format, params object[] args) => W("Error: ", string.Format(format, args));
         public static void LogException(Exception exception) => W("Exception: ", exception);
     }

@@ -10,8 +10,6 @@ namespace UnityEngine
     {
         internal List<Component> components = new List<Component>();
         internal bool template, placeholder, self = true;
-        public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
@@ -48,15 +46,9 @@ namespace UnityEngine
             var c = components.FirstOrDefault(t.IsInstanceOfType);
             return c is null && placeholder && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract ? AddComponent(t) : c;
         }
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-            !includeInactive && !activeInHierarchy ? new T[0] :
-            components.OfType<T>().Concat(transform.kids.SelectMany(k => k.go.GetComponentsInChildren<T>(includeInactive))).ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        IEnumerable<T> InChildren<T>() => activeInHierarchy ? components.OfType<T>().Concat(transform.kids.SelectMany(k => k.go.InChildren<T>())) : new T[0];
+        public T GetComponentInChildren<T>() => InChildren<T>().FirstOrDefault();
         public T GetComponentInParent<T>() => components.OfType<T>().Concat(transform.p ? new[] { transform.p.go.GetComponentInParent<T>() } : new T[0]).FirstOrDefault(x => x != null);
-
-        public static GameObject Find(string name) => EngineLoop.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        public void SendMessage(string method) => components.ForEach(c => EngineLoop.Call(c, method));
     }
 
     public class Transform : Component, IEnumerable
@@ -67,19 +59,12 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 position { get => p ? p.position + localPosition : localPosition; set => localPosition = p ? value - p.position : value; }
-        public Quaternion rotation { get => localRotation; set => localRotation = value; }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-        public Vector3 eulerAngles { get => localEulerAngles; set => localEulerAngles = value; }
-        public Vector3 lossyScale => p ? Vector3.Scale(p.lossyScale, localScale) : localScale;
-        public void Rotate(Vector3 axis, float angle) => localEulerAngles += axis * angle;
-        public void Rotate(Vector3 eulers) => localEulerAngles += eulers;
+        public void Rotate(Vector3 axis, float angle) => localRotation = Quaternion.Euler(localRotation.eulerAngles + axis * angle);
+        public void Rotate(Vector3 eulers) => Rotate(eulers, 1);
 
         public Transform parent { get => p; set => SetParent(value); }
-        public Transform root => p ? p.root : this;
         public int childCount => kids.Count;
         public Transform GetChild(int i) => kids[i];
-        public Transform Find(string n) => kids.FirstOrDefault(k => k.name == n);
-        public bool IsChildOf(Transform t) => this == t || p && p.IsChildOf(t);
         public IEnumerator GetEnumerator() => kids.ToList().GetEnumerator();
         public void SetParent(Transform t) => SetParent(t, true);
         public void SetParent(Transform t, bool worldPositionStays)
@@ -91,7 +76,6 @@ namespace UnityEngine
             if (worldPositionStays) position = w;
             EngineLoop.Refresh(go);
         }
-        public int GetSiblingIndex() => p ? p.kids.IndexOf(this) : 0;
         public void SetSiblingIndex(int i) { if (p) { p.kids.Remove(this); p.kids.Insert(Math.Clamp(i, 0, p.kids.Count), this); } }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
@@ -100,14 +84,8 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = value; }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 offsetMin { get; set; }
-        public Vector2 offsetMax { get; set; }
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+        public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
         public void SetSizeWithCurrentAnchors(Axis axis, float size) =>
             sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
     }

@@ -16,20 +16,15 @@ namespace UnityEngine
         public static bool operator ==(Object a, Object b) => !a || !b ? !a && !b : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override string ToString() => name + " (" + GetType().Name + ")";
-        public int GetInstanceID() => base.GetHashCode();
 
         public static void Destroy(Object o) { if (o) EngineLoop.doomed.Add(o); }
-        public static void Destroy(Object o, float t) => Destroy(o);
-        public static void DestroyImmediate(Object o) => EngineLoop.Kill(o);
         public static void DontDestroyOnLoad(Object o) { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)EngineLoop.Clone(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)EngineLoop.Clone(original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)EngineLoop.Clone(original, parent);
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object =>
-            EngineLoop.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
+        public static T FindObjectOfType<T>() where T : Object =>
+            EngineLoop.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
     }
 
     public class Component : Object
@@ -38,16 +33,9 @@ namespace UnityEngine
         public override string name { get => go?.name; set { if (go) go.name = value; } }
         public GameObject gameObject => go;
         public Transform transform => go.transform;
-        public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type t) => go.GetComponent(t);
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-        public T[] GetComponents<T>() => go.GetComponents<T>();
     }
 
     public class Behaviour : Component
@@ -63,7 +51,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.Start(this, routine);
         public void StopCoroutine(Coroutine c) { if (c != null) c.Stop(); }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in EngineLoop.routines.Where(c => c.owner == this && c.stack.Contains(routine)).ToList()) c.Stop(); }
         public void StopAllCoroutines() => EngineLoop.StopAll(this);
         public static void print(object message) => Debug.Log(message);
     }
