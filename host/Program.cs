@@ -1,5 +1,6 @@
 // Starts the game: the local server stand-in (unless GAME_SERVER_URL points at one), the boot scene,
 // then one engine frame after another until Application.Quit, or for the seconds given as the first argument.
+// "--test-manager <Book bundle file>" instead walks that book's conversation with TestManager and console keys.
 using System;
 using System.IO;
 using UnityEngine;
@@ -8,6 +9,8 @@ public static class Program
 {
     public static int Main(string[] args)
     {
+        if (args.Length > 1 && args[0] == "--test-manager")
+            return WalkConversation(BootScene.BuildTestManager(args[1]));
         LocalServer.Server server = null;
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_URL")))
         {
@@ -19,6 +22,30 @@ public static class Program
         for (float time = 0; time < seconds && !EngineLoop.QuitRequested; time += EngineLoop.DeltaTime)
             EngineLoop.Frame();
         server?.Stop();
+        return 0;
+    }
+
+    // Each console line is the keys of one frame: a space (or an empty line) is Space, 1 to 4 are Alpha1 to
+    // Alpha4; the walker's actor, line and menu are printed whenever they change. The walk ends with the input.
+    static int WalkConversation(TestManager walker)
+    {
+        string shown = null;
+        void Show()
+        {
+            for (var frame = 0; frame < 100; frame++)
+            {
+                EngineLoop.Frame();
+                var text = $"[{walker.actor.text}] {walker.dialog.text}\n{walker.menu.text}";
+                if (text == shown)
+                    return;
+                Console.WriteLine(shown = text);
+            }
+        }
+        Show();
+        for (string line; (line = Console.ReadLine()) != null; Show())
+            foreach (var c in line.Length == 0 ? " " : line)
+                if (c == ' ' || c >= '1' && c <= '4')
+                    EngineLoop.PressKey(c == ' ' ? KeyCode.Space : KeyCode.Alpha1 + (c - '1'));
         return 0;
     }
 }

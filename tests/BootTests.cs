@@ -1,0 +1,54 @@
+using System;
+using System.Reflection;
+using Assets._CrimeStories._Scripts;
+using Assets._CrimeStories._Scripts.Managers;
+using Assets._CrimeStories._Scripts.Observers.Events;
+using Assets._CrimeStories._Scripts.Observers.Methods;
+using Assets._CrimeStories._Scripts.Presenters;
+using UnityEngine;
+using Xunit;
+
+public class BootTests
+{
+    class SceneObserver : InputManager.IBackButton, ModelManager.IDeleteRemoteSave, IEventObserver, IMethodObserver
+    {
+        public int BackPresses;
+        public Action DeleteRemoteSave { get; set; }
+        public void OnBackButton() => BackPresses++;
+    }
+
+    [Fact]
+    public void StartInitialisesEveryManagerAndShowsTheMenu()
+    {
+        using var run = new GameRun();
+        var log = run.Log.ToString();
+        foreach (var manager in BootScene.Managers)
+            Assert.Matches($@"Manager initialized: (\S+\.)?{manager}\b", log);
+        Assert.Contains("SpawnQueue finished, game will run.", log);
+
+        // MenuPresenter.OnShowMenu hands the shop its InitShop; the loading screen's Hide clears the logo.
+        Assert.True(run.RunUntil(() => Array.Exists(IapManager.Instance.ShowShopAction.GetInvocationList(), d => d.Target is MenuPresenter)), run.Log.ToString());
+        var logo = typeof(LoadingPresenter).GetField("canvasForLogo", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.True(run.RunUntil(() => ((CanvasGroup)logo.GetValue(LoadingPresenter.I)).alpha == 0f), run.Log.ToString());
+    }
+
+    [Fact]
+    public void PreInitObserversAreWiredToManagerEventsAndMethods()
+    {
+        using var run = new GameRun(boot: false);
+        var observer = new SceneObserver();
+        ManagerBase.OnPreInit += (addEventObserver, addMethodObserver) =>
+        {
+            addEventObserver(observer);
+            addMethodObserver(observer);
+        };
+        run.Boot();
+
+        EngineLoop.PressKey(KeyCode.Escape);
+        EngineLoop.Frame();
+        Assert.Equal(1, observer.BackPresses);
+
+        Assert.Same(ModelManager.Instance, observer.DeleteRemoteSave.Target);
+        Assert.Equal("DeleteRemoteSave", observer.DeleteRemoteSave.Method.Name);
+    }
+}
