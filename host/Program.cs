@@ -1,5 +1,6 @@
 // Starts the game: the local server stand-in (unless GAME_SERVER_URL points at one), the boot scene,
-// then one engine frame after another until Application.Quit, or for the seconds given as the first argument.
+// then one engine frame after another until Application.Quit, or for the seconds given as the first argument;
+// or, with --tool, the studio's tool (FirebaseEditorDB) in place of the game.
 // "--test-manager <Book bundle file>" instead walks that book's conversation with TestManager and console keys.
 using System;
 using System.IO;
@@ -17,11 +18,32 @@ public static class Program
             server = LocalServer.Server.Start(Path.Combine(AppContext.BaseDirectory, "data"));
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
         }
+        if (args.Length > 1 && args[0] == "--tool")
+            return Tool(args);
         var seconds = args.Length > 0 ? float.Parse(args[0]) : float.MaxValue;
         BootScene.Build();
         for (float time = 0; time < seconds && !EngineLoop.QuitRequested; time += EngineLoop.DeltaTime)
             EngineLoop.Frame();
         server?.Stop();
+        return 0;
+    }
+
+    // --tool <catalogue.json> [action...]: the studio's tool signs in, then runs each named action
+    // (FirebaseEditorDB's PutConfig, PutBundleAndroid, PutBundleIOS, PutBundleArticyAndroid/IOS,
+    // CreateUser; default PutConfig PutBundleAndroid) on that catalogue, reading bundles from
+    // ./AssetBundles/<Android|iOS>/.
+    static int Tool(string[] args)
+    {
+        var config = JsonUtility.FromJson<Assets._CrimeStories._Scripts.Model.ShopConfig>(File.ReadAllText(args[1]));
+        var tool = BootScene.BuildTool();
+        EngineLoop.Frame();
+        foreach (var action in args.Length > 2 ? args[2..] : new[] { "PutConfig", "PutBundleAndroid" })
+        {
+            var method = tool.GetType().GetMethod(action);
+            method.Invoke(tool, method.GetParameters().Length == 0 ? null : new object[] { config });
+        }
+        for (var i = 0; i < 300; i++)
+            EngineLoop.Frame();
         return 0;
     }
 

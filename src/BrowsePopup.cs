@@ -60,7 +60,6 @@ public class BrowsePopup : MonoBehaviour
     {
         Destroy(myBookInfo);
         this.selectedCategoryBooksPanel.ClearNoAnim();
-        InputManager.OnCloseWindow();
         this.gameObject.SetActive(false);
     }
 

@@ -71,6 +71,7 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
     private List<Sprite> SpritesToChoose;
     private List<Sprite> SpritesToChoose2;
     private List<string> SpritesNames;
+    private List<Link> SpritesLinks;
     private List<string> SpritesNames2;
     private List<string> TextDescription;
     private List<string> Titles;
@@ -161,6 +162,7 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
 
         SpritesToChoose = new List<Sprite>();
         SpritesNames = new List<string>();
+        SpritesLinks = new List<Link>();
 
         SpritesToChoose2 = new List<Sprite>();
         SpritesNames2 = new List<string>();
@@ -188,6 +190,7 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
                     SpritesToChoose.Add(s);
                 }, true);
                 SpritesNames.Add(entry.Image);
+                SpritesLinks.Add(item);
 
                 if (layerToSet2 > 0)
                 {
@@ -336,7 +339,7 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
                 // The purchase is keyed by the link's destination id and image name. This is the
                 // same pair that CheckCustomizationItemWasBought reads in SetupView, so the item
                 // shows as free next time.
-                FlowManager.Instance.SavePurchase(actual.outgoingLinks[index].destinationDialogueID, SpritesNames[index]);
+                FlowManager.Instance.SavePurchase(SpritesLinks[index].destinationDialogueID, SpritesNames[index]);
             }
 
             // The chosen index is kept for HideAnimation, which needs it to follow the right link.
@@ -709,7 +712,7 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
         // The story moves on only after the screen is hidden and the scaler has been reset.
         if (index >= 0)
         {
-            FlowManager.Instance.NextDialogue(actual.outgoingLinks[index]);
+            FlowManager.Instance.NextDialogue(SpritesLinks[index]);
         }
 
         animating = false;

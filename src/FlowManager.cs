@@ -245,18 +245,6 @@ public class FlowManager : ManagerBase, ShopConfigManager.IDownloadConfigEnd, IE
                 if (readedBook == null)
                 {
                     var newBook = new ReadedBook(bookConfig, chapterConfig, actualConversation.Value.Title, actualBook.BookStartStep);
-                    if (previousChapter != null)
-                    {
-                        // Actors, wardrobe and names are cloned so that edits in this chapter do
-                        // not change the previous chapter's saved record; collected items are
-                        // shared by reference.
-                        newBook.Actors.AddRange(previousChapter.Actors.Select(item => (ActorCustomization)item.Clone()).ToList());
-                        newBook.WardrobeElements.AddRange(previousChapter.WardrobeElements.Select(item => (WardrobeForActor)item.Clone()).ToList());
-                        newBook.ActorsNames.AddRange(previousChapter.ActorsNames.Select(item => (ActorNameContainer)item.Clone()).ToList());
-                        newBook.CollectedItems.AddRange(previousChapter.CollectedItems);
-                        newBook.WardrobeEnabled = previousChapter.WardrobeEnabled;
-                    }
-
                     ModelManager.Instance.Model.AddBook(newBook);
                     readedBook = newBook;
                 }
@@ -268,6 +256,17 @@ public class FlowManager : ManagerBase, ShopConfigManager.IDownloadConfigEnd, IE
                     readedBook.ActorsNames.Clear();
                     readedBook.CollectedItems.Clear();
                     readedBook.WardrobeEnabled = false;
+                }
+                if (previousChapter != null)
+                {
+                    // Actors, wardrobe and names are cloned so that edits in this chapter do
+                    // not change the previous chapter's saved record; collected items are
+                    // shared by reference.
+                    readedBook.Actors.AddRange(previousChapter.Actors.Select(item => (ActorCustomization)item.Clone()).ToList());
+                    readedBook.WardrobeElements.AddRange(previousChapter.WardrobeElements.Select(item => (WardrobeForActor)item.Clone()).ToList());
+                    readedBook.ActorsNames.AddRange(previousChapter.ActorsNames.Select(item => (ActorNameContainer)item.Clone()).ToList());
+                    readedBook.CollectedItems.AddRange(previousChapter.CollectedItems);
+                    readedBook.WardrobeEnabled = previousChapter.WardrobeEnabled;
                 }
 
 
@@ -613,8 +612,8 @@ public class FlowManager : ManagerBase, ShopConfigManager.IDownloadConfigEnd, IE
         {
             var previousBookConfig = ShopConfig.GetConfig(actualBook.PreviousBookID);
             // The previous book's data is taken from its last chapter; when there is no such
-            // record, reading simply goes on without it.
-            previousBook = ModelManager.Instance.Model.Books.Where(x => x.BookID == actualBook.PreviousBookID && x.ChapterNumber == previousBookConfig.MaxChapterCount).FirstOrDefault();
+            // config or record, reading simply goes on without it.
+            previousBook = ModelManager.Instance.Model.Books.Where(x => x.BookID == actualBook.PreviousBookID && x.ChapterNumber == previousBookConfig?.MaxChapterCount).FirstOrDefault();
             if (previousBook != null)
             {
                 Lua.Run(previousBook.VariablesForLua);
@@ -646,15 +645,17 @@ public class FlowManager : ManagerBase, ShopConfigManager.IDownloadConfigEnd, IE
         string resultText = text;
         // Every "V:name;" token is replaced with that Lua variable as a string. For example "Hi
         // V:Name;!" becomes "Hi Ann!" when Name is "Ann".
-        while (resultText.Contains("V:")&&resultText.Contains(";"))
+        int searchFrom = 0;
+        while (resultText.IndexOf("V:", searchFrom) >= 0 && resultText.IndexOf(";", resultText.IndexOf("V:", searchFrom)) >= 0)
         {
             text = resultText;
-            int variableNameStart = text.IndexOf("V:");
+            int variableNameStart = text.IndexOf("V:", searchFrom);
             string varible = text.Remove(0, variableNameStart + 2);
             string variableName = varible.Split(new char[] { ';' })[0];
-            // Replace swaps every copy of the token at once; a "V:" with no later ";" would not
-            // stop the loop, as the check looks for ";" anywhere in the text.
-            resultText = resultText.Replace("V:" + variableName + ";", DialogueLua.GetVariable(variableName).asString);
+            // The search goes on after the inserted value, so a value holding "V:" is left as it is.
+            string value = DialogueLua.GetVariable(variableName).asString;
+            resultText = text.Remove(variableNameStart, variableName.Length + 3).Insert(variableNameStart, value);
+            searchFrom = variableNameStart + value.Length;
         }
 
         return resultText;

@@ -125,6 +125,8 @@ public class IapManager : ManagerBase, IStoreListener, IOnGetIAPConfig
             {
                 m_StoreController.InitiatePurchase(p);
             }
+            else
+                throw new InvalidOperationException();
         }
         catch
         {

@@ -286,7 +286,10 @@ internal class ModelManager : SerializeManager<PlayerData>,
 
     public bool CanSpendDiamond(int diamonds)
     {
-        return true;
+        if (Model.Diamonds >= diamonds)
+            return true;
+        OnNoDiamonds();
+        return false;
     }
 
     public void AddDiamond(int diamonds)
@@ -358,7 +361,7 @@ internal class ModelManager : SerializeManager<PlayerData>,
 
     public bool CanSpendKeys(int Keys)
     {
-        return true;
+        return Model.Keys >= Keys;
     }
 
     public void AddKeys(int keys)

@@ -166,7 +166,6 @@ public class MyBooksPopup : MonoBehaviour
     public void Hide()
     {
         ClearBooks();
-        InputManager.OnCloseWindow();
         gameObject.SetActive(false);
     }
 

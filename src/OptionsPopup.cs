@@ -52,7 +52,6 @@ public class OptionsPopup : MonoBehaviour, IOnSignInSocials, IOnSignInFacebook, 
     
     public void Hide()
     {
-        InputManager.OnCloseWindow();
         Settings.Save();
     }
 

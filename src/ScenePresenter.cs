@@ -838,7 +838,8 @@ public class ScenePresenter : MonoBehaviour,
                 break;
         }
 
-        this.BlurBackground();
+        if (checkSaturation)
+            this.BlurBackground();
         if (checkSaturation)
         {
             this.SaturateBackground(false);
@@ -985,7 +986,8 @@ public class ScenePresenter : MonoBehaviour,
             Destroy(SceneBundle.gameObject);
         }
 
-        this.BlurBackground();
+        if (checkSaturation)
+            this.BlurBackground();
         SceneBundle = newScene;
         SceneBundle.gameObject.SetActive(true);
         scene.transform.localPosition = new Vector3(startXPosition, scene.transform.localPosition.y, 0);

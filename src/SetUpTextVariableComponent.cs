@@ -104,7 +104,7 @@ public class SetUpTextVariableComponent : MonoBehaviour, IAnimateObject
 
     public void OnOkButtonClick()
     {
-        OnSubmit(Input.text);
+        OnSubmit(_onlyLetters ? InputLetters.text : Input.text);
     }
 
     private IEnumerator ShowAnimation()

@@ -161,7 +161,8 @@ public class ShopPresenter : MonoBehaviour
     private void Show(bool ticketsTab)
     {
         // Input is blocked until an open or tab animation finishes and turns the blocker off.
-        blocker.SetActive(true);
+        if (!canvasGroup.gameObject.activeInHierarchy || isDiamondTab == ticketsTab)
+            blocker.SetActive(true);
         // If the shop is already open, it only switches tabs, and only when the requested tab
         // differs from the current one.
         if (canvasGroup.gameObject.activeInHierarchy)
@@ -214,6 +215,9 @@ public class ShopPresenter : MonoBehaviour
         specialBackground.color = colorForDiamond;
         // The canvas becomes visible only after the big image has loaded, so the shop first
         // appears with the special image already in place.
+        if (specialOfferDiamonds == null)
+            canvasGroup.gameObject.SetActive(true);
+        else
         ResourceManager.Instance.LoadShopImage(specialOfferDiamonds.Model.ImgBig, (s) =>
         {
             specialImage.sprite = s;
@@ -239,6 +243,9 @@ public class ShopPresenter : MonoBehaviour
         var price = specialOfferTickets != null ? IapManager.Instance.GetPrice(specialOfferTickets.Model.ProductID) : "???";
         LocalizationManager.Instance.GetValueForKey("Key_NowOnlyFor", (string val) => specialPrice.text = val + price + "!");
         specialBackground.color = colorForTicket;
+        if (specialOfferTickets == null)
+            canvasGroup.gameObject.SetActive(true);
+        else
         ResourceManager.Instance.LoadShopImage(specialOfferTickets.Model.ImgBig, (s) =>
         {
             specialImage.sprite = s;

@@ -3,8 +3,8 @@
 /// </summary>
 public enum SkipMode
 {
+    None,
     Instant,
-    FastDialogues,
     SkipToChoiceWithScenes,
     SkipToChoice,
     ChapterSkip

@@ -343,7 +343,7 @@ public class TextingPresenter : MonoBehaviour, IAnimateObject
 
             if(menuComponent.OptionsContainer.Count == 1)
             {
-                var link = menuComponent.OptionsContainer[0].GetComponent<DialogueOptionsComponent>().OutgoingLink;
+                var link = menuComponent.OptionsContainer[0].GetComponent<TextingOptionComponent>().OutgoingLink;
                 DisableAllViews();
 
                 foreach(var item in menuComponent.OptionsContainer)

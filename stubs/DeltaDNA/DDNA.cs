@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -51,7 +52,7 @@ namespace DeltaDNA
     /// <summary>
     /// Events are written to the log. An engagement asks the local server (setting GAME_SERVER_URL)
     /// for "engage/&lt;decision point&gt;" and answers on a later frame; with no server or no answer
-    /// its JSON is empty.
+    /// it answers the last response cached in persistentDataPath/engage, or empty JSON.
     /// </summary>
     public class DDNA : Singleton<DDNA>
     {
@@ -87,8 +88,18 @@ namespace DeltaDNA
                 yield return null;
             } while (!task.IsCompleted);
 
-            engagement.JSON = (task.Status == TaskStatus.RanToCompletion
-                ? ToObject(JsonConvert.DeserializeObject<JToken>(task.Result,
+            // As the SDK does, a response is cached and answers the same decision point when the service can't be reached.
+            var cache = Path.Combine(Application.persistentDataPath, "engage", engagement.DecisionPoint + ".json");
+            string json = null;
+            if (task.Status == TaskStatus.RanToCompletion)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(cache));
+                File.WriteAllText(cache, json = task.Result);
+            }
+            else if (File.Exists(cache))
+                json = File.ReadAllText(cache);
+            engagement.JSON = (json != null
+                ? ToObject(JsonConvert.DeserializeObject<JToken>(json,
                     new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }))
                 : null) as Dictionary<string, object> ?? new Dictionary<string, object>();
             callback(engagement);

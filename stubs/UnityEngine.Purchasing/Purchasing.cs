@@ -2,12 +2,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Net.Http;
 
 namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable }
 
-    public enum InitializationFailureReason { PurchasingUnavailable }
+    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable }
 
     public enum PurchaseFailureReason { ProductUnavailable }
 
@@ -52,7 +53,8 @@ namespace UnityEngine.Purchasing
     {
         public ProductDefinition definition { get; internal set; }
         public ProductMetadata metadata { get; internal set; }
-        public bool availableToPurchase { get; internal set; }
+        internal bool listed;
+        public bool availableToPurchase => listed && StandardPurchasingModule.TestApprovedTransaction != null;
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
     }
@@ -73,14 +75,14 @@ namespace UnityEngine.Purchasing
     }
 
     /// <summary>
-    /// The store answers unpaid: it lists the products with their prices, and every purchase fails
-    /// as ProductUnavailable. Prices come from the setting GAME_IAP_PRICES ("id=0.99;id2=4.99", in
-    /// GAME_IAP_CURRENCY, USD by default); an unlisted product costs 0.
+    /// The store answers unpaid: it lists the products of its catalogue, the server's
+    /// "store/products.json" (store id to price in USD), with their prices, and no product is
+    /// available to purchase; a purchase of one fails as ProductUnavailable.
     /// </summary>
     public class StandardPurchasingModule : IPurchasingModule
     {
-        /// <summary>Test hook: while true, purchases succeed (ProcessPurchase gets a new transaction).</summary>
-        public static bool TestApprovePurchases;
+        /// <summary>Test hook: while set, listed products are available and a purchase succeeds as this transaction.</summary>
+        public static string TestApprovedTransaction;
 
         public static StandardPurchasingModule Instance()
         {
@@ -108,31 +110,31 @@ namespace UnityEngine.Purchasing
     {
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            var prices = new Dictionary<string, decimal>();
-            foreach (var entry in (Environment.GetEnvironmentVariable("GAME_IAP_PRICES") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
-            {
-                var pair = entry.Split('=');
-                prices[pair[0].Trim()] = decimal.Parse(pair[1], CultureInfo.InvariantCulture);
-            }
-            var currency = Environment.GetEnvironmentVariable("GAME_IAP_CURRENCY") ?? "USD";
+            var url = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+            string json = null;
+            try { json = new HttpClient().GetStringAsync(url.TrimEnd('/') + "/store/products.json").Result; }
+            catch (Exception) { }
+            var prices = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, decimal>>(json ?? "null") ?? new Dictionary<string, decimal>();
 
             var store = new Store(listener);
             foreach (var definition in builder.products)
             {
-                prices.TryGetValue(definition.id, out var price);
                 store.products.all.Add(new Product
                 {
                     definition = definition,
-                    availableToPurchase = true,
+                    listed = prices.TryGetValue(definition.id, out var price),
                     metadata = new ProductMetadata
                     {
                         localizedPrice = price,
-                        isoCurrencyCode = currency,
-                        localizedPriceString = price.ToString("0.00", CultureInfo.InvariantCulture) + " " + currency
+                        isoCurrencyCode = "USD",
+                        localizedPriceString = price.ToString("0.00", CultureInfo.InvariantCulture) + " USD"
                     }
                 });
             }
-            listener.OnInitialized(store, store);
+            if (store.products.all.Exists(p => p.listed))
+                listener.OnInitialized(store, store);
+            else
+                listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
         }
 
         private class Store : IStoreController, IExtensionProvider
@@ -149,12 +151,12 @@ namespace UnityEngine.Purchasing
 
             public void InitiatePurchase(Product product)
             {
-                if (!StandardPurchasingModule.TestApprovePurchases)
+                if (StandardPurchasingModule.TestApprovedTransaction == null)
                 {
                     listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
                     return;
                 }
-                product.transactionID = Guid.NewGuid().ToString();
+                product.transactionID = StandardPurchasingModule.TestApprovedTransaction;
                 product.receipt = Newtonsoft.Json.JsonConvert.SerializeObject(new
                 {
                     Store = "TestStore",

@@ -47,6 +47,7 @@ namespace UnityEngine
         Dictionary<string, object> values = new Dictionary<string, object>();
         public Shader shader { get; set; }
         public Material(Shader shader) { this.shader = shader; }
+        Material() { }
         public void SetFloat(string name, float value) => values[name] = value;
         public float GetFloat(string name) => values.TryGetValue(name, out var v) ? (float)v : 0;
         public void SetColor(string name, Color value) => values[name] = value;

@@ -165,6 +165,7 @@ namespace UnityEngine
                         {
                             var g = new GameObject(f.Name) { placeholder = true };
                             v = ft == typeof(GameObject) ? g : g.AddComponent(ft);
+                            if (v is SpriteRenderer r) r.sprite = new Sprite { name = f.Name };
                         }
                     }
                     else if (typeof(Object).IsAssignableFrom(ft))

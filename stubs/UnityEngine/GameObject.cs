@@ -47,7 +47,7 @@ namespace UnityEngine
             return c is null && placeholder && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract ? AddComponent(t) : c;
         }
         IEnumerable<T> InChildren<T>() => activeInHierarchy ? components.OfType<T>().Concat(transform.kids.SelectMany(k => k.go.InChildren<T>())) : new T[0];
-        public T GetComponentInChildren<T>() => InChildren<T>().FirstOrDefault();
+        public T GetComponentInChildren<T>() { var c = InChildren<T>().FirstOrDefault(); return c == null && placeholder ? GetComponent<T>() : c; }
         public T GetComponentInParent<T>() => components.OfType<T>().Concat(transform.p ? new[] { transform.p.go.GetComponentInParent<T>() } : new T[0]).FirstOrDefault(x => x != null);
     }
 

@@ -78,9 +78,12 @@ namespace Assets._CrimeStories._Scripts.Managers
             base.Awake();
         }
 
+        /// <summary>
+        /// Ready once the catalogue's shop bundles are loaded (OnDownloadConfigEnd), so the start
+        /// can open a book.
+        /// </summary>
         public override IEnumerator Init()
         {
-            InitializationState.Value = EManagerInitState.Initialized;
             yield return null;
         }
 
@@ -88,7 +91,7 @@ namespace Assets._CrimeStories._Scripts.Managers
         {
             var bundles = new List<BundleInfo> { shopConfig.ShopBundleInfo(), shopConfig.LocalizationBundleInfo() };
             bundles.AddRange(shopConfig.ShopBundlesInfo.Keys);
-            Load(bundles, () => { });
+            Load(bundles, () => InitializationState.Value = EManagerInitState.Initialized);
         }
 
         public static AssetBundle GetAssetBundle(BundleInfo bundleInfo)

@@ -604,8 +604,9 @@ namespace Assets._CrimeStories._Scripts.Managers
 		private void OnChapterReset(string bookID)
 		{
 			var readedBook = ModelManager.Instance.Model.GetLastReadChapter(bookID);
-			if (readedBook != null)
-				OnResetChapter(bookID, readedBook.ChapterID, readedBook.ChapterNumber);
+			if (readedBook == null)
+				return;
+			OnResetChapter(bookID, readedBook.ChapterID, readedBook.ChapterNumber);
 			ModelManager.Instance.Model.ResetChapter(readedBook);
 			onUpdateBook(bookID);
 			OpenBookPanel(ShopConfig.GetConfig(bookID));
@@ -979,12 +980,15 @@ namespace Assets._CrimeStories._Scripts.Managers
 						}
 					}
 				}
+
+				if (AppConfig.Featured.TryGetValue(bookConfig.ID, out var featured))
+					OnAddFeaturedBook(new AddBookData { BookConfig = bookConfig, OnClick = GetOpenBookPanelMethod(bookConfig), Order = featured.Order });
 				
 				// Only the first featured entry sets up the feature area. A recorded previous
 				// feature book takes its place.
 				if (AppConfig.Featured.FirstOrDefault().Key == bookConfig.ID)
 				{
-					var featureBookID = ModelManager.Instance.Model.PreviousBookForFeatureArea.BookID;
+					var featureBookID = ModelManager.Instance.Model.PreviousBookForFeatureArea?.BookID;
 					featureBookID =
 						!string.IsNullOrEmpty(featureBookID) ? featureBookID : bookConfig.ID;
 					FeatureAreInit(ShopConfig.GetConfig(featureBookID));

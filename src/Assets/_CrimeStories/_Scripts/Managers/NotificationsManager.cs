@@ -292,9 +292,9 @@ namespace Assets._CrimeStories._Scripts.Managers
 					else
 					{
 						//Check what next chapter available
-						var next = latestBookConfig.GetConfig(PlayerData.LatestBook.ChapterID+1);
+						var next = latestBookConfig.GetConfig(PlayerData.LatestBook.ChapterNumber+1);
 						if (next != null && AppConfig.IsChapterAvailable(
-							PlayerData.ActualBook.BookID,
+							PlayerData.LatestBook.BookID,
 							next.ChapterNumber,
 							out var _))
 						{

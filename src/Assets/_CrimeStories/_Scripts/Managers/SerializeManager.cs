@@ -57,6 +57,8 @@ namespace Assets._CrimeStories._Scripts.Managers
 
         protected IEnumerator SaveLocal(Action onSuccess, Action<Exception> onFailure, uint bufferSize = 10240)
         {
+            // RunSave keeps the returned Coroutine as its lock, so no callback may run before it is returned.
+            yield return null;
             if (Model is not null)
             {
                 using (var file = File.Open(FilePath, FileMode.Create))

@@ -42,9 +42,8 @@ namespace Assets._CrimeStories._Scripts.Menu
 
         void Awake()
         {
-            // Binds the delegate that is current at Awake. Later Set calls replace OnClose, but
-            // this button keeps calling the first one; Close() calls the current one.
-            closeButton.onClick.AddListener(this.OnClose.Invoke);
+            // Close() calls the OnClose that the last Set put in place.
+            closeButton.onClick.AddListener(Close);
         }
 
         public void Close()

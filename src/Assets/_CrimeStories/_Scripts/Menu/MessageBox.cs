@@ -50,6 +50,7 @@ namespace Assets._CrimeStories._Scripts.Menu
             // The listener removes itself before running yesAction, so a second tap during the
             // hide animation does nothing.
             yes.onClick.AddListener(()=> {
+                InputManager.OnCloseWindow();
                 StartCoroutine(HideAnimation());
                 yes.onClick.RemoveAllListeners();
                 yesAction();
@@ -61,8 +62,6 @@ namespace Assets._CrimeStories._Scripts.Menu
                 this.noText.text = noText;
                 no.onClick.RemoveAllListeners();
                 no.onClick.AddListener(() => {
-                    // Only the "no" path closes the window with InputManager here; the yes and
-                    // option paths do not call OnCloseWindow.
                     InputManager.OnCloseWindow();
                     StartCoroutine(HideAnimation());
                     no.onClick.RemoveAllListeners();
@@ -78,6 +77,7 @@ namespace Assets._CrimeStories._Scripts.Menu
                 this.optionText.text = optionalButtonText;
                 option.onClick.RemoveAllListeners();
                 option.onClick.AddListener(() => {
+                    InputManager.OnCloseWindow();
                     StartCoroutine(HideAnimation());
                     option.onClick.RemoveAllListeners();
                     optionalAction();
@@ -118,9 +118,7 @@ namespace Assets._CrimeStories._Scripts.Menu
         }
         public void ClosePopup()
         {
-            InputManager.OnCloseWindow();
-            // Invoking the "no" click also calls InputManager.OnCloseWindow, so this path reports
-            // the close twice.
+            // The "no" click calls InputManager.OnCloseWindow.
             no.onClick.Invoke();
         }
         private IEnumerator ShowAnimation()

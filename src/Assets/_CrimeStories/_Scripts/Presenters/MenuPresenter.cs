@@ -313,8 +313,10 @@ namespace Assets._CrimeStories._Scripts.Presenters
 
         public void OnOpenBookPanel(BookConfig book, int chapterCount, BookDeltaConfig deltaConfig, BookPanelActions actions)
         {
-            // Registers the close callback so the back input closes the panel.
-            InputManager.OnOpenWindow(OnCloseBookPanel);
+            // Registers the close callback so the back input closes the panel; a panel already open
+            // (reopened by a reset) keeps its entry.
+            if(Categories.Interactable)
+                InputManager.OnOpenWindow(OnCloseBookPanel);
 
             // Marks the book as seen by adding its ID once. A null list gets a new local list, but
             // that list is not written back to the model.
@@ -336,7 +338,8 @@ namespace Assets._CrimeStories._Scripts.Presenters
 
         public void OnCloseBookPanel()
         {
-            InputManager.OnCloseWindow();
+            if(!Categories.Interactable)
+                InputManager.OnCloseWindow();
             bookPanel.Hide();
             Categories.Interactable = true;
             Categories.Alpha = 1f;
@@ -669,9 +672,7 @@ namespace Assets._CrimeStories._Scripts.Presenters
         {
             Categories.AddMyBookCategories(category);
             Categories.LoadUI(isLight);
-            // Dictionary.Add throws if this category ID already exists, for example after
-            // OnAddBookToCategory.
-            bookCategoriesDictionary.Add(category.ID, new List<AddBookData>());
+            bookCategoriesDictionary.TryAdd(category.ID, new List<AddBookData>());
 
             browsePopup.LoadUI(isLight);
         }

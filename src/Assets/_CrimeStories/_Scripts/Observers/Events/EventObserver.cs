@@ -61,7 +61,7 @@ namespace Assets._CrimeStories._Scripts.Observers.Events
                         // Exact interface match: only the first method of observable.Type is
                         // bound, by name. CreateDelegate throws if its signature does not fit the
                         // event handler.
-                        if (observer.GetType().GetInterfaces().Contains(observable.Type))//если тип обозревателя содержит тип обозреваемого объекта
+                        if (observer.GetType().GetInterfaces().Contains(observable.Type.IsGenericTypeDefinition ? observable.Type.MakeGenericType(type.GetGenericArguments()) : observable.Type))//если тип обозревателя содержит тип обозреваемого объекта
                         {
                             var add = @event.GetAddMethod(true);//получение метода добавления обозревателя
                             var methods = observable.Type.GetMethods();//получение методов типа обозреваемого объекта

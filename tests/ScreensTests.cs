@@ -1,0 +1,118 @@
+using System.Linq;
+using System.Reflection;
+using Assets._CrimeStories._Scripts;
+using Assets._CrimeStories._Scripts.Managers;
+using Assets._CrimeStories._Scripts.Presenters;
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using Xunit;
+
+public class ScreensTests
+{
+    static FlowManager Flow => FlowManager.Instance;
+    static DialogueEntry Entry => Flow.currentDialogue?.Value;
+    static PlayerData Model => ModelManager.Instance.Model;
+
+    static T Field<T>(object target, string name) =>
+        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+
+    static void Call(object target, string name, params object[] args) =>
+        target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Single(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(target, args);
+
+    static bool MenuShown() => GameRun.Find<MenuPresenter>().bookCategoriesDictionary.Values.Any(books => books.Any(b => b.BookConfig.ID == "book_02"))
+        && !Field<CanvasGroup>(LoadingPresenter.I, "group").gameObject.activeSelf;
+
+    static void Play(GameRun run, int firstId)
+    {
+        Assert.True(run.RunUntil(MenuShown), run.Log.ToString());
+        Call(GameRun.Find<MenuManager>(), "OnBookPlay", "book_02", false);
+        Assert.True(run.RunUntil(() => Model.ActualBook != null && Entry?.id == firstId, 10), run.Log.ToString());
+    }
+
+    static void At(GameRun run, int id, float seconds = 5) =>
+        Assert.True(run.RunUntil(() => Entry.id == id, seconds), $"at {Entry.id}, not {id}\n{run.Log}");
+
+    static void Tap(GameRun run, TextingPresenter texting, int next)
+    {
+        run.RunFor(0.5f);
+        texting.GoToNextDialogue();
+        run.RunFor(0.2f);
+        texting.GoToNextDialogue();
+        At(run, next);
+    }
+
+    [Fact]
+    public void TheChapterOpensEachStoryScreenInTurnAndEachHandsBackToTheStory()
+    {
+        using var run = new GameRun();
+        Play(run, 1);
+        At(run, 2);
+        GameRun.Find<DialoguePresenter>().NextButtonClick();
+        At(run, 3);
+        var texting = GameRun.Find<TextingPresenter>();
+        At(run, 4);
+        Tap(run, texting, 5);
+        Tap(run, texting, 6);
+        Tap(run, texting, 8);
+        At(run, 9);
+        var browser = GameRun.Find<WebBrowserPresenter>();
+        Assert.True(run.RunUntil(() => browser.siteTitle.text == "City News", 3));
+        var cards = Field<Transform>(browser, "articlesParent").Cast<Transform>().Select(t => t.GetComponent<BrowserArticleComponent>()).ToArray();
+        Assert.Equal(new[] { "Park closed", "Weather" }, cards.Select(c => c.articleTitle.text));
+        cards[0].OnButtonClick();
+        At(run, 13);
+        var setup = GameRun.Find<SetupPresenter>();
+        run.RunFor(1);
+        setup.setupText.InputLetters.text = "Alex";
+        setup.setupText.OnOkButtonClick();
+        At(run, 14);
+        Assert.Empty(Flow.readedBook.oldTextsInTexting);
+        Assert.Equal("Alex", DialogueLua.GetVariable("Book.Name").AsString);
+        Assert.True(run.RunUntil(() => setup.selectItemcomponent.selectItemContainer.transform.childCount == 2, 3), $"{Entry.id} {setup.selectItemcomponent.gameObject.activeSelf} {run.Log}");
+        var items = setup.selectItemcomponent.selectItemContainer.transform.Cast<Transform>().Select(t => t.GetComponent<ItemOptionComponent>()).ToArray();
+        Assert.Equal(2, items.Length);
+        items[1].OnClick();
+        At(run, 16);
+        At(run, 17);
+        run.RunFor(1);
+        setup.popupComponent.GoNext();
+        At(run, 18);
+        run.RunFor(1);
+        setup.docComponent.GoNext();
+        At(run, 19);
+        At(run, 21);
+        var look = setup.characterCustomization;
+        run.RunFor(3);
+        look.OnOkButtonClick();
+        At(run, 23);
+        At(run, 25);
+        var officer = Assert.Single(Flow.readedBook.Actors);
+        Assert.Equal(("body_01", "hair_01", "coat_02"), (officer.imageNameForLayer1, officer.imageNameForLayer2, officer.imageNameForLayer3));
+        Assert.Equal(new[] { "coat_02", "coat_03" }, Assert.Single(Flow.readedBook.WardrobeElements).Layer3Elements.Select(w => w.ImageName));
+        Assert.Contains(Model.SavedPurchases, p => p.BookID == "book_02" && p.DialogueID == 23 && p.ItemName == "coat_02");
+    }
+
+    [Fact]
+    public void ARestartBringsBackTheSavedSceneTintBlurAndTextingHistory()
+    {
+        using var run = new GameRun();
+        Play(run, 1);
+        At(run, 2);
+        GameRun.Find<DialoguePresenter>().NextButtonClick();
+        var texting = GameRun.Find<TextingPresenter>();
+        At(run, 4);
+        Tap(run, texting, 5);
+        run.RunFor(1);
+        Assert.Equal(("scene_park", "#808080", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
+
+        run.Boot();
+        var menu = GameRun.Find<MenuManager>();
+        var book = ((Assets._CrimeStories._Scripts.Model.ShopConfig)typeof(MenuManager).GetProperty("ShopConfig", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu)).GetConfig("book_02");
+        Assert.True(run.RunUntil(() => AssetBundleManager.HasBundle(new Assets._CrimeStories._Scripts.AssetBundles.BundleInfo(book.PromoArt, Assets._CrimeStories._Scripts.AssetBundles.BundleType.PromoArt))));
+        Call(menu, "OpenBook", "book_02", book.GetConfig(1));
+        Assert.True(run.RunUntil(() => Entry?.id == 5 && Flow.isInTextingMode && Field<CanvasGroup>(texting, "canvas").alpha == 1, 10), run.Log.ToString());
+        Assert.Equal(("scene_park", "#808080", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
+        Assert.Equal(new[] { "Where are you?", "At the park." }, Model.ActualBook.oldTextsInTexting.Take(2).Select(t => t.message));
+        Assert.Equal("Sam", texting.conversationName.text);
+    }
+}
