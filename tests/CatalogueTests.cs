@@ -12,6 +12,7 @@ using Assets._CrimeStories._Scripts.Observers.Events;
 using Assets._CrimeStories._Scripts.Presenters;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class CatalogueTests
 {
@@ -34,16 +35,13 @@ public class CatalogueTests
         return downloads;
     }
 
-    static T Field<T>(object target, string name) =>
-        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-
     static string[] Shelf(int category) =>
         GameRun.Find<MenuPresenter>().bookCategoriesDictionary.TryGetValue(category, out var books)
             ? books.Select(b => b.BookConfig.ID).OrderBy(id => id).ToArray() : new string[0];
 
     static bool ShelvesFilled() =>
         Shelf(2).SequenceEqual(new[] { "book_01", "book_02" }) && Shelf(3).SequenceEqual(new[] { "book_02" }) &&
-        Field<BookConfig>(GameRun.Find<FeatureArea>(), "config")?.ID == "book_01";
+        Get<BookConfig>(GameRun.Find<FeatureArea>(), "config")?.ID == "book_01";
 
     [Fact]
     public void FreshStartDownloadsBundlesAndFillsShelvesThenAnOfflineStartUsesTheCaches()
@@ -52,7 +50,7 @@ public class CatalogueTests
         var downloads = Observe();
         run.Boot();
         Assert.True(run.RunUntil(ShelvesFilled), run.Log.ToString());
-        Assert.True(run.RunUntil(() => !Field<CanvasGroup>(LoadingPresenter.I, "group").gameObject.activeSelf), run.Log.ToString());
+        Assert.True(run.RunUntil(() => !Get<CanvasGroup>(LoadingPresenter.I, "group").gameObject.activeSelf), run.Log.ToString());
         Assert.Equal(1f, downloads.Progress.Last());
         Assert.Equal(downloads.Progress.OrderBy(p => p), downloads.Progress);
         Assert.Empty(downloads.Errors);

@@ -2,6 +2,8 @@
 // sample server data, and runs simulated frames.
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using LocalServer;
 using UnityEngine;
 using Xunit;
@@ -51,6 +53,23 @@ public sealed class GameRun : IDisposable
     public void RunFor(float seconds) => RunUntil(() => false, seconds);
 
     public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+    /// <summary>A field or property of any access, on the object's type or a base type.</summary>
+    public static T Get<T>(object target, string name)
+    {
+        const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            if (type.GetField(name, any) is { } field) return (T)field.GetValue(target);
+            if (type.GetProperty(name, any) is { } property) return (T)property.GetValue(target);
+        }
+        throw new MissingMemberException(target.GetType().Name, name);
+    }
+
+    /// <summary>Calls a non-public instance method, found by name and argument count.</summary>
+    public static object Call(object target, string name, params object[] args) =>
+        target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+            .Single(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(target, args);
 
     public void Dispose()
     {

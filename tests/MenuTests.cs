@@ -14,24 +14,13 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameRun;
 
 public class MenuTests
 {
     static readonly Stack<Action> BackStack = (Stack<Action>)typeof(InputManager).GetField("BackButtonStack", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 
-    static object Get(object o, string name)
-    {
-        const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            if (t.GetField(name, any) is { } f) return f.GetValue(o);
-            if (t.GetProperty(name, any) is { } p) return p.GetValue(o);
-        }
-        throw new MissingMemberException(o.GetType().Name, name);
-    }
-
-    static T Get<T>(object o, string name) => (T)Get(o, name);
-    static bool Shown(object o, string name) => (Get(o, name) as GameObject ?? ((Component)Get(o, name)).gameObject).activeSelf;
+    static bool Shown(object o, string name) => (Get<object>(o, name) as GameObject ?? ((Component)Get<object>(o, name)).gameObject).activeSelf;
 
     static MenuPresenter Menu => MenuPresenter.I;
     static PlayerData Model => ModelManager.Instance.Model;
@@ -39,13 +28,13 @@ public class MenuTests
     static List<ChapterPreview> Cards => Get<List<ChapterPreview>>(Panel, "chapterList");
     static MessageBox PanelBox => Get<MessageBox>(Panel, "messeageBox");
     static IDictionary Items(object panel) => Get<IDictionary>(panel, "Objects");
-    static BaseCategoryPanel Shelf(int category) => (BaseCategoryPanel)Items(Get(Menu, "Categories"))[category];
+    static BaseCategoryPanel Shelf(int category) => (BaseCategoryPanel)Items(Get<object>(Menu, "Categories"))[category];
 
     static GameRun Start(GameRun run = null)
     {
         BackStack.Clear();
         run ??= new GameRun();
-        Assert.True(run.RunUntil(() => Items(Get(Menu, "Categories")) is { } rows && rows.Contains(3) && Shelf(3).Exists("book_02")), run.Log.ToString());
+        Assert.True(run.RunUntil(() => Items(Get<object>(Menu, "Categories")) is { } rows && rows.Contains(3) && Shelf(3).Exists("book_02")), run.Log.ToString());
         return run;
     }
 
@@ -154,8 +143,8 @@ public class MenuTests
         Menu.MyBooksClick();
         var popup = Get<MyBooksPopup>(Menu, "myBooksPopup");
         Assert.True(popup.gameObject.activeSelf);
-        Assert.Equal(new[] { "book_02" }, Items(Get(popup, "completedBooks")).Keys.Cast<string>());
-        Assert.Equal(new[] { "book_01" }, Items(Get(popup, "favouriteBooks")).Keys.Cast<string>());
+        Assert.Equal(new[] { "book_02" }, Items(Get<object>(popup, "completedBooks")).Keys.Cast<string>());
+        Assert.Equal(new[] { "book_01" }, Items(Get<object>(popup, "favouriteBooks")).Keys.Cast<string>());
         Assert.Equal("Key BookCompleted1", Get<TextMeshProUGUI>(popup, "booksCompletedLabel").text);
         Assert.Equal("Key ChaptersCompleted2", Get<TextMeshProUGUI>(popup, "chaptersCompletedLabel").text);
     }
@@ -167,7 +156,7 @@ public class MenuTests
         Menu.BrowserClick();
         var browse = Get<BrowsePopup>(Menu, "browsePopup");
         Assert.True(browse.gameObject.activeSelf);
-        var rows = Items(Get(browse, "browseCategoriesPanel"));
+        var rows = Items(Get<object>(browse, "browseCategoriesPanel"));
         Assert.Equal(new[] { "Mystery", "Thriller" }, rows.Keys.Cast<string>().OrderBy(x => x));
 
         ((BrowseCategoryPanel)rows["Thriller"]).OnClick();
@@ -181,7 +170,7 @@ public class MenuTests
     {
         using var run = Start();
         Assert.True(Items(Shelf(-1)).Contains("book_01"));                  // the banner row
-        var card = Get<ChapterPreview>(Get(Menu, "featureArea"), "chapterPreview");
+        var card = Get<ChapterPreview>(Get<object>(Menu, "featureArea"), "chapterPreview");
         Assert.Contains("Chapter 1 of The Silent Witness.", Get<TextMeshProUGUI>(card, "chapter").text);
         Assert.True(Shown(card, "playButton"));
 
@@ -261,6 +250,8 @@ public class MenuTests
         OpenPanel(run, "book_02");
         Menu.MyBooksClick();                                                // tab taps leave the panel's entry
         Menu.BrowserClick();
+        Menu.OptionClick();
+        Get<OptionsPopup>(Menu, "optionsPopup").OnCreditsClick();
         Panel.OnResetClick();
 
         Escape(run);

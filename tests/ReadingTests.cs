@@ -7,6 +7,7 @@ using Assets._CrimeStories._Scripts.Presenters;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class ReadingTests
 {
@@ -20,14 +21,8 @@ public class ReadingTests
     static DialogueEntry Entry => Flow.currentDialogue?.Value;
     static PlayerData Model => ModelManager.Instance.Model;
 
-    static T Field<T>(object target, string name) =>
-        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-
-    static void Call(object target, string name, params object[] args) =>
-        target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic).Single(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(target, args);
-
     static bool MenuShown() => GameRun.Find<MenuPresenter>().bookCategoriesDictionary.Values.Any(books => books.Any(b => b.BookConfig.ID == "book_01"))
-        && !Field<CanvasGroup>(LoadingPresenter.I, "group").gameObject.activeSelf;
+        && !Get<CanvasGroup>(LoadingPresenter.I, "group").gameObject.activeSelf;
 
     // The book panel's Play (MenuManager.OnBookPlay), then frames until the chapter's first entry runs.
     static void Play(GameRun run, int firstId)
@@ -117,8 +112,8 @@ public class ReadingTests
 
         // The chapter end marks it finished, goes back to the menu and queues the reward (+1 diamond).
         Tap(run, 10);
-        var reward = Field<RewardPopup>(GameRun.Find<MenuPresenter>(), "rewardPopup");
-        Assert.True(run.RunUntil(() => Model.ActualBook == null && Field<System.Action>(reward, "onCloseAction") != null && MenuShown(), 10), run.Log.ToString());
+        var reward = Get<RewardPopup>(GameRun.Find<MenuPresenter>(), "rewardPopup");
+        Assert.True(run.RunUntil(() => Model.ActualBook == null && Get<System.Action>(reward, "onCloseAction") != null && MenuShown(), 10), run.Log.ToString());
         Assert.True(Model.GetLastReadChapter("book_01").BookWasFinished);
         reward.ClosePopup();
         Assert.True(run.RunUntil(() => Model.Diamonds == 16, 5), run.Log.ToString());

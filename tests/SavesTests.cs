@@ -11,6 +11,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameRun;
 
 public class SavesTests
 {
@@ -24,14 +25,6 @@ public class SavesTests
     {
         public PlayerData Changed;
         public void OnChangeModel(PlayerData save) => Changed = save;
-    }
-
-    static T Get<T>(object target, string field)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-            if (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo info)
-                return (T)info.GetValue(target);
-        throw new MissingFieldException(field);
     }
 
     static int Count(GameRun run, string line) => Regex.Matches(run.Log.ToString(), Regex.Escape(line)).Count;

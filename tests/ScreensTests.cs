@@ -45,6 +45,11 @@ public class ScreensTests
     public void TheChapterOpensEachStoryScreenInTurnAndEachHandsBackToTheStory()
     {
         using var run = new GameRun();
+        ReadToTheWardrobe(run);
+    }
+
+    static void ReadToTheWardrobe(GameRun run)
+    {
         Play(run, 1);
         At(run, 2);
         GameRun.Find<DialoguePresenter>().NextButtonClick();
@@ -90,6 +95,44 @@ public class ScreensTests
         Assert.Equal(("body_01", "hair_01", "coat_02"), (officer.imageNameForLayer1, officer.imageNameForLayer2, officer.imageNameForLayer3));
         Assert.Equal(new[] { "coat_02", "coat_03" }, Assert.Single(Flow.readedBook.WardrobeElements).Layer3Elements.Select(w => w.ImageName));
         Assert.Contains(Model.SavedPurchases, p => p.BookID == "book_02" && p.DialogueID == 23 && p.ItemName == "coat_02");
+        At(run, 27);
+    }
+
+    static void Choose(GameRun run, WardrobeCustomizationComponent wardrobe, string item)
+    {
+        wardrobe.SelectHairstyles();
+        run.RunFor(1);
+        (item == "coat_02" ? wardrobe.Option1 : wardrobe.Option2).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        run.RunFor(1);
+        wardrobe.OnOkButtonClick();
+        run.RunFor(3);
+    }
+
+    [Fact]
+    public void TheHudWardrobeButtonChangesTheLookPaidOnceAndBackReturnsToTheStory()
+    {
+        using var run = new GameRun();
+        ReadToTheWardrobe(run);
+        run.RunFor(1);
+        GameRun.Find<HudPresenter>().ShowWardrobe();
+        var wardrobe = GameRun.Find<WardrobeCustomizationComponent>();
+        Assert.True(run.RunUntil(() => wardrobe.gameObject.activeSelf && wardrobe.LayerContainer.GetComponent<CanvasGroup>().alpha == 1, 5), run.Log.ToString());
+        var diamonds = Model.Diamonds;
+        Choose(run, wardrobe, "coat_02");
+        Assert.Equal(diamonds, Model.Diamonds);
+        Choose(run, wardrobe, "coat_03");
+        var price = ModelManager.Instance.DeltaParameters.GetTierValue(1);
+        Assert.Equal(diamonds - price, Model.Diamonds);
+        Choose(run, wardrobe, "coat_03");
+        Assert.Equal(diamonds - price, Model.Diamonds);
+        wardrobe.BAckToStory();
+        run.RunFor(1);
+        Assert.Equal(27, Entry.id);
+        GameRun.Find<DialoguePresenter>().NextButtonClick();
+        At(run, 28);
+
+        run.Boot();
+        Assert.Equal("coat_03", Assert.Single(Model.Books.Single(b => b.BookID == "book_02").Actors).imageNameForLayer3);
     }
 
     [Fact]
@@ -106,13 +149,13 @@ public class ScreensTests
         Assert.Equal(("scene_park", "#808080", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
 
         run.Boot();
-        var menu = GameRun.Find<MenuManager>();
-        var book = ((Assets._CrimeStories._Scripts.Model.ShopConfig)typeof(MenuManager).GetProperty("ShopConfig", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu)).GetConfig("book_02");
-        Assert.True(run.RunUntil(() => AssetBundleManager.HasBundle(new Assets._CrimeStories._Scripts.AssetBundles.BundleInfo(book.PromoArt, Assets._CrimeStories._Scripts.AssetBundles.BundleType.PromoArt))));
-        Call(menu, "OpenBook", "book_02", book.GetConfig(1));
+        texting = GameRun.Find<TextingPresenter>();
         Assert.True(run.RunUntil(() => Entry?.id == 5 && Flow.isInTextingMode && Field<CanvasGroup>(texting, "canvas").alpha == 1, 10), run.Log.ToString());
         Assert.Equal(("scene_park", "#808080", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
-        Assert.Equal(new[] { "Where are you?", "At the park." }, Model.ActualBook.oldTextsInTexting.Take(2).Select(t => t.message));
+        Assert.Equal(new[] { "Where are you?", "At the park." }, Model.ActualBook.oldTextsInTexting.Select(t => t.message));
+        run.RunFor(0.2f);
+        Assert.Equal(new[] { "", "Where are you?", "", "At the park." }, Field<GameObject>(texting, "messageContainer").transform.Cast<Transform>().Select(t => t.GetComponent<TextingMessageComponent>().text.text ?? ""));
         Assert.Equal("Sam", texting.conversationName.text);
+        Tap(run, texting, 6);
     }
 }

@@ -12,15 +12,13 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameRun;
 
 public class ServicesTests
 {
-    static T Field<T>(object owner, string name) => (T)owner.GetType()
-        .GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+    static OptionsPopup Options() => Get<OptionsPopup>(MenuPresenter.I, "optionsPopup");
 
-    static OptionsPopup Options() => Field<OptionsPopup>(MenuPresenter.I, "optionsPopup");
-
-    static void Click(object owner, string button) => Field<Button>(owner, button).onClick.Invoke();
+    static void Click(object owner, string button) => Get<Button>(owner, button).onClick.Invoke();
 
     static NotificationCustomPlugin.Values Device(GameRun run)
     {
@@ -53,10 +51,10 @@ public class ServicesTests
             Assert.True(run.RunUntil(() => popup.version.text == "Opt Key Version 1.0 DeltaID: " + ModelManager.Instance.DeltaID));
             Assert.False(string.IsNullOrEmpty(ModelManager.Instance.DeltaID));
 
-            Field<SwitchComponent>(popup, "darkMode").OnClick();
-            Field<SwitchComponent>(popup, "reward").OnClick();
-            Field<SwitchComponent>(popup, "notification").OnClick();
-            Assert.Equal(new Color32(0x19, 0x19, 0x19, 0xFF), (Color32)Field<Image>(MenuPresenter.I, "mainBackground").color);
+            Get<SwitchComponent>(popup, "darkMode").OnClick();
+            Get<SwitchComponent>(popup, "reward").OnClick();
+            Get<SwitchComponent>(popup, "notification").OnClick();
+            Assert.Equal(new Color32(0x19, 0x19, 0x19, 0xFF), (Color32)Get<Image>(MenuPresenter.I, "mainBackground").color);
             Assert.True(RewardBasedVideoAd.Instance.IsLoaded());
             var noOffer = false;
             GameRun.Find<AdmobManager>().OnOpenAdd(() => noOffer = true);
@@ -64,7 +62,7 @@ public class ServicesTests
 
             var hud = GameRun.Find<HudPresenter>();
             hud.ShowSettings();
-            Field<SwitchComponent>(hud.optionsPopup, "audioSwitch").OnClick();
+            Get<SwitchComponent>(hud.optionsPopup, "audioSwitch").OnClick();
             hud.optionsPopup.Hide();
             run.RunFor(0.1f);
             Assert.True(SoundManager.Instance.backgroundMusicSource.mute && SoundManager.Instance.soundEffectsSource.mute);
@@ -78,11 +76,11 @@ public class ServicesTests
             run.Boot();
             run.RunFor(0.1f);
             Assert.True(SoundManager.Instance.backgroundMusicSource.mute, run.Log.ToString());
-            Assert.True(run.RunUntil(() => ((Color32)Field<Image>(MenuPresenter.I, "mainBackground").color).r == 0x19));
+            Assert.True(run.RunUntil(() => ((Color32)Get<Image>(MenuPresenter.I, "mainBackground").color).r == 0x19));
             MenuPresenter.I.OptionClick();
-            Assert.True(Field<SwitchComponent>(Options(), "darkMode").IsChecked);
-            Assert.False(Field<SwitchComponent>(Options(), "reward").IsChecked);
-            Assert.False(Field<SwitchComponent>(Options(), "notification").IsChecked);
+            Assert.True(Get<SwitchComponent>(Options(), "darkMode").IsChecked);
+            Assert.False(Get<SwitchComponent>(Options(), "reward").IsChecked);
+            Assert.False(Get<SwitchComponent>(Options(), "notification").IsChecked);
         }
         finally
         {
@@ -118,7 +116,7 @@ public class ServicesTests
         Assert.True(Scheduled(run, "New book Midnight Park"));
 
         MenuPresenter.I.OptionClick();
-        Field<SwitchComponent>(Options(), "notification").OnClick();
+        Get<SwitchComponent>(Options(), "notification").OnClick();
         EngineLoop.Pause(true);
         Assert.Empty(Device(run).Scheduled);
         Assert.NotEmpty(Device(run).Cancelled);
@@ -154,12 +152,12 @@ public class ServicesTests
         Click(popup, "facebookLogin");
         run.RunFor(0.1f);
         Assert.Equal(user, ModelManager.Instance.Model.FacebookID);
-        Assert.Equal("logout key", Field<TextMeshProUGUI>(popup, "facebookLoginText").text);
+        Assert.Equal("logout key", Get<TextMeshProUGUI>(popup, "facebookLoginText").text);
 
         Click(popup, "facebookLogin");
         run.RunFor(0.1f);
         Assert.Equal("", ModelManager.Instance.Model.FacebookID);
-        Assert.Equal("login key", Field<TextMeshProUGUI>(popup, "facebookLoginText").text);
+        Assert.Equal("login key", Get<TextMeshProUGUI>(popup, "facebookLoginText").text);
     }
 
     [Fact]
@@ -171,7 +169,7 @@ public class ServicesTests
         Click(popup, "socialLogin");
         run.RunFor(0.1f);
         Assert.Equal(FirebaseAuth.DefaultInstance.CurrentUser.UserId, ModelManager.Instance.Model.SocialsID);
-        Assert.True(Field<Button>(popup, "achievements").interactable && Field<Button>(popup, "leaderboard").interactable);
+        Assert.True(Get<Button>(popup, "achievements").interactable && Get<Button>(popup, "leaderboard").interactable);
         Click(popup, "achievements");
         Click(popup, "leaderboard");
         Assert.Contains("Play Games: achievements", run.Log.ToString());
@@ -181,7 +179,7 @@ public class ServicesTests
         Assert.True(run.RunUntil(() => Social.localUser.authenticated, 2), "the social login is replayed on the next start");
         Click(Options(), "socialLogin");
         Assert.False(Social.localUser.authenticated);
-        Assert.False(Field<Button>(Options(), "achievements").interactable);
+        Assert.False(Get<Button>(Options(), "achievements").interactable);
     }
 
     [Fact]

@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
+using static GameRun;
 
 public sealed class ShopTests : IDisposable
 {
@@ -22,16 +23,6 @@ public sealed class ShopTests : IDisposable
         StandardPurchasingModule.TestApprovedTransaction = null;
         RewardBasedVideoAd.TestFillAds = false;
         run.Dispose();
-    }
-
-    static T Get<T>(object owner, string field)
-    {
-        const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        for (var t = owner.GetType(); ; t = t.BaseType)
-            if (t.GetField(field, any) is { } f)
-                return (T)f.GetValue(owner);
-            else if (t.GetProperty(field, any) is { } p)
-                return (T)p.GetValue(owner);
     }
 
     static PlayerData Model => ModelManager.Instance.Model;
