@@ -46,12 +46,24 @@ public class ScreensTests
     {
         using var run = new GameRun();
         ReadToTheWardrobe(run);
+        GameRun.Find<DialoguePresenter>().NextButtonClick();
+        At(run, 31);
+        run.RunFor(2);
+        var item = Assert.Single(Field<Assets._CrimeStories._Scripts.AssetBundles.SceneBundle>(GameRun.Find<ScenePresenter>(), "<SceneBundle>k__BackingField").Items);
+        Call(item, "OnMouseDown");
+        At(run, 28);
+        Assert.Equal("key", Assert.Single(Flow.readedBook.CollectedItems));
+        Assert.Equal("key", DialogueLua.GetVariable("Book.Item").AsString);
     }
 
-    static void ReadToTheWardrobe(GameRun run)
+    static SetupPresenter ReadToTheNameInput(GameRun run)
     {
         Play(run, 1);
         At(run, 2);
+        var sound = SoundManager.Instance;
+        Assert.Equal(("music_park", true, "sfx_rain"), (sound.backgroundMusicSource.clip?.name, sound.backgroundMusicSource.loop, sound.soundEffectsSource.clip?.name));
+        Assert.Equal(("music_park", "sfx_rain"), (Model.ActualBook.ActualAudio, Model.ActualBook.ActualSoundEffect));
+        Assert.Equal(((int)Directions.Left, "#A0A0A0"), (Model.ActualBook.ActualScenePosition, Model.ActualBook.ActualSceneColor));
         GameRun.Find<DialoguePresenter>().NextButtonClick();
         At(run, 3);
         var texting = GameRun.Find<TextingPresenter>();
@@ -66,8 +78,24 @@ public class ScreensTests
         Assert.Equal(new[] { "Park closed", "Weather" }, cards.Select(c => c.articleTitle.text));
         cards[0].OnButtonClick();
         At(run, 13);
-        var setup = GameRun.Find<SetupPresenter>();
         run.RunFor(1);
+        return GameRun.Find<SetupPresenter>();
+    }
+
+    [Fact]
+    public void AnEmptyNameKeepsTheVariablesValueAndTheStoryGoesOn()
+    {
+        using var run = new GameRun();
+        var setup = ReadToTheNameInput(run);
+        setup.setupText.InputLetters.text = "";
+        setup.setupText.OnOkButtonClick();
+        At(run, 14);
+        Assert.Equal("Lane", DialogueLua.GetVariable("Book.Name").AsString);
+    }
+
+    static void ReadToTheWardrobe(GameRun run)
+    {
+        var setup = ReadToTheNameInput(run);
         setup.setupText.InputLetters.text = "Alex";
         setup.setupText.OnOkButtonClick();
         At(run, 14);
@@ -95,7 +123,10 @@ public class ScreensTests
         Assert.Equal(("body_01", "hair_01", "coat_02"), (officer.imageNameForLayer1, officer.imageNameForLayer2, officer.imageNameForLayer3));
         Assert.Equal(new[] { "coat_02", "coat_03" }, Assert.Single(Flow.readedBook.WardrobeElements).Layer3Elements.Select(w => w.ImageName));
         Assert.Contains(Model.SavedPurchases, p => p.BookID == "book_02" && p.DialogueID == 23 && p.ItemName == "coat_02");
+        run.RunFor(1);
+        GameRun.Find<DialoguePresenter>().NextButtonClick();
         At(run, 27);
+        Assert.True(Flow.readedBook.WardrobeEnabled);
     }
 
     static void Choose(GameRun run, WardrobeCustomizationComponent wardrobe, string item)
@@ -125,18 +156,19 @@ public class ScreensTests
         Assert.Equal(diamonds - price, Model.Diamonds);
         Choose(run, wardrobe, "coat_03");
         Assert.Equal(diamonds - price, Model.Diamonds);
+        Assert.Equal("coat_03", Assert.Single(Flow.readedBook.Actors).imageNameForLayer3);
         wardrobe.BAckToStory();
         run.RunFor(1);
         Assert.Equal(27, Entry.id);
         GameRun.Find<DialoguePresenter>().NextButtonClick();
-        At(run, 28);
-
+        At(run, 31);
+        run.RunFor(1);
         run.Boot();
         Assert.Equal("coat_03", Assert.Single(Model.Books.Single(b => b.BookID == "book_02").Actors).imageNameForLayer3);
     }
 
     [Fact]
-    public void ARestartBringsBackTheSavedSceneTintBlurAndTextingHistory()
+    public void ARestartBringsBackTheSavedSceneTintBlurMusicAndTextingHistory()
     {
         using var run = new GameRun();
         Play(run, 1);
@@ -146,16 +178,18 @@ public class ScreensTests
         At(run, 4);
         Tap(run, texting, 5);
         run.RunFor(1);
-        Assert.Equal(("scene_park", "#808080", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
+        Assert.Equal(("scene_park", "#A0A0A0", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
 
         run.Boot();
         texting = GameRun.Find<TextingPresenter>();
         Assert.True(run.RunUntil(() => Entry?.id == 5 && Flow.isInTextingMode && Field<CanvasGroup>(texting, "canvas").alpha == 1, 10), run.Log.ToString());
-        Assert.Equal(("scene_park", "#808080", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
+        Assert.Equal(("scene_park", "#A0A0A0", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
         Assert.Equal(new[] { "Where are you?", "At the park." }, Model.ActualBook.oldTextsInTexting.Select(t => t.message));
         run.RunFor(0.2f);
         Assert.Equal(new[] { "", "Where are you?", "", "At the park." }, Field<GameObject>(texting, "messageContainer").transform.Cast<Transform>().Select(t => t.GetComponent<TextingMessageComponent>().text.text ?? ""));
         Assert.Equal("Sam", texting.conversationName.text);
+        var sound = SoundManager.Instance;
+        Assert.Equal(("music_park", true, "sfx_rain", false), (sound.backgroundMusicSource.clip?.name, sound.backgroundMusicSource.loop, sound.soundEffectsSource.clip?.name, sound.soundEffectsSource.loop));
         Tap(run, texting, 6);
     }
 }

@@ -7,6 +7,7 @@
 // - "GameObject" (a prefab): a template outside the scene named after the asset, with
 //   "components": [{"type": "...", "json": {...}}] filled by JsonUtility and
 //   "children": [{"name": "...", "components": [...], "children": [...]}]; Instantiate brings it to life.
+//   A component's "refs": {"<array field>": ["<child name>", ...]} points the field at those children's components.
 // - A component type: such a prefab holding that component first.
 // - Any other engine-object type (Sprite, AudioClip, Texture2D...): a blank placeholder with that name.
 using System;
@@ -102,6 +103,17 @@ namespace UnityEngine
             }
             foreach (JObject c in a["children"] ?? new JArray())
                 Prefab(new GameObject((string)c["name"] ?? "GameObject") { template = true }, c).transform.SetParent(g.transform, false);
+            foreach (JObject c in a["components"] ?? new JArray())
+                foreach (var r in (JObject)c["refs"] ?? new JObject())
+                {
+                    var k = g.GetComponent(Find((string)c["type"]));
+                    var f = k.GetType().GetField(r.Key, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                    var v = Array.CreateInstance(f.FieldType.GetElementType(), r.Value.Count());
+                    int i = 0;
+                    foreach (var n in r.Value)
+                        v.SetValue(g.transform.Cast<Transform>().First(x => x.name == (string)n).gameObject.GetComponent(v.GetType().GetElementType()), i++);
+                    f.SetValue(k, v);
+                }
             return g;
         }
 
