@@ -4,7 +4,16 @@
 // "--test-manager <Book bundle file>" instead walks that book's conversation with TestManager and console keys.
 using System;
 using System.IO;
+using Assets._CrimeStories._Scripts;
+using Assets._CrimeStories._Scripts.Managers;
+using Assets._CrimeStories._Scripts.Observers.Events;
 using UnityEngine;
+
+// Says on the console when the menu appears, as a player would see it.
+class MenuWatcher : MenuManager.IOnShowMenu, IEventObserver
+{
+    public void OnShowMenu() => Debug.Log("Menu shown.");
+}
 
 public static class Program
 {
@@ -21,6 +30,7 @@ public static class Program
         if (args.Length > 1 && args[0] == "--tool")
             return Tool(args);
         var seconds = args.Length > 0 ? float.Parse(args[0]) : float.MaxValue;
+        ManagerBase.OnPreInit += (addEventObserver, _) => addEventObserver(new MenuWatcher());
         BootScene.Build();
         for (float time = 0; time < seconds && !EngineLoop.QuitRequested; time += EngineLoop.DeltaTime)
             EngineLoop.Frame();
