@@ -41,19 +41,116 @@ public class ScreensTests
         At(run, next);
     }
 
+    static Assets._CrimeStories._Scripts.AssetBundles.SceneBundle Scene => Field<Assets._CrimeStories._Scripts.AssetBundles.SceneBundle>(GameRun.Find<ScenePresenter>(), "<SceneBundle>k__BackingField");
+
     [Fact]
     public void TheChapterOpensEachStoryScreenInTurnAndEachHandsBackToTheStory()
     {
         using var run = new GameRun();
+        ReadPastTheItemScene(run);
+        Assert.Equal("key", Assert.Single(Flow.readedBook.CollectedItems));
+        Assert.Equal("key", DialogueLua.GetVariable("Book.Item").AsString);
+    }
+
+    static void ReadPastTheItemScene(GameRun run)
+    {
         ReadToTheWardrobe(run);
         GameRun.Find<DialoguePresenter>().NextButtonClick();
         At(run, 31);
         run.RunFor(2);
-        var item = Assert.Single(Field<Assets._CrimeStories._Scripts.AssetBundles.SceneBundle>(GameRun.Find<ScenePresenter>(), "<SceneBundle>k__BackingField").Items);
-        Call(item, "OnMouseDown");
+        Call(Assert.Single(Scene.Items), "OnMouseDown");
+        At(run, 41);
+    }
+
+    static Transform[] Particles => GameRun.Find<ScenePresenter>().particleContainer.transform.Cast<Transform>().ToArray();
+
+    [Fact]
+    public void ParticlesShakeAndTheArrowSceneAdvanceAsWrittenAndAnEmptyLoginKeepsTheVariable()
+    {
+        using var run = new GameRun();
+        ReadPastTheItemScene(run);
+        var scene = GameRun.Find<ScenePresenter>();
+        var dialogue = GameRun.Find<DialoguePresenter>();
+        Assert.True(run.RunUntil(() => Particles.Length == 1, 0.1f), run.Log.ToString());
+        Assert.NotNull(Particles[0].GetComponent<ParticleSystem>());
+        run.RunFor(0.1f);
+        Assert.NotEqual(Vector3.zero, Scene.transform.localPosition);
+        run.RunFor(0.5f);
+        Assert.Equal(Vector3.zero, Scene.transform.localPosition);
+        dialogue.NextButtonClick();
+        At(run, 42);
+        Assert.True(run.RunUntil(() => scene.uiCanvas.gameObject.activeSelf && dialogue.NextButton.activeSelf, 3), run.Log.ToString());
+        scene.rightArrow.OnPointerDown(null);
+        run.RunFor(0.1f);
+        scene.rightArrow.OnPointerUp(null);
+        Assert.Equal((true, false), (scene.leftArrow.gameObject.activeSelf, scene.rightArrow.gameObject.activeSelf));
+        dialogue.NextButtonClick();
+        At(run, 44);
+        run.RunFor(0.1f);
+        Assert.Empty(Particles);
+        SignIn(run, "");
+        Assert.False(scene.uiCanvas.gameObject.activeSelf);
+        Assert.Equal("1234", DialogueLua.GetVariable("Book.Password").AsString);
+    }
+
+    static void SignIn(GameRun run, string password)
+    {
+        var login = GameRun.Find<LoginPresenter>();
+        Assert.True(run.RunUntil(() => login.canvas.alpha == 1, 3), run.Log.ToString());
+        Assert.Equal(("sam_k", "1234"), (login.username.text, login.password.placeholder.GetComponent<TMPro.TextMeshProUGUI>().text));
+        login.SignIn();
+        run.RunFor(0.5f);
+        Assert.True(login.password.gameObject.activeSelf);
+        login.password.text = password;
+        login.password.onSubmit.Invoke(password);
+        At(run, 45);
+    }
+
+    static VariableComponent Counter => Assert.Single(GameRun.Find<VariablePresenter>().container.transform.Cast<Transform>()).GetComponent<VariableComponent>();
+
+    static RewardPopup Gift => Field<RewardPopup>(GameRun.Find<HudPresenter>(), "rewardBuyDiamonds");
+
+    [Fact]
+    public void TheLoginCardARewardedChoiceOnTheHudABigCharacterReplyAndAGiftDoTheirWorkAndComeBackAfterARestart()
+    {
+        using var run = new GameRun();
+        ReadPastTheItemScene(run);
+        GameRun.Find<DialoguePresenter>().NextButtonClick();
+        At(run, 42);
+        run.RunFor(1.5f);
+        GameRun.Find<DialoguePresenter>().NextButtonClick();
+        At(run, 44);
+        SignIn(run, "river");
+        Assert.Equal("river", DialogueLua.GetVariable("Book.Password").AsString);
+        Assert.Equal("0", Counter.text.text);
+        var menu = GameRun.Find<DialoguePresenter>().menuComponent.OptionsContainer.transform;
+        Assert.True(run.RunUntil(() => menu.Cast<Transform>().Count(t => t.gameObject.activeSelf) == 2, 3), run.Log.ToString());
+        menu.Cast<Transform>().Select(t => t.GetComponent<DialogueOptionsComponent>()).Single(o => o.textDialogue.text == "Trust Sam").OnButtonClick();
+        At(run, 48);
+        var approved = GameRun.Find<DialoguePresenter>().approved;
+        Assert.Equal((true, "+ 1"), (approved.ApproveCanvas.gameObject.activeSelf, approved.approveText.text));
+        Assert.Equal("1", Counter.text.text);
+
+        var big = GameRun.Find<SetupPresenter>().showBigCharacter;
+        Assert.True(run.RunUntil(() => big.LayerContainer.GetComponent<CanvasGroup>().alpha == 1, 3), run.Log.ToString());
+        var price = ModelManager.Instance.DeltaParameters.GetTierValue(1);
+        Assert.Equal(("Will you help me?", "Later", "Right now", price.ToString()), (big.Text.text, big.ButtonText.text, big.ButtonText2.text, big.DiamondsCost2.text));
+        var diamonds = Model.Diamonds;
+        big.SecondOptionClikc();
+        At(run, 51);
+        Assert.Equal(diamonds - price, Model.Diamonds);
+        Assert.True(run.RunUntil(() => Gift.gameObject.activeSelf && Gift.can.alpha == 1, 3), run.Log.ToString());
+        Assert.Equal(("A gift", "5"), (Gift.titleLabel.text, Gift.rewardLabel.text));
+
+        run.Boot();
+        Assert.True(run.RunUntil(() => Entry?.id == 51 && Gift.gameObject.activeSelf && Gift.can.alpha == 1, 10), run.Log.ToString());
+        Assert.Equal(("1", true), (Counter.text.text, Counter.gameObject.activeSelf));
+        Assert.Equal(diamonds - price, Model.Diamonds);
+        Assert.Contains(Model.SavedPurchases, p => p.BookID == "book_02" && p.DialogueID == 50);
+        Gift.ClosePopup();
+        Assert.Equal(diamonds - price + 5, Model.Diamonds);
+        Assert.Contains("park_gift", Model.ConsumedGifts);
         At(run, 28);
-        Assert.Equal("key", Assert.Single(Flow.readedBook.CollectedItems));
-        Assert.Equal("key", DialogueLua.GetVariable("Book.Item").AsString);
     }
 
     static SetupPresenter ReadToTheNameInput(GameRun run)
