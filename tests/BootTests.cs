@@ -25,6 +25,10 @@ public class BootTests
         foreach (var manager in BootScene.Managers)
             Assert.Matches($@"Manager initialized: (\S+\.)?{manager}\b", log);
         Assert.Contains("SpawnQueue finished, game will run.", log);
+        Assert.DoesNotContain("CreditsComponent", log);
+        foreach (var window in new[] { "messageBox", "watchAd", "rateusPopup", "rewardPopup", "rewardAdPopup", "credits" })
+            Assert.False(GameRun.Get<Component>(MenuPresenter.I, window).gameObject.activeSelf, window);
+        Assert.False(GameRun.Find<HudPresenter>().noInternet.gameObject.activeSelf);
 
         // MenuPresenter.OnShowMenu hands the shop its InitShop; the loading screen's Hide clears the logo.
         Assert.True(run.RunUntil(() => Array.Exists(IapManager.Instance.ShowShopAction.GetInvocationList(), d => d.Target is MenuPresenter)), run.Log.ToString());

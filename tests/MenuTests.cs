@@ -159,10 +159,19 @@ public class MenuTests
         var rows = Items(Get<object>(browse, "browseCategoriesPanel"));
         Assert.Equal(new[] { "Mystery", "Thriller" }, rows.Keys.Cast<string>().OrderBy(x => x));
 
+        Assert.Equal(new[] { "Mystery", "Thriller" }, rows.Values.Cast<object>().Select(row => Get<TextMeshProUGUI>(row, "title").text).OrderBy(x => x));
+
         ((BrowseCategoryPanel)rows["Thriller"]).OnClick();
         var page = Get<CategoryPanel>(browse, "selectedCategoryBooksPanel");
         Assert.Equal("Thriller", page.title.text);
         Assert.Equal(new[] { "book_02" }, Items(page).Keys.Cast<string>());
+        run.RunFor(0.3f);
+        Assert.True(page.gameObject.activeInHierarchy && Shown(Menu, "back"));
+
+        Menu.BackClick();
+        run.RunFor(0.3f);
+        Assert.False(page.gameObject.activeSelf || Shown(Menu, "back"));
+        Assert.True(((Component)Get<object>(browse, "browseCategoriesPanel")).gameObject.activeInHierarchy && Shown(Menu, "title"));
     }
 
     [Fact]
@@ -239,8 +248,14 @@ public class MenuTests
 
         bar.ButtonClick(0);
         Menu.FeaturedClick();
-        Assert.False(myBooks.activeSelf || browse.activeSelf);
+        Assert.False(myBooks.activeSelf || browse.activeSelf || options.activeInHierarchy);
         Assert.True(Get<GameObject>(Menu, "title").activeSelf);
+
+        var settings = Get<Settings>(Menu, "settings");
+        settings.EarnRewards = !settings.EarnRewards;                      // as the story's options change it
+        Menu.OptionClick();
+        Assert.True(options.activeInHierarchy);
+        Assert.Equal(settings.EarnRewards, Get<SwitchComponent>(options.GetComponent<OptionsPopup>(), "reward").IsChecked);
     }
 
     [Fact]

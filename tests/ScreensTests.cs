@@ -264,16 +264,43 @@ public class ScreensTests
         Assert.Equal("coat_03", Assert.Single(Model.Books.Single(b => b.BookID == "book_02").Actors).imageNameForLayer3);
     }
 
-    [Fact]
-    public void ARestartBringsBackTheSavedSceneTintBlurMusicAndTextingHistory()
+    static TextingPresenter ReadToTheTexting(GameRun run)
     {
-        using var run = new GameRun();
         Play(run, 1);
         At(run, 2);
         GameRun.Find<DialoguePresenter>().NextButtonClick();
         var texting = GameRun.Find<TextingPresenter>();
         At(run, 4);
         Tap(run, texting, 5);
+        return texting;
+    }
+
+    [Fact]
+    public void TextingShowsEachBubbleAndEachOptionWithItsOwnText()
+    {
+        using var run = new GameRun();
+        var texting = ReadToTheTexting(run);
+        DialogueLua.SetVariable("Book.Courage", 1);                         // both replies open
+        for (var tap = 0; tap < 2; tap++)                                   // the first tap skips the typing dots
+        {
+            run.RunFor(0.5f);
+            texting.GoToNextDialogue();
+        }
+        run.RunFor(0.5f);
+        var options = texting.menuComponent.OptionsContainer.Select(o => o.GetComponent<TextingOptionComponent>()).ToArray();
+        Assert.Equal(new[] { "On my way", "Stay here" }, options.Select(o => o.textOption.text));
+        options[0].OnButtonClick();
+        At(run, 6);
+        run.RunFor(1);
+        Assert.Equal(new[] { "Where are you?", "At the park.", "On my way." }, Field<GameObject>(texting, "messageContainer").transform.Cast<Transform>()
+            .Select(t => t.GetComponent<TextingMessageComponent>()?.text.text).Where(text => !string.IsNullOrEmpty(text)));
+    }
+
+    [Fact]
+    public void ARestartBringsBackTheSavedSceneTintBlurMusicAndTextingHistory()
+    {
+        using var run = new GameRun();
+        var texting = ReadToTheTexting(run);
         run.RunFor(1);
         Assert.Equal(("scene_park", "#A0A0A0", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
 

@@ -157,7 +157,6 @@ public sealed class ShopTests : IDisposable
         Model.Books.Add(new ReadedBook { BookID = "book_01", ChapterID = "book_01_ch1", ChapterNumber = 1, BookWasFinished = true });
         Model.Keys = 0;
         var hud = GameRun.Find<HudPresenter>();
-        hud.noTickets.gameObject.SetActive(false);
         // The featured book's card: its play button plays book_01, whose next chapter costs a key.
         var play = Get<Button>(Get<ChapterPreview>(Get<object>(MenuPresenter.I, "featureArea"), "chapterPreview"), "playButton");
         play.onClick.Invoke();

@@ -27,6 +27,9 @@ namespace UnityEngine
 
         public static GameObject CreatePrefab(string name) => new GameObject(name) { template = true };
 
+        // The scene's windows saved closed: a placeholder of such a type starts inactive, its parts already in place.
+        public static Func<Type, bool> SavedClosed = type => false;
+
         public static void Frame()
         {
             Time.frameCount++;
@@ -108,9 +111,7 @@ namespace UnityEngine
             if (!b.destroyed && !b.awoken && b.go.activeInHierarchy)
             {
                 b.awoken = true;
-                filling.Add(b);
-                Fill(b, 0);
-                filling.Remove(b);
+                FillParts(b);
                 Call(b, "Awake");
             }
             var on = !b.destroyed && b.enabled && b.go.activeInHierarchy;
@@ -149,6 +150,13 @@ namespace UnityEngine
             }
         }
 
+        static void FillParts(Component c)
+        {
+            filling.Add(c);
+            Fill(c, 0);
+            filling.Remove(c);
+        }
+
         // Scene references: each null serialized engine-object field gets a blank placeholder before Awake.
         static void Fill(object o, int depth)
         {
@@ -163,8 +171,9 @@ namespace UnityEngine
                         v = filling.FirstOrDefault(ft.IsInstanceOfType);
                         if (v == null && !ft.IsAbstract)
                         {
-                            var g = new GameObject(f.Name) { placeholder = true };
+                            var g = new GameObject(f.Name) { placeholder = true, self = !SavedClosed(ft) };
                             v = ft == typeof(GameObject) ? g : g.AddComponent(ft);
+                            if (!g.self) FillParts((Component)v);
                             if (v is SpriteRenderer r) r.sprite = new Sprite { name = f.Name };
                         }
                     }
