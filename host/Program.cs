@@ -4,10 +4,14 @@
 // "--test-manager <Book bundle file>" instead walks that book's conversation with TestManager and console keys.
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Assets._CrimeStories._Scripts;
 using Assets._CrimeStories._Scripts.Managers;
 using Assets._CrimeStories._Scripts.Observers.Events;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 // Says on the console when the menu appears, as a player would see it.
 class MenuWatcher : MenuManager.IOnShowMenu, IEventObserver
@@ -38,16 +42,28 @@ public static class Program
         return 0;
     }
 
-    // --tool <catalogue.json> [action...]: the studio's tool signs in, then runs each named action
+    // --tool <catalogue.json> [field=value...] [action...]: the studio's tool signs in, then runs each named action
     // (FirebaseEditorDB's PutConfig, PutBundleAndroid, PutBundleIOS, PutBundleArticyAndroid/IOS,
-    // CreateUser; default PutConfig PutBundleAndroid) on that catalogue, reading bundles from
-    // ./AssetBundles/<Android|iOS>/.
+    // CreateUser, SendGiftButton; default PutConfig PutBundleAndroid) on that catalogue, reading bundles from
+    // ./AssetBundles/<Android|iOS>/. A field=value argument first fills that field of the tool, as the inspector
+    // would: an input field's text, a toggle's isOn, or a plain field's value.
     static int Tool(string[] args)
     {
         var config = JsonUtility.FromJson<Assets._CrimeStories._Scripts.Model.ShopConfig>(File.ReadAllText(args[1]));
         var tool = BootScene.BuildTool();
+        foreach (var setting in args[2..].Where(a => a.Contains('=')).Select(a => a.Split('=', 2)))
+        {
+            var field = tool.GetType().GetField(setting[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (field.GetValue(tool) is TMP_InputField input)
+                input.text = setting[1];
+            else if (field.GetValue(tool) is Toggle toggle)
+                toggle.isOn = bool.Parse(setting[1]);
+            else
+                field.SetValue(tool, Convert.ChangeType(setting[1], field.FieldType));
+        }
         EngineLoop.Frame();
-        foreach (var action in args.Length > 2 ? args[2..] : new[] { "PutConfig", "PutBundleAndroid" })
+        var actions = args[2..].Where(a => !a.Contains('=')).ToArray();
+        foreach (var action in actions.Length > 0 ? actions : new[] { "PutConfig", "PutBundleAndroid" })
         {
             var method = tool.GetType().GetMethod(action);
             method.Invoke(tool, method.GetParameters().Length == 0 ? null : new object[] { config });

@@ -419,6 +419,8 @@ internal class ModelManager : SerializeManager<PlayerData>,
             GetRemoteAndTryChange(newID, () => { Model.GoogleID = newID; }, () => { Model.GoogleID = newID; },
                 () => { Model.GoogleID = newID; });
         }
+
+        SetUserID(newID);
     }
 
     public void OnUnLinkFacebook(FirebaseUser user)

@@ -139,20 +139,19 @@ public class CatalogueTests
         var project = Directory.CreateTempSubdirectory("tool").FullName;
         Directory.CreateDirectory(Path.Combine(project, "AssetBundles"));
         Directory.Move(Path.Combine(run.ServerData, "android"), Path.Combine(project, "AssetBundles", "Android"));
+        File.Delete(Path.Combine(project, "AssetBundles", "Android", "Book", "1", "book_01_ch2"));
+        File.WriteAllText(Path.Combine(project, "catalogue.json"), JsonUtility.ToJson(config));
         var cwd = Directory.GetCurrentDirectory();
         Directory.SetCurrentDirectory(project);
         try
         {
-            var tool = BootScene.BuildTool();
-            run.RunFor(0.1f);
-            tool.PutConfig(config);
-            tool.PutBundleAndroid(config);
-            run.RunFor(2);
+            Program.Main(new[] { "--tool", "catalogue.json" });
         }
         finally
         {
             Directory.SetCurrentDirectory(cwd);
         }
+        Assert.Contains("Failed put file AssetBundles/Android/Book/1/book_01_ch2", run.Log.ToString());
         Assert.Contains("Success put bundles!!", run.Log.ToString());
 
         run.Boot();

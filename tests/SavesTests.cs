@@ -109,7 +109,7 @@ public class SavesTests
         Assert.Equal("player_1", ModelManager.Instance.Model.GoogleID);
 
         run.RunFor(0.5f);
-        MenuPresenter.I.DeleteRemoteSave();
+        Get<Button>(MenuPresenter.I, "deleteSave").onClick.Invoke();
         Assert.True(run.RunUntil(() => !File.Exists(record), 5), run.Log.ToString());
     }
 

@@ -220,13 +220,9 @@ public sealed class ShopTests : IDisposable
     {
         File.WriteAllText(Path.Combine(run.DataPath, "firebase_user"), "gift-user");
         var record = Path.Combine(run.ServerData, "gift_config", "gift-user.json");
-        var tool = BootScene.BuildTool();
-        tool.playerIDInput.text = "gift-user";
-        tool.amountInput.text = "15";
-        tool.messageInput.text = "Thanks";
-        tool.isDiamondGift.isOn = true;
-        tool.SendGiftButton();
-        Assert.True(run.RunUntil(() => File.Exists(record), 2));
+        var catalogue = Path.Combine(run.ServerData, "shop_config", "dev_02.json");
+        Program.Main(new[] { "--tool", catalogue, "playerIDInput=gift-user", "amountInput=7", "messageInput=Thanks", "isDiamondGift=true", "SendGiftButton" });
+        Assert.True(File.Exists(record), run.Log.ToString());
         var sent = File.ReadAllText(record);
         run.Boot();
 
@@ -235,7 +231,7 @@ public sealed class ShopTests : IDisposable
         var diamonds = Model.Diamonds;
         popup.ClosePopup();
         Assert.True(run.RunUntil(() => !File.Exists(record), 5));
-        Assert.Equal(diamonds + 15, Model.Diamonds);
+        Assert.Equal(diamonds + 7, Model.Diamonds);
         Assert.Contains(JsonUtility.FromJson<Assets._CrimeStories._Scripts.Model.GiftConfig>(sent).giftID, Model.ConsumedGifts);
         run.RunFor(1);
 
@@ -245,6 +241,6 @@ public sealed class ShopTests : IDisposable
         run.RunFor(3);
         popup = Get<RewardPopup>(GameRun.Find<HudPresenter>(), "rewardBuyDiamonds");
         Assert.NotEqual("Again", Get<TMPro.TextMeshProUGUI>(popup, "description").text);
-        Assert.Equal(diamonds + 15, Model.Diamonds);
+        Assert.Equal(diamonds + 7, Model.Diamonds);
     }
 }

@@ -25,6 +25,11 @@ namespace Assets._CrimeStories._Scripts.Google
 
         public void Upload(string localPath, string remotePath, Action onSuccess, Action<Exception> onFailure)
         {
+            if (!File.Exists(localPath))
+            {
+                onFailure(new FileNotFoundException(localPath));
+                return;
+            }
             StartCoroutine(Upload(UnityWebRequest.Put($"{URL}{Folder}/{remotePath}", File.ReadAllBytes(localPath)), onSuccess, onFailure));
         }
 
