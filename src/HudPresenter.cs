@@ -135,6 +135,8 @@ public class HudPresenter : MonoBehaviour, IapManager.INoInternet, Assets._Crime
 			.Subscribe(ActivateShopBlocker));
 
 		FlowManager.Instance.EnableHUD += EnableHUD;
+		// A chapter that ends back in the menu drops the back-button entry EnableHUD pushed.
+		FlowManager.Instance.RegisterAction(ArticyFunction.ChapterEnd, InputManager.OnCloseWindow);
 		FlowManager.Instance.WardrobeButtonEnable += EnableWardrobeButton;
 		FlowManager.Instance.RegisterAction((ArticyFunction)Functions.HideIcons, (Action)DisableHUD);
 		FlowManager.Instance.RegisterAction((ArticyFunction)Functions.ShowGift, (Action)ShowGift);

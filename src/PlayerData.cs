@@ -78,7 +78,7 @@ internal class PlayerData : DBModel, IStreamSerializable<PlayerData>, ISerializa
             }
             else
             {
-                latestBook = actualBook;
+                latestBook = actualBook ?? latestBook;
                 actualBook = value;
             }
         }

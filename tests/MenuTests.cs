@@ -18,7 +18,7 @@ using static GameRun;
 
 public class MenuTests
 {
-    static readonly Stack<Action> BackStack = (Stack<Action>)typeof(InputManager).GetField("BackButtonStack", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+    internal static readonly Stack<Action> BackStack = (Stack<Action>)typeof(InputManager).GetField("BackButtonStack", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 
     static bool Shown(object o, string name) => (Get<object>(o, name) as GameObject ?? ((Component)Get<object>(o, name)).gameObject).activeSelf;
 

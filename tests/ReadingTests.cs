@@ -1,11 +1,15 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets._CrimeStories._Scripts;
 using Assets._CrimeStories._Scripts.Managers;
+using Assets._CrimeStories._Scripts.Menu;
 using Assets._CrimeStories._Scripts.Observers.Events;
 using Assets._CrimeStories._Scripts.Presenters;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static GameRun;
 
@@ -134,6 +138,58 @@ public class ReadingTests
         Call(menu, "OpenBook", "book_01", book.GetConfig(2));
         Assert.True(run.RunUntil(() => Entry?.id == 1 && !Flow.readedBook.BookWasFinished, 5));
         Assert.Equal("Reed", Assert.Single(Flow.readedBook.ActorsNames).CurrentName);
+    }
+
+    // A new player, no ad loaded: chapter 1 from its card's Play to the end, then the reward, rate-us and
+    // next-chapter popups in turn (leaving meanwhile schedules the come-back reminder); chapter 2 from that
+    // panel's card to its end credits its reward; then Escape at the menu offers to leave and the diamonds
+    // button opens the shop.
+    [Fact]
+    public void AfterAChapterThePopupsRunInTurnAndTheBackButtonShopAndReminderWork()
+    {
+        using var run = new GameRun();
+        MenuTests.BackStack.Clear();
+        var menu = MenuPresenter.I;
+        var reward = Get<RewardPopup>(menu, "rewardPopup");
+        var rateUs = Get<MessageBox>(menu, "rateusPopup");
+        var panel = Get<BookPanel>(menu, "bookPanel");
+        Assert.True(run.RunUntil(MenuShown), run.Log.ToString());
+        Get<Button>(Get<ChapterPreview>(Get<object>(menu, "featureArea"), "chapterPreview"), "playButton").onClick.Invoke();
+        Assert.True(run.RunUntil(() => Entry?.id == 2 && GameRun.Find<DialoguePresenter>().NextButton.activeSelf, 10), run.Log.ToString());
+        Tap(run, 3);
+        Tap(run, 4);
+        Choose(run, "Read the letter", 8);
+        Tap(run, 13);                                                       // 11 and 12 move on by themselves
+        Choose(run, "Wait for backup", 16);
+        Tap(run, 10);
+
+        Assert.True(run.RunUntil(() => Get<System.Action>(reward, "onCloseAction") != null && MenuShown(), 10), run.Log.ToString());
+        EngineLoop.Pause(true);
+        Assert.Contains("The Silent Witness - ", File.ReadAllText(Path.Combine(run.DataPath, "notifications.json")));
+        EngineLoop.Pause(false);
+        reward.ClosePopup();
+        Assert.True(run.RunUntil(() => Get<TMPro.TextMeshProUGUI>(rateUs, "title").text == "Key RateTitle", 5), run.Log.ToString());
+        Assert.False(panel.gameObject.activeSelf);
+        Get<Button>(rateUs, "no").onClick.Invoke();
+        Assert.True(run.RunUntil(() => panel.gameObject.activeSelf, 5), run.Log.ToString());
+
+        Get<Button>(Get<List<ChapterPreview>>(panel, "chapterList")[1], "pay").onClick.Invoke();
+        Assert.True(run.RunUntil(() => Model.ActualBook != null && Entry?.id == 1 && GameRun.Find<DialoguePresenter>().NextButton.activeSelf, 10), run.Log.ToString());
+        Tap(run, 2);
+        var diamonds = Model.Diamonds;
+        Assert.True(run.RunUntil(() => reward.gameObject.activeSelf && MenuShown(), 10), run.Log.ToString());
+        reward.ClosePopup();
+        Assert.Equal(diamonds + 1, Model.Diamonds);
+
+        run.RunFor(5);
+        EngineLoop.PressKey(KeyCode.Escape);
+        run.RunFor(0.3f);
+        var box = Get<MessageBox>(menu, "messageBox");
+        Assert.Equal("Key ExitTitle", Get<TMPro.TextMeshProUGUI>(box, "title").text);
+        Get<Button>(box, "no").onClick.Invoke();
+        menu.OnDiamondsButtonClick();
+        var shop = GameRun.Find<ShopPresenter>();
+        Assert.True(run.RunUntil(() => shop.canvasGroup.activeSelf && !shop.blocker.activeSelf, 5), run.Log.ToString());
     }
 
     [Fact]

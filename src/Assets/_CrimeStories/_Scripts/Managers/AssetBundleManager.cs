@@ -70,6 +70,11 @@ namespace Assets._CrimeStories._Scripts.Managers
 
         private Dictionary<BundleInfo, AssetBundle> Bundles { get; } = new Dictionary<BundleInfo, AssetBundle>(new BundleInfoComparer());
 
+        /// <summary>
+        /// The catalogue's shop UI and localization bundles: only the boot loads them, so the unloads keep them.
+        /// </summary>
+        private List<BundleInfo> Resident { get; set; } = new List<BundleInfo>();
+
         protected override void Awake()
         {
             instance = this;
@@ -89,7 +94,8 @@ namespace Assets._CrimeStories._Scripts.Managers
 
         public void OnDownloadConfigEnd(ShopConfig shopConfig)
         {
-            var bundles = new List<BundleInfo> { shopConfig.ShopBundleInfo(), shopConfig.LocalizationBundleInfo() };
+            Resident = new List<BundleInfo> { shopConfig.ShopBundleInfo(), shopConfig.LocalizationBundleInfo() };
+            var bundles = new List<BundleInfo>(Resident);
             bundles.AddRange(shopConfig.ShopBundlesInfo.Keys);
             Load(bundles, () => InitializationState.Value = EManagerInitState.Initialized);
         }
@@ -122,7 +128,7 @@ namespace Assets._CrimeStories._Scripts.Managers
         public static void UnloadAllExcept(List<BundleInfo> keep, bool unloadAllLoadedObjects, bool deleteCached)
         {
             var comparer = new BundleInfoComparer();
-            foreach (var info in instance.Bundles.Keys.Where(b => !keep.Contains(b, comparer)).ToList())
+            foreach (var info in instance.Bundles.Keys.Where(b => !keep.Contains(b, comparer) && !instance.Resident.Contains(b, comparer)).ToList())
             {
                 instance.Bundles[info].Unload(unloadAllLoadedObjects);
                 instance.Bundles.Remove(info);

@@ -712,13 +712,14 @@ namespace Assets._CrimeStories._Scripts.Managers
 				OnShowMenu();
 				if (reward)
 				{
-					// The popups run in this order: chapter reward, then ad, then next book panel.
+					// The popups run in this order: chapter reward, ad, rate us, then next book panel.
 					// Each one waits until it finishes before Update starts the next.
 					// FlowManager.readedBook must still describe the chapter just ended.
 					PopupsQueue.Enqueue(OpenBookRewardPopup(FlowManager.Instance.actualBook.BookName,
 						FlowManager.Instance.readedBook.ChapterNumber,
 						ModelManager.Instance.AddRewardAfterChapter));
 					PopupsQueue.Enqueue(OpenAdRewadPopup());
+					PopupsQueue.Enqueue(OpenRateusPopup(FlowManager.Instance.readedBook.BookID, FlowManager.Instance.readedBook.ChapterNumber));
 					PopupsQueue.Enqueue(OpenNextBookPanel());
 				}
 			}, null, null);
@@ -1027,11 +1028,13 @@ namespace Assets._CrimeStories._Scripts.Managers
 
 		/// <summary>
 		/// Clearing CurrentPopup after the nested coroutine completes is what lets Update start the
-		/// next popup.
+		/// next popup. It waits a frame first, as a popup that ends without yielding would otherwise
+		/// clear it before Update stores this coroutine in it.
 		/// </summary>
 		private IEnumerator RunPopup(IEnumerator popup)
 		{
 			yield return popup;
+			yield return null;
 			CurrentPopup = null;
 		}
 		
