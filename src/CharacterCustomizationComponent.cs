@@ -174,9 +174,6 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
         layerToSet = actual.Layer;
         layerToSet2 = actual.LayerSecond;
 
-        // i counts every link, including links skipped for having no entry or image, while the
-        // option lists only grow for usable links.
-        int i = 0;
         foreach (var item in actual.outgoingLinks)
         {
             var entry = FlowManager.Instance.actualConversation.Value.dialogueEntries
@@ -219,16 +216,11 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
                 TextDescription.Add(entry.DialogueText);
                 Titles.Add(entry.MenuText);
             }
-
-            // Only the option at the starting index fills the description and title text.
-            if (i == index)
-            {
-                Text.text = entry.DialogueText;
-                Title.text = entry.MenuText;
-            }
-
-            i++;
         }
+
+        // Only the option at the starting index fills the description and title text.
+        Text.text = TextDescription[index];
+        Title.text = Titles[index];
 
         InitBalls();
 

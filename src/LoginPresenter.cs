@@ -199,6 +199,7 @@ public class LoginPresenter : MonoBehaviour, IAnimateObject
 
         canvas.transform.localScale = Vector3.one;
         canvas.alpha = 1;
+        canvas.interactable = true;
     }
 
     private IEnumerator HideCoroutine(bool nextStep = false)
@@ -220,8 +221,8 @@ public class LoginPresenter : MonoBehaviour, IAnimateObject
             yield return null;
         }
 
-        // Scale is restored to one while the card is invisible, and interactable is left false
-        // after this.
+        // Scale is restored to one while the card is invisible, and interactable stays false
+        // until the next show.
         canvas.transform.localScale = Vector3.one;
         canvas.alpha = 0;
         canvas.interactable = false;

@@ -42,6 +42,7 @@ public class MainCameraManager : MonoBehaviour {
     if (time == 0)
     {
       this.superBlurFast.interpolation = 0.5f;
+      this.superBlurFast.enabled = true;
     }
     else
     {
@@ -67,6 +68,7 @@ public class MainCameraManager : MonoBehaviour {
     if (time == 0)
     {
       this.superBlurFast.interpolation = 0f;
+      this.superBlurFast.enabled = false;
     }
     else
     {

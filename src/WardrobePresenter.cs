@@ -55,8 +55,8 @@ public class WardrobePresenter : MonoBehaviour, IWardrobeOpen, ModelManager.IOnD
 
     void RegisterFunctions()
     {
-        FlowManager.Instance.RegisterAction(ArticyFunction.ShowCharacter, GetAvailableCustomizationItems);
-        FlowManager.Instance.RegisterAction(ArticyFunction.ShowCharacterWithFade, GetAvailableCustomizationItems);
+        FlowManager.Instance.RegisterAction(ArticyFunction.CustomizationConfig, GetAvailableCustomizationItems);
+        FlowManager.Instance.RegisterAction(ArticyFunction.CustomizationConfigCameo, GetAvailableCustomizationItems);
 
         FlowManager.Instance.BackToShopAction += BackToMenu;
     }

@@ -75,7 +75,7 @@ public class MenuTests
         Assert.Equal(2, Cards.Count);
         Assert.True(Shown(Cards[0], "playButton"));                        // active: first read
         Assert.True(Shown(Cards[1], "grey"));                              // locked: after the current one
-        Assert.Equal("Key ChAirs", Get<TextMeshProUGUI>(Cards[1], "ReleaseLabel").text);  // locked by release date
+        Assert.Equal("Key ChAirs 01-01-2099", Get<TextMeshProUGUI>(Cards[1], "ReleaseLabel").text);  // locked by release date
         Assert.True(Shown(Cards[1], "lockedButton"));
         Assert.False(Shown(Cards[1], "unlockedButtons"));
 

@@ -114,7 +114,7 @@ public class ReadingTests
         Tap(run, 10);
         var reward = Get<RewardPopup>(GameRun.Find<MenuPresenter>(), "rewardPopup");
         Assert.True(run.RunUntil(() => Model.ActualBook == null && Get<System.Action>(reward, "onCloseAction") != null && MenuShown(), 10), run.Log.ToString());
-        Assert.True(Model.GetLastReadChapter("book_01").BookWasFinished);
+        Assert.Equal((true, "Key ChComTitle 1"), (Model.GetLastReadChapter("book_01").BookWasFinished, reward.titleLabel.text));
         reward.ClosePopup();
         Assert.True(run.RunUntil(() => Model.Diamonds == 16, 5), run.Log.ToString());
 
@@ -134,6 +134,21 @@ public class ReadingTests
         Call(menu, "OpenBook", "book_01", book.GetConfig(2));
         Assert.True(run.RunUntil(() => Entry?.id == 1 && !Flow.readedBook.BookWasFinished, 5));
         Assert.Equal("Reed", Assert.Single(Flow.readedBook.ActorsNames).CurrentName);
+    }
+
+    // The keyboard walker (host --test-manager): Space and 1 as console keys, through lines without text to the chapter end.
+    [Fact]
+    public void TheWalkerWalksTheFirstChapterToItsEnd()
+    {
+        using var run = new GameRun(boot: false);
+        var walker = BootScene.BuildTestManager(System.IO.Path.Combine(run.ServerData, "android", "Book", "1", "book_01_ch1"));
+        foreach (var key in "    1    1 ")
+        {
+            EngineLoop.PressKey(key == ' ' ? KeyCode.Space : KeyCode.Alpha1);
+            run.RunFor(0.1f);
+        }
+        Assert.Equal((10, ""), (Get<DialogueEntry>(walker, "currentDialogue").id, walker.dialog.text));
+        Assert.DoesNotContain("\nException: ", "\n" + run.Log);
     }
 
     [Fact]

@@ -93,17 +93,21 @@ public class ScreensTests
         Assert.Equal("1234", DialogueLua.GetVariable("Book.Password").AsString);
     }
 
+    // Two login cards in a row, each taking input once shown; the second shows the password that the first kept.
     static void SignIn(GameRun run, string password)
     {
         var login = GameRun.Find<LoginPresenter>();
-        Assert.True(run.RunUntil(() => login.canvas.alpha == 1, 3), run.Log.ToString());
-        Assert.Equal(("sam_k", "1234"), (login.username.text, login.password.placeholder.GetComponent<TMPro.TextMeshProUGUI>().text));
-        login.SignIn();
-        run.RunFor(0.5f);
-        Assert.True(login.password.gameObject.activeSelf);
-        login.password.text = password;
-        login.password.onSubmit.Invoke(password);
-        At(run, 45);
+        foreach (var next in new[] { 52, 45 })
+        {
+            Assert.True(run.RunUntil(() => login.canvas.alpha == 1 && login.canvas.interactable, 3), run.Log.ToString());
+            Assert.Equal(("sam_k", DialogueLua.GetVariable("Book.Password").AsString), (login.username.text, login.password.placeholder.GetComponent<TMPro.TextMeshProUGUI>().text));
+            login.SignIn();
+            run.RunFor(0.5f);
+            Assert.True(login.password.gameObject.activeSelf);
+            login.password.text = password;
+            login.password.onSubmit.Invoke(password);
+            At(run, next);
+        }
     }
 
     static VariableComponent Counter => Assert.Single(GameRun.Find<VariablePresenter>().container.transform.Cast<Transform>()).GetComponent<VariableComponent>();
@@ -129,12 +133,12 @@ public class ScreensTests
         At(run, 48);
         var approved = GameRun.Find<DialoguePresenter>().approved;
         Assert.Equal((true, "+ 1"), (approved.ApproveCanvas.gameObject.activeSelf, approved.approveText.text));
-        Assert.Equal("1", Counter.text.text);
+        Assert.Equal(("1", true), (Counter.text.text, Counter.gameObject.activeSelf));
 
         var big = GameRun.Find<SetupPresenter>().showBigCharacter;
         Assert.True(run.RunUntil(() => big.LayerContainer.GetComponent<CanvasGroup>().alpha == 1, 3), run.Log.ToString());
         var price = ModelManager.Instance.DeltaParameters.GetTierValue(1);
-        Assert.Equal(("Will you help me?", "Later", "Right now", price.ToString()), (big.Text.text, big.ButtonText.text, big.ButtonText2.text, big.DiamondsCost2.text));
+        Assert.Equal(("Will you help me?", "Later", "0", "Right now", price.ToString()), (big.Text.text, big.ButtonText.text, big.DiamondsCost1.text, big.ButtonText2.text, big.DiamondsCost2.text));
         var diamonds = Model.Diamonds;
         big.SecondOptionClikc();
         At(run, 51);
@@ -151,6 +155,7 @@ public class ScreensTests
         Assert.Equal(diamonds - price + 5, Model.Diamonds);
         Assert.Contains("park_gift", Model.ConsumedGifts);
         At(run, 28);
+        Assert.True(run.RunUntil(() => !MainCameraManager.Instance.superBlurFast.enabled, 3), run.Log.ToString());
     }
 
     static SetupPresenter ReadToTheNameInput(GameRun run)
@@ -213,6 +218,7 @@ public class ScreensTests
         At(run, 21);
         var look = setup.characterCustomization;
         run.RunFor(3);
+        Assert.Equal(("Red coat", "Warm"), (look.Title.text, look.Text.text));
         look.OnOkButtonClick();
         At(run, 23);
         At(run, 25);
@@ -275,18 +281,24 @@ public class ScreensTests
         At(run, 4);
         Tap(run, texting, 5);
         run.RunFor(1);
-        Assert.Equal(("scene_park", "#A0A0A0", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
+        Assert.Equal(("scene_park", "#A0A0A0", true, true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur, MainCameraManager.Instance.superBlurFast.enabled));
 
         run.Boot();
         texting = GameRun.Find<TextingPresenter>();
         Assert.True(run.RunUntil(() => Entry?.id == 5 && Flow.isInTextingMode && Field<CanvasGroup>(texting, "canvas").alpha == 1, 10), run.Log.ToString());
-        Assert.Equal(("scene_park", "#A0A0A0", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
+        Assert.Equal(("scene_park", "#A0A0A0", true, true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur, MainCameraManager.Instance.superBlurFast.enabled));
         Assert.Equal(new[] { "Where are you?", "At the park." }, Model.ActualBook.oldTextsInTexting.Select(t => t.message));
         run.RunFor(0.2f);
         Assert.Equal(new[] { "", "Where are you?", "", "At the park." }, Field<GameObject>(texting, "messageContainer").transform.Cast<Transform>().Select(t => t.GetComponent<TextingMessageComponent>().text.text ?? ""));
         Assert.Equal("Sam", texting.conversationName.text);
         var sound = SoundManager.Instance;
         Assert.Equal(("music_park", true, "sfx_rain", false), (sound.backgroundMusicSource.clip?.name, sound.backgroundMusicSource.loop, sound.soundEffectsSource.clip?.name, sound.soundEffectsSource.loop));
-        Tap(run, texting, 6);
+
+        // With Courage at 1 the gated option (entry 7, "Stay here") is offered, and choosing it goes on to the next line.
+        DialogueLua.SetVariable("Book.Courage", 1);
+        Tap(run, texting, 5);
+        run.RunFor(1);
+        texting.menuComponent.OptionsContainer.Select(o => o.GetComponent<TextingOptionComponent>()).Single(o => o.OutgoingLink.destinationDialogueID == 7).OnButtonClick();
+        At(run, 8);
     }
 }

@@ -69,8 +69,8 @@ namespace PixelCrushers.DialogueSystem
         public int id;
         public int ActorID;
         public bool isGroup;
-        public string DialogueText;
-        public string MenuText;
+        public string DialogueText = "";
+        public string MenuText = "";
         public string userScript;
         public List<Link> outgoingLinks = new List<Link>();
 

@@ -357,10 +357,9 @@ namespace Assets._CrimeStories._Scripts.Model
 
         public int GetTierValue(int tier)
         {
-            // Tiers are 1-based for callers: tier 1 reads index 0. Tier 0 also reads index 0, and
-            // unknown tiers return 0.
-            if (tier > 0)
-                tier -= 1;
+            // Tiers are 1-based for callers: tier 1 reads index 0. Tier 0 is free, and unknown
+            // tiers return 0.
+            tier -= 1;
             if (diamondsTiers.ContainsKey(tier))
             {
                 // Values are cast to int, so tiers above int.MaxValue overflow.
