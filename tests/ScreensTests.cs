@@ -1,11 +1,14 @@
+using System.Collections;
 using System.Linq;
 using System.Reflection;
 using Assets._CrimeStories._Scripts;
 using Assets._CrimeStories._Scripts.Managers;
+using Assets._CrimeStories._Scripts.Menu;
 using Assets._CrimeStories._Scripts.Presenters;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class ScreensTests
 {
@@ -25,7 +28,11 @@ public class ScreensTests
     static void Play(GameRun run, int firstId)
     {
         Assert.True(run.RunUntil(MenuShown), run.Log.ToString());
-        Call(GameRun.Find<MenuManager>(), "OnBookPlay", "book_02", false);
+        // book_02's tile on its shelf opens the book panel; its chapter card's Play starts the chapter.
+        ((BaseCategoryButton)Get<IDictionary>(Get<IDictionary>(Get<object>(MenuPresenter.I, "Categories"), "Objects")[2], "Objects")["book_02"]).OnPointerClick(null);
+        var cards = Get<IList>(Get<object>(MenuPresenter.I, "bookPanel"), "chapterList");
+        Assert.True(run.RunUntil(() => cards.Count > 0, 2), run.Log.ToString());
+        Get<UnityEngine.UI.Button>(cards[0], "playButton").onClick.Invoke();
         Assert.True(run.RunUntil(() => Model.ActualBook != null && Entry?.id == firstId, 10), run.Log.ToString());
     }
 
@@ -93,17 +100,21 @@ public class ScreensTests
         Assert.Equal("1234", DialogueLua.GetVariable("Book.Password").AsString);
     }
 
+    // Two login cards in a row, each taking input once shown; the second shows the password that the first kept.
     static void SignIn(GameRun run, string password)
     {
         var login = GameRun.Find<LoginPresenter>();
-        Assert.True(run.RunUntil(() => login.canvas.alpha == 1, 3), run.Log.ToString());
-        Assert.Equal(("sam_k", "1234"), (login.username.text, login.password.placeholder.GetComponent<TMPro.TextMeshProUGUI>().text));
-        login.SignIn();
-        run.RunFor(0.5f);
-        Assert.True(login.password.gameObject.activeSelf);
-        login.password.text = password;
-        login.password.onSubmit.Invoke(password);
-        At(run, 45);
+        foreach (var next in new[] { 52, 45 })
+        {
+            Assert.True(run.RunUntil(() => login.canvas.alpha == 1 && login.canvas.interactable, 3), run.Log.ToString());
+            Assert.Equal(("sam_k", DialogueLua.GetVariable("Book.Password").AsString), (login.username.text, login.password.placeholder.GetComponent<TMPro.TextMeshProUGUI>().text));
+            login.SignIn();
+            run.RunFor(0.5f);
+            Assert.True(login.password.gameObject.activeSelf);
+            login.password.text = password;
+            login.password.onSubmit.Invoke(password);
+            At(run, next);
+        }
     }
 
     static VariableComponent Counter => Assert.Single(GameRun.Find<VariablePresenter>().container.transform.Cast<Transform>()).GetComponent<VariableComponent>();
@@ -129,12 +140,12 @@ public class ScreensTests
         At(run, 48);
         var approved = GameRun.Find<DialoguePresenter>().approved;
         Assert.Equal((true, "+ 1"), (approved.ApproveCanvas.gameObject.activeSelf, approved.approveText.text));
-        Assert.Equal("1", Counter.text.text);
+        Assert.Equal(("1", true), (Counter.text.text, Counter.gameObject.activeSelf));
 
         var big = GameRun.Find<SetupPresenter>().showBigCharacter;
         Assert.True(run.RunUntil(() => big.LayerContainer.GetComponent<CanvasGroup>().alpha == 1, 3), run.Log.ToString());
         var price = ModelManager.Instance.DeltaParameters.GetTierValue(1);
-        Assert.Equal(("Will you help me?", "Later", "Right now", price.ToString()), (big.Text.text, big.ButtonText.text, big.ButtonText2.text, big.DiamondsCost2.text));
+        Assert.Equal(("Will you help me?", "Later", "0", "Right now", price.ToString()), (big.Text.text, big.ButtonText.text, big.DiamondsCost1.text, big.ButtonText2.text, big.DiamondsCost2.text));
         var diamonds = Model.Diamonds;
         big.SecondOptionClikc();
         At(run, 51);
@@ -151,6 +162,7 @@ public class ScreensTests
         Assert.Equal(diamonds - price + 5, Model.Diamonds);
         Assert.Contains("park_gift", Model.ConsumedGifts);
         At(run, 28);
+        Assert.True(run.RunUntil(() => !MainCameraManager.Instance.superBlurFast.enabled, 3), run.Log.ToString());
     }
 
     static SetupPresenter ReadToTheNameInput(GameRun run)
@@ -167,6 +179,8 @@ public class ScreensTests
         At(run, 4);
         Tap(run, texting, 5);
         Tap(run, texting, 6);
+        Assert.Equal(new[] { "Where are you?", "At the park.", "On my way." }, Field<GameObject>(texting, "messageContainer").transform.Cast<Transform>()
+            .Select(t => t.GetComponent<TextingMessageComponent>()?.text.text).Where(text => !string.IsNullOrEmpty(text)));   // each bubble its own text
         Tap(run, texting, 8);
         At(run, 9);
         var browser = GameRun.Find<WebBrowserPresenter>();
@@ -213,6 +227,7 @@ public class ScreensTests
         At(run, 21);
         var look = setup.characterCustomization;
         run.RunFor(3);
+        Assert.Equal(("Red coat", "Warm"), (look.Title.text, look.Text.text));
         look.OnOkButtonClick();
         At(run, 23);
         At(run, 25);
@@ -276,24 +291,17 @@ public class ScreensTests
     }
 
     [Fact]
-    public void TextingShowsEachBubbleAndEachOptionWithItsOwnText()
+    public void TextingOptionsShowTheirOwnLabelsAndWithCourageTheGatedOneGoesOn()
     {
         using var run = new GameRun();
         var texting = ReadToTheTexting(run);
-        DialogueLua.SetVariable("Book.Courage", 1);                         // both replies open
-        for (var tap = 0; tap < 2; tap++)                                   // the first tap skips the typing dots
-        {
-            run.RunFor(0.5f);
-            texting.GoToNextDialogue();
-        }
-        run.RunFor(0.5f);
+        DialogueLua.SetVariable("Book.Courage", 1);                         // the gated reply (entry 7, "Stay here") is offered
+        Tap(run, texting, 5);                                               // skips the typing dots, then lays out the replies
+        run.RunFor(1);
         var options = texting.menuComponent.OptionsContainer.Select(o => o.GetComponent<TextingOptionComponent>()).ToArray();
         Assert.Equal(new[] { "On my way", "Stay here" }, options.Select(o => o.textOption.text));
-        options[0].OnButtonClick();
-        At(run, 6);
-        run.RunFor(1);
-        Assert.Equal(new[] { "Where are you?", "At the park.", "On my way." }, Field<GameObject>(texting, "messageContainer").transform.Cast<Transform>()
-            .Select(t => t.GetComponent<TextingMessageComponent>()?.text.text).Where(text => !string.IsNullOrEmpty(text)));
+        options.Single(o => o.OutgoingLink.destinationDialogueID == 7).OnButtonClick();
+        At(run, 8);
     }
 
     [Fact]
@@ -302,12 +310,12 @@ public class ScreensTests
         using var run = new GameRun();
         var texting = ReadToTheTexting(run);
         run.RunFor(1);
-        Assert.Equal(("scene_park", "#A0A0A0", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
+        Assert.Equal(("scene_park", "#A0A0A0", true, true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur, MainCameraManager.Instance.superBlurFast.enabled));
 
         run.Boot();
         texting = GameRun.Find<TextingPresenter>();
         Assert.True(run.RunUntil(() => Entry?.id == 5 && Flow.isInTextingMode && Field<CanvasGroup>(texting, "canvas").alpha == 1, 10), run.Log.ToString());
-        Assert.Equal(("scene_park", "#A0A0A0", true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur));
+        Assert.Equal(("scene_park", "#A0A0A0", true, true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur, MainCameraManager.Instance.superBlurFast.enabled));
         Assert.Equal(new[] { "Where are you?", "At the park." }, Model.ActualBook.oldTextsInTexting.Select(t => t.message));
         run.RunFor(0.2f);
         Assert.Equal(new[] { "", "Where are you?", "", "At the park." }, Field<GameObject>(texting, "messageContainer").transform.Cast<Transform>().Select(t => t.GetComponent<TextingMessageComponent>().text.text ?? ""));
