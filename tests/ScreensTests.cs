@@ -16,14 +16,11 @@ public class ScreensTests
     static DialogueEntry Entry => Flow.currentDialogue?.Value;
     static PlayerData Model => ModelManager.Instance.Model;
 
-    static T Field<T>(object target, string name) =>
-        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-
     static void Call(object target, string name, params object[] args) =>
         target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Single(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(target, args);
 
     static bool MenuShown() => GameRun.Find<MenuPresenter>().bookCategoriesDictionary.Values.Any(books => books.Any(b => b.BookConfig.ID == "book_02"))
-        && !Field<CanvasGroup>(LoadingPresenter.I, "group").gameObject.activeSelf;
+        && !Get<CanvasGroup>(LoadingPresenter.I, "group").gameObject.activeSelf;
 
     static void Play(GameRun run, int firstId)
     {
@@ -48,7 +45,7 @@ public class ScreensTests
         At(run, next);
     }
 
-    static Assets._CrimeStories._Scripts.AssetBundles.SceneBundle Scene => Field<Assets._CrimeStories._Scripts.AssetBundles.SceneBundle>(GameRun.Find<ScenePresenter>(), "<SceneBundle>k__BackingField");
+    static Assets._CrimeStories._Scripts.AssetBundles.SceneBundle Scene => Get<Assets._CrimeStories._Scripts.AssetBundles.SceneBundle>(GameRun.Find<ScenePresenter>(), "<SceneBundle>k__BackingField");
 
     [Fact]
     public void TheChapterOpensEachStoryScreenInTurnAndEachHandsBackToTheStory()
@@ -119,7 +116,7 @@ public class ScreensTests
 
     static VariableComponent Counter => Assert.Single(GameRun.Find<VariablePresenter>().container.transform.Cast<Transform>()).GetComponent<VariableComponent>();
 
-    static RewardPopup Gift => Field<RewardPopup>(GameRun.Find<HudPresenter>(), "rewardBuyDiamonds");
+    static RewardPopup Gift => Get<RewardPopup>(GameRun.Find<HudPresenter>(), "rewardBuyDiamonds");
 
     [Fact]
     public void TheLoginCardARewardedChoiceOnTheHudABigCharacterReplyAndAGiftDoTheirWorkAndComeBackAfterARestart()
@@ -179,13 +176,13 @@ public class ScreensTests
         At(run, 4);
         Tap(run, texting, 5);
         Tap(run, texting, 6);
-        Assert.Equal(new[] { "Where are you?", "At the park.", "On my way." }, Field<GameObject>(texting, "messageContainer").transform.Cast<Transform>()
+        Assert.Equal(new[] { "Where are you?", "At the park.", "On my way." }, Get<GameObject>(texting, "messageContainer").transform.Cast<Transform>()
             .Select(t => t.GetComponent<TextingMessageComponent>()?.text.text).Where(text => !string.IsNullOrEmpty(text)));   // each bubble its own text
         Tap(run, texting, 8);
         At(run, 9);
         var browser = GameRun.Find<WebBrowserPresenter>();
         Assert.True(run.RunUntil(() => browser.siteTitle.text == "City News", 3));
-        var cards = Field<Transform>(browser, "articlesParent").Cast<Transform>().Select(t => t.GetComponent<BrowserArticleComponent>()).ToArray();
+        var cards = Get<Transform>(browser, "articlesParent").Cast<Transform>().Select(t => t.GetComponent<BrowserArticleComponent>()).ToArray();
         Assert.Equal(new[] { "Park closed", "Weather" }, cards.Select(c => c.articleTitle.text));
         cards[0].OnButtonClick();
         At(run, 13);
@@ -314,11 +311,11 @@ public class ScreensTests
 
         run.Boot();
         texting = GameRun.Find<TextingPresenter>();
-        Assert.True(run.RunUntil(() => Entry?.id == 5 && Flow.isInTextingMode && Field<CanvasGroup>(texting, "canvas").alpha == 1, 10), run.Log.ToString());
+        Assert.True(run.RunUntil(() => Entry?.id == 5 && Flow.isInTextingMode && Get<CanvasGroup>(texting, "canvas").alpha == 1, 10), run.Log.ToString());
         Assert.Equal(("scene_park", "#A0A0A0", true, true), (Model.ActualBook.ActualScene, Model.ActualBook.ActualSceneColor, Model.ActualBook.blur, MainCameraManager.Instance.superBlurFast.enabled));
         Assert.Equal(new[] { "Where are you?", "At the park." }, Model.ActualBook.oldTextsInTexting.Select(t => t.message));
         run.RunFor(0.2f);
-        Assert.Equal(new[] { "", "Where are you?", "", "At the park." }, Field<GameObject>(texting, "messageContainer").transform.Cast<Transform>().Select(t => t.GetComponent<TextingMessageComponent>().text.text ?? ""));
+        Assert.Equal(new[] { "", "Where are you?", "", "At the park." }, Get<GameObject>(texting, "messageContainer").transform.Cast<Transform>().Select(t => t.GetComponent<TextingMessageComponent>().text.text ?? ""));
         Assert.Equal("Sam", texting.conversationName.text);
         var sound = SoundManager.Instance;
         Assert.Equal(("music_park", true, "sfx_rain", false), (sound.backgroundMusicSource.clip?.name, sound.backgroundMusicSource.loop, sound.soundEffectsSource.clip?.name, sound.soundEffectsSource.loop));
