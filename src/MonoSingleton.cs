@@ -39,7 +39,7 @@ public class MonoSingleton<T> : MonoBehaviour
                 }
             }
         }
-        else
+        else if (instance != this)
         {
             Debug.LogError("Second instance of type: " + typeof(T));
             // Removes the whole duplicate GameObject, including its other components.

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using Assets._CrimeStories._Scripts;
 using Assets._CrimeStories._Scripts.Managers;
@@ -6,6 +7,7 @@ using Assets._CrimeStories._Scripts.Observers.Events;
 using Assets._CrimeStories._Scripts.Observers.Methods;
 using Assets._CrimeStories._Scripts.Presenters;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class BootTests
@@ -54,5 +56,20 @@ public class BootTests
 
         Assert.Same(ModelManager.Instance, observer.DeleteRemoteSave.Target);
         Assert.Equal("DeleteRemoteSave", observer.DeleteRemoteSave.Method.Name);
+    }
+
+    [Fact]
+    public void MaintenanceUpdateOpensTheGamesStorePageAndQuits()
+    {
+        using var run = new GameRun(boot: false);
+        var config = Path.Combine(run.ServerData, "engage", "SelectConfig.json");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("\"maintenance_update\": false", "\"maintenance_update\": true"));
+        EngineLoop.Reset();
+        BootScene.Build();
+        Assert.True(run.RunUntil(() => run.Log.ToString().Contains("Manager initialized: Assets._CrimeStories._Scripts.Managers.DeltaDNAManager")), run.Log.ToString());
+
+        GameRun.Get<Button>(GameRun.Get<object>(LoadingPresenter.I, "messageBox"), "yes").onClick.Invoke();
+        Assert.Contains("OpenURL: market://details?id=" + Application.identifier, run.Log.ToString());
+        Assert.True(EngineLoop.QuitRequested);
     }
 }

@@ -63,6 +63,11 @@ public class CatalogueTests
         run.Boot();
         Assert.True(run.RunUntil(ShelvesFilled), run.Log.ToString());
         Assert.Contains("Get Books throw exceptions", run.Log.ToString());
+
+        // Without the engagement cache the remote config stored last, with its books' shelves, is used.
+        Directory.Delete(Path.Combine(run.DataPath, "engage"), true);
+        run.Boot();
+        Assert.True(run.RunUntil(ShelvesFilled), run.Log.ToString());
     }
 
     [Fact]

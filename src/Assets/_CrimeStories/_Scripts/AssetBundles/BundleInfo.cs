@@ -48,7 +48,8 @@ namespace Assets._CrimeStories._Scripts.AssetBundles
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Hashes the lower-cased name, so that it stays consistent with Equals.
+            return this.Name.ToLower().GetHashCode();
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Assets._CrimeStories._Scripts.LocalDataBase
 		public virtual bool Contains(string id)
 		{
 			Command.CommandText = $"SELECT ID FROM \"{TableName}\" WHERE ID = {SqlLiteral(id)};";
-			var reader = Command.ExecuteReader();
+			using var reader = Command.ExecuteReader();
 			return reader.Read();
 		}
 		
@@ -45,7 +45,7 @@ namespace Assets._CrimeStories._Scripts.LocalDataBase
 		{
 			var items = new List<string>();
 			Command.CommandText = $"SELECT ID FROM \"{TableName}\";";
-			var reader = Command.ExecuteReader();
+			using var reader = Command.ExecuteReader();
 			while (reader.Read())
 			{
 				items.Add((string)reader.GetValue(0));
@@ -93,7 +93,7 @@ namespace Assets._CrimeStories._Scripts.LocalDataBase
 		{
 			var items = new List<byte[]>();
 			Command.CommandText = $"SELECT BDATA FROM \"{TableName}\";";
-			var reader = Command.ExecuteReader();
+			using var reader = Command.ExecuteReader();
 			while (reader.Read())
 			{
 				items.Add((byte[])reader.GetValue(0));
@@ -104,7 +104,7 @@ namespace Assets._CrimeStories._Scripts.LocalDataBase
 		public override byte[] Get(string id)
 		{
 			Command.CommandText = $"SELECT BDATA FROM \"{TableName}\" WHERE ID = {SqlLiteral(id)};";
-			var reader = Command.ExecuteReader();
+			using var reader = Command.ExecuteReader();
 			if (reader.Read())
 			{
 				return (byte[])reader.GetValue(0);
@@ -145,7 +145,7 @@ namespace Assets._CrimeStories._Scripts.LocalDataBase
 		public override T Get(string id)
 		{
 			Command.CommandText = $"SELECT BDATA FROM \"{TableName}\" WHERE ID = {SqlLiteral(id)};";
-			var reader = Command.ExecuteReader();
+			using var reader = Command.ExecuteReader();
 			if (reader.Read())
 			{
 				var b = (byte[])reader.GetValue(0);
@@ -158,7 +158,7 @@ namespace Assets._CrimeStories._Scripts.LocalDataBase
 		{
 			var items = new List<T>();
 			Command.CommandText = $"SELECT BDATA FROM \"{TableName}\";";
-			var reader = Command.ExecuteReader();
+			using var reader = Command.ExecuteReader();
 			while (reader.Read())
 			{
 				var b = (byte[])reader.GetValue(0);

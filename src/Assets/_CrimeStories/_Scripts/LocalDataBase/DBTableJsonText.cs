@@ -55,7 +55,7 @@ namespace Assets._CrimeStories._Scripts.LocalDataBase
         {
             Command.CommandText = string.Format(@"SELECT JSON_VAL FROM ""{0}"" WHERE ID = @JNID;", TableName);
             IdParam.Value = id;
-            var res = Command.ExecuteReader();
+            using var res = Command.ExecuteReader();
             if (res.Read())
             {
                 var json = (string)res.GetValue(0);
@@ -71,7 +71,7 @@ namespace Assets._CrimeStories._Scripts.LocalDataBase
             var result = new List<T>();
 
             Command.CommandText = string.Format(@"SELECT JSON_VAL FROM ""{0}"";", TableName);
-            var res = Command.ExecuteReader();
+            using var res = Command.ExecuteReader();
 
             while(res.Read())
             {

@@ -3,6 +3,7 @@ using Assets._CrimeStories._Scripts.Observers.Events;
 using GoogleMobileAds.Api;
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -96,7 +97,7 @@ namespace Assets._CrimeStories._Scripts.Managers
         event Action<Action, Action> ShouldOpenAd = (a, b) => { };
         #endregion
 
-        List<Action> Actions = new List<Action>();
+        ConcurrentQueue<Action> Actions = new ConcurrentQueue<Action>();
 
         const string APP_ID = "YOUR_ADMOB_APP_ID";
 
@@ -118,13 +119,13 @@ namespace Assets._CrimeStories._Scripts.Managers
 
             // SDK callbacks are queued rather than raised directly, so observers run inside
             // Update.
-            RewardBasedVideo.OnAdLoaded += (obj, eve) => Actions.Add(() => onAdLoaded(obj, eve));
-            RewardBasedVideo.OnAdFailedToLoad += (obj, eve) => Actions.Add(() => onAdFailedToLoad(obj, eve));
-            RewardBasedVideo.OnAdOpening += (obj, eve) => Actions.Add(() => onAdOpening(obj, eve));
-            RewardBasedVideo.OnAdStarted += (obj, eve) => Actions.Add(() => onAdStarted(obj, eve));
-            RewardBasedVideo.OnAdRewarded += (obj, eve) => Actions.Add(() => onAdRewarded(obj, eve));
-            RewardBasedVideo.OnAdClosed += (obj, eve) => Actions.Add(() => onAdClosed(obj, eve));
-            RewardBasedVideo.OnAdLeavingApplication += (obj, eve) => Actions.Add(() => onAdLeavingApplication(obj, eve));
+            RewardBasedVideo.OnAdLoaded += (obj, eve) => Actions.Enqueue(() => onAdLoaded(obj, eve));
+            RewardBasedVideo.OnAdFailedToLoad += (obj, eve) => Actions.Enqueue(() => onAdFailedToLoad(obj, eve));
+            RewardBasedVideo.OnAdOpening += (obj, eve) => Actions.Enqueue(() => onAdOpening(obj, eve));
+            RewardBasedVideo.OnAdStarted += (obj, eve) => Actions.Enqueue(() => onAdStarted(obj, eve));
+            RewardBasedVideo.OnAdRewarded += (obj, eve) => Actions.Enqueue(() => onAdRewarded(obj, eve));
+            RewardBasedVideo.OnAdClosed += (obj, eve) => Actions.Enqueue(() => onAdClosed(obj, eve));
+            RewardBasedVideo.OnAdLeavingApplication += (obj, eve) => Actions.Enqueue(() => onAdLeavingApplication(obj, eve));
 
             // The first load is requested before the manager is marked as initialized.
             RequestRewardBasedVideo();
@@ -172,7 +173,7 @@ namespace Assets._CrimeStories._Scripts.Managers
         private void WaitAndRun(Action action, float time)
         {
             // StartCoroutine is queued so that it is called from Update on the main thread.
-            Actions.Add(() => StartCoroutine(_WaitAndRun(action, time)));
+            Actions.Enqueue(() => StartCoroutine(_WaitAndRun(action, time)));
         }
 
         /// <summary>
@@ -180,11 +181,8 @@ namespace Assets._CrimeStories._Scripts.Managers
         /// </summary>
         private void Update()
         {
-            if (Actions.Count > 0)
+            if (Actions.TryDequeue(out Action action))
             {
-                Action action = Actions[0];
-                Actions.RemoveAt(0);
-
                 action();
             }
         }

@@ -126,7 +126,7 @@ namespace Assets._CrimeStories._Scripts.Managers
 			Application.RequestAdvertisingIdentifierAsync((string advertisingId, bool trackingEnabled, string error) =>
 			{
 				AdvertisingID = advertisingId;
-				AdvertisingID = AdvertisingID.Replace("-", string.Empty).ToLower();
+				AdvertisingID = AdvertisingID?.Replace("-", string.Empty).ToLower();
 				Debug.Log("advertisingId " + AdvertisingID + " " + trackingEnabled + " " + error);
 			});
 
@@ -221,7 +221,7 @@ namespace Assets._CrimeStories._Scripts.Managers
 						AppConfig.AddBookCategories(bookID, bookDeltaConfig);
 						// Every successful book response rewrites the whole stored AppConfig, so a
 						// shop with many books writes once per book.
-						Database.GetTable<AppConfig>().Add(AppConfig, defaultConfigID);
+						Database.GetTable<AppConfig>().Add(AppConfig, deltaConfigID);
 						onGetBookCategories(bookID, bookDeltaConfig);
 					}
 					else
@@ -316,9 +316,9 @@ namespace Assets._CrimeStories._Scripts.Managers
 
 		private void MaintenanceUpdate()
 		{
-			// Application.productName is used as the store package ID. The app quits right after
+			// Application.identifier is the store package ID. The app quits right after
 			// opening the store page.
-			Application.OpenURL("market://details?id=" + Application.productName);
+			Application.OpenURL("market://details?id=" + Application.identifier);
 			Application.Quit();
 		}
 

@@ -150,6 +150,12 @@ namespace Assets._CrimeStories._Scripts.Managers
                     Debug.LogError($"LoadLocal throw exception: {localExc}");
                     StartCoroutine(LoadRemote((remoteModel =>
                     {
+                        if (remoteModel is null)
+                        {
+                            Debug.LogError($"LoadRemote return null value");
+                            CreateNew(onSuccess);
+                            return;
+                        }
                         Debug.Log("Load remote model success!");
                         Model = remoteModel;
                         onSuccess();

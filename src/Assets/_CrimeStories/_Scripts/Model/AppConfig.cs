@@ -86,10 +86,9 @@ namespace Assets._CrimeStories._Scripts.Model
 
             string extendedString = string.Empty;
 
-            // If diamonds_tiers is missing, extendedString stays empty and the tiers dictionary
-            // ends up empty, so every GetTierValue returns 0.
-            TryGetValue("diamonds_tiers", parameters, ref extendedString);
-            diamondsTiers = CreateTiersDictionary(extendedString);
+            // If diamonds_tiers is missing, the default tiers stay.
+            if (TryGetValue("diamonds_tiers", parameters, ref extendedString))
+                diamondsTiers = CreateTiersDictionary(extendedString);
 
             TryGetValue("maintenance_update", parameters, ref maintenanceUpdate);
             TryGetValue("light_UIMenu", parameters, ref lightUIMenu);
@@ -118,8 +117,9 @@ namespace Assets._CrimeStories._Scripts.Model
             // Keys are 1-based: a count of 3 reads book_category_1 to book_category_3.
             for (int i = 1; i <= bookCategoryCount; i++)
             {
-                // extendedString is not reset, so a missing key reuses the previous entry's text.
-                TryGetValue(string.Format("book_category_{0}", i), parameters, ref extendedString);
+                // A missing key is skipped.
+                if (!TryGetValue(string.Format("book_category_{0}", i), parameters, ref extendedString))
+                    continue;
                 BookCategory bookCategory = new BookCategory(extendedString);
                 // A later entry with the same ID replaces an earlier one.
                 if (Categories.ContainsKey(bookCategory.ID))
@@ -133,7 +133,8 @@ namespace Assets._CrimeStories._Scripts.Model
             TryGetValue("book_featured_count", parameters, ref featuredBookCount);
             for (int i = 1; i <= featuredBookCount; i++)
             {
-                TryGetValue(string.Format("book_featured_{0}", i), parameters, ref extendedString);
+                if (!TryGetValue(string.Format("book_featured_{0}", i), parameters, ref extendedString))
+                    continue;
                 FeaturedBook featuredBook = new FeaturedBook(extendedString);
                 if (Featured.ContainsKey(featuredBook.ID))
                 {
@@ -147,7 +148,8 @@ namespace Assets._CrimeStories._Scripts.Model
             TryGetValue("rate_us_book_count", parameters, ref rateUsBookCount);
             for (int i = 1; i <= rateUsBookCount; i++)
             {
-                TryGetValue(string.Format("rate_us_book_{0}", i), parameters, ref extendedString);
+                if (!TryGetValue(string.Format("rate_us_book_{0}", i), parameters, ref extendedString))
+                    continue;
                 string id = string.Empty;
                 // Format is "bookID;?/chapter"; "b1;?/5" adds chapter 5 to b1. Several entries for
                 // one book build its list.

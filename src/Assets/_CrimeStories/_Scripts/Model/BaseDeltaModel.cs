@@ -35,7 +35,7 @@ namespace Assets._CrimeStories._Scripts.Model
 
             if (!(parameters[name] is T))
             {
-                Debug.LogWarningFormat("[DDSDK] [DEBUG] {0} is type of {1} not {2}.", name, parameters[name].GetType(), typeof(T));
+                Debug.LogWarningFormat("[DDSDK] [DEBUG] {0} is type of {1} not {2}.", name, parameters[name]?.GetType(), typeof(T));
             }
 
             try

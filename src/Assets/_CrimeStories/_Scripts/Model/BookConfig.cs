@@ -99,7 +99,7 @@ namespace Assets._CrimeStories._Scripts.Model
 
         public ChapterConfig First()
         {
-            return GetConfig(Chapters.Min(x => x.ChapterNumber));
+            return IsDummy ? null : GetConfig(Chapters.Min(x => x.ChapterNumber));
         }
 
         public ChapterConfig GetConfig(int chapterNumber)

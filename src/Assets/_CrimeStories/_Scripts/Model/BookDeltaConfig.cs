@@ -56,7 +56,7 @@ namespace Assets._CrimeStories._Scripts.Model
                     DateTime releaseTime;
                     if (TryGetValue(string.Format("chapter_release_date_{0}", i), parameters, ref time) && DateTime.TryParse(time, out releaseTime))
                     {
-                        ChapterReleaseDate.Add((int)number, releaseTime);
+                        ChapterReleaseDate[(int)number] = releaseTime;
                     }
                 }
             }
@@ -101,7 +101,7 @@ namespace Assets._CrimeStories._Scripts.Model
             {
                 if (categories.ContainsKey(cat.Key))
                 {
-                    Categories.Add(categories[cat.Key], cat.Value);
+                    Categories[categories[cat.Key]] = cat.Value;
                 }
             }
         }

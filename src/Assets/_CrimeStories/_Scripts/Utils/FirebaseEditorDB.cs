@@ -180,6 +180,7 @@ namespace Assets._CrimeStories._Scripts.Utils
                     PutFile(storage, x.BookInfo(), path, ref sended);
                 }
             }
+            yield return WaitForPut();
             Debug.Log("Success put articy bundles!!");
         }
 

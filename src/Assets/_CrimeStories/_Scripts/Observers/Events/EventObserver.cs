@@ -48,8 +48,9 @@ namespace Assets._CrimeStories._Scripts.Observers.Events
         /// <returns></returns>
         IEnumerator Bind(Type type)
         {
-            // Only non-public instance events are considered, so public events are never wired.
-            var events = type.GetEvents(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy);//получение всех событий типа целевого события
+            // Only non-public instance events declared on this type are considered, so public events
+            // are never wired and an inherited one is wired once, at its declaring type.
+            var events = type.GetEvents(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy | BindingFlags.DeclaredOnly);//получение всех событий типа целевого события
             foreach (var @event in events)//для каждого события в типе целевого объекта
             {
                 if (@event.IsDefined(typeof(EventObservable), true))
