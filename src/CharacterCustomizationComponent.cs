@@ -182,18 +182,23 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
 
             if (entry != null && entry.Image != null)
             {
+                // Each sprite goes to its option's slot, so the lists stay aligned whatever order
+                // the loads finish in.
+                int slot = SpritesToChoose.Count;
+                SpritesToChoose.Add(null);
                 ResourceManager.Instance.LoadCustomImage(actor.TechnicalName, entry.Image, layerToSet, s =>
                 {
-                    SpritesToChoose.Add(s);
+                    SpritesToChoose[slot] = s;
                 }, true);
                 SpritesNames.Add(entry.Image);
                 SpritesLinks.Add(item);
 
                 if (layerToSet2 > 0)
                 {
+                    SpritesToChoose2.Add(null);
                     ResourceManager.Instance.LoadCustomImage(actor.TechnicalName, entry.ImageSecond, layerToSet2, s =>
                     {
-                        SpritesToChoose2.Add(s);
+                        SpritesToChoose2[slot] = s;
                     }, true);
                     SpritesNames2.Add(entry.ImageSecond);
                 }
@@ -232,7 +237,7 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
         FlowManager.Instance.EnablePremiumParticles(SpritesCost[index] > 0);
 
         enabled = true;
-        ResourceManager.Instance.LoadUIElements(SpritesCost[index] > 0 ? this.enabled ? backgroundPayPostfix : conditionDisablePostfix : buttonPostfix, s =>
+        ResourceManager.Instance.LoadUIElements(SpritesCost[index] > 0 ? ModelManager.Instance.Model.Diamonds >= SpritesCost[index] ? backgroundPayPostfix : conditionDisablePostfix : buttonPostfix, s =>
         {
             ConfirmButton.sprite = s;
         });
@@ -439,7 +444,7 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
         }
 
         enabled = true;
-        ResourceManager.Instance.LoadUIElements(SpritesCost[index] > 0 ? this.enabled ? backgroundPayPostfix : conditionDisablePostfix : buttonPostfix, s =>
+        ResourceManager.Instance.LoadUIElements(SpritesCost[index] > 0 ? ModelManager.Instance.Model.Diamonds >= SpritesCost[index] ? backgroundPayPostfix : conditionDisablePostfix : buttonPostfix, s =>
         {
             ConfirmButton.sprite = s;
         });
@@ -560,9 +565,9 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
 
         while (!allIsReady)
         {
-            // Waits until all three layer images are active. The load callbacks in LoadAssets
-            // switch them on.
-            allIsReady = Layers[0].IsActive() && Layers[1].IsActive() && Layers[2].IsActive();
+            // Waits until each layer image that the actor names is active. The load callbacks in
+            // LoadAssets switch them on; a layer with no image name stays off.
+            allIsReady = Layers[0].IsActive() && (Layers[1].IsActive() || string.IsNullOrEmpty(Actor.imageNameForLayer2)) && (Layers[2].IsActive() || string.IsNullOrEmpty(Actor.imageNameForLayer3));
             yield return null;
         }
 
@@ -631,8 +636,10 @@ public class CharacterCustomizationComponent : MonoBehaviour, IPointerDownHandle
 
         while (!allIsReady)
         {
-            // Also waits for the happy image requested in OnOkButtonClick.
-            allIsReady = Layers[0].IsActive() && Layers[1].IsActive() && Layers[2].IsActive() && LayerHappy.IsActive();
+            // Also waits for the happy image requested in OnOkButtonClick. A layer that had no image
+            // name when the screen showed stays off, also when this choice has just named it.
+            allIsReady = Layers[0].IsActive() && (Layers[1].IsActive() || string.IsNullOrEmpty(Actor.imageNameForLayer2) || layerToSet == 2 || layerToSet2 == 2)
+                && (Layers[2].IsActive() || string.IsNullOrEmpty(Actor.imageNameForLayer3) || layerToSet == 3 || layerToSet2 == 3) && LayerHappy.IsActive();
             yield return null;
         }
 

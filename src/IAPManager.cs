@@ -184,6 +184,11 @@ public class IapManager : ManagerBase, IStoreListener, IOnGetIAPConfig
                 WhenPurchaseFailed(args.purchasedProduct.definition.id);
             }
         }
+        else
+        {
+            // No transaction is there to deliver the goods, so the purchase stays pending with the store.
+            return PurchaseProcessingResult.Pending;
+        }
 
         Debug.Log("Send consume product to shop");
         

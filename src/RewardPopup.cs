@@ -85,6 +85,7 @@ public class RewardPopup : MonoBehaviour, IAnimateObject
         {
             currencyCounter.SetActive(false);
         }
+        InputManager.OnOpenWindow(ClosePopup);
         onCloseAction = closeAction;
         can.alpha = 1;
         gameObject.transform.localScale = Vector3.one;
@@ -105,6 +106,7 @@ public class RewardPopup : MonoBehaviour, IAnimateObject
         {
             currencyCounter.SetActive(false);
         }
+        InputManager.OnOpenWindow(ClosePopup);
         onCloseAction = closeAction;
         can.alpha = 1;
         gameObject.transform.localScale = Vector3.one;
@@ -135,6 +137,7 @@ public class RewardPopup : MonoBehaviour, IAnimateObject
         {
             currencyCounter.SetActive(false);
         }
+        InputManager.OnOpenWindow(ClosePopup);
         onCloseAction = closeAction;
         can.alpha = 1;
         gameObject.transform.localScale = Vector3.one;

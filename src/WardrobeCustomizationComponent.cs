@@ -437,9 +437,13 @@ public class WardrobeCustomizationComponent : MonoBehaviour, IPointerDownHandler
         int indexer = 0;
         foreach (WardrobeItem wardrobeItem in actualList)
         {
+            // Each sprite goes to its item's slot, so the list stays aligned with the names and prices
+            // whatever order the loads finish in.
+            int slot = SpritesToChoose.Count;
+            SpritesToChoose.Add(null);
             ResourceManager.Instance.LoadCustomImage(Actor.TechnicalName, wardrobeItem.ImageName, layerToSet, (Sprite s) =>
             {
-                SpritesToChoose.Add(s);
+                SpritesToChoose[slot] = s;
             });
             SpritesNames.Add(wardrobeItem.ImageName);
             // An item that was already bought is listed at cost 0. From then on the UI treats it
@@ -493,11 +497,11 @@ public class WardrobeCustomizationComponent : MonoBehaviour, IPointerDownHandler
         DiamondsCounter.SetActive((SpritesCost[index] > 0));
         PaidOptions.SetActive((SpritesCost[index] > 0));
 
-        // This sets the MonoBehaviour's enabled flag. Because it is set to true just before, the
-        // nested ternary always picks backgroundPayPostfix for paid items.
+        // This sets the MonoBehaviour's enabled flag. A paid item the player cannot afford gets the
+        // inactive buy button.
         enabled = true;
         ResourceManager.Instance.LoadUIElements(
-            SpritesCost[index] > 0 ? enabled ? backgroundPayPostfix
+            SpritesCost[index] > 0 ? ModelManager.Instance.Model.Diamonds >= SpritesCost[index] ? backgroundPayPostfix
                 : conditionDisablePostfix : buttonPostfix,
             (Sprite s) => { ConfirmButton.sprite = s; });
         DiamondsCost.text = SpritesCost[index].ToString();
@@ -656,13 +660,12 @@ public class WardrobeCustomizationComponent : MonoBehaviour, IPointerDownHandler
         }
         // The sprite is swapped only after the outgoing slide, so the new look never shows while
         // the old one is still moving off-screen. SpritesToChoose is filled by async load
-        // callbacks, so it may be shorter than SpritesNames or in a different order until every
-        // load returns.
+        // callbacks, so an item whose load has not returned yet has no sprite.
         Layers[layerToSet - 1].sprite = SpritesToChoose[index];
         enabled = true;
 
         ResourceManager.Instance.LoadUIElements(
-            SpritesCost[index] > 0 ? enabled ? backgroundPayPostfix
+            SpritesCost[index] > 0 ? ModelManager.Instance.Model.Diamonds >= SpritesCost[index] ? backgroundPayPostfix
                 : conditionDisablePostfix : buttonPostfix,
             (Sprite s) => { ConfirmButton.sprite = s; });
         DiamondsCounter.SetActive((SpritesCost[index] > 0));
@@ -764,11 +767,11 @@ public class WardrobeCustomizationComponent : MonoBehaviour, IPointerDownHandler
         //Wait for Layers to load
         bool allIsReady = false;
 
-        // This waits until all three layers are active. If the actor has no layer-2 or layer-3
-        // image, nothing reactivates that layer, and the loop keeps waiting.
+        // This waits until each layer that the actor has an image for is active. A layer-2 or
+        // layer-3 layer with no image name is never reactivated, so it is not waited for.
         while (!allIsReady)
         {
-            allIsReady = Layers[0].IsActive() && Layers[1].IsActive() && Layers[2].IsActive();
+            allIsReady = Layers[0].IsActive() && (Layers[1].IsActive() || string.IsNullOrEmpty(Actor.imageNameForLayer2)) && (Layers[2].IsActive() || string.IsNullOrEmpty(Actor.imageNameForLayer3));
             yield return null;
         }
 

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets._CrimeStories._Scripts;
@@ -201,7 +202,7 @@ public class ScreensTests
         Assert.Equal("Lane", DialogueLua.GetVariable("Book.Name").AsString);
     }
 
-    static void ReadToTheWardrobe(GameRun run)
+    static void ReadToTheWardrobe(GameRun run, string hair = "hair_01")
     {
         var setup = ReadToTheNameInput(run);
         setup.setupText.InputLetters.text = "Alex";
@@ -229,7 +230,7 @@ public class ScreensTests
         At(run, 23);
         At(run, 25);
         var officer = Assert.Single(Flow.readedBook.Actors);
-        Assert.Equal(("body_01", "hair_01", "coat_02"), (officer.imageNameForLayer1, officer.imageNameForLayer2, officer.imageNameForLayer3));
+        Assert.Equal(("body_01", hair, "coat_02"), (officer.imageNameForLayer1, officer.imageNameForLayer2, officer.imageNameForLayer3));
         Assert.Equal(new[] { "coat_02", "coat_03" }, Assert.Single(Flow.readedBook.WardrobeElements).Layer3Elements.Select(w => w.ImageName));
         Assert.Contains(Model.SavedPurchases, p => p.BookID == "book_02" && p.DialogueID == 23 && p.ItemName == "coat_02");
         run.RunFor(1);
@@ -251,8 +252,12 @@ public class ScreensTests
     [Fact]
     public void TheHudWardrobeButtonChangesTheLookPaidOnceAndBackReturnsToTheStory()
     {
-        using var run = new GameRun();
-        ReadToTheWardrobe(run);
+        using var run = new GameRun(boot: false);
+        // The officer is set up with no hair image: the look picker and the wardrobe show without that layer.
+        var book = Path.Combine(run.ServerData, "android", "Book", "1", "book_02_ch1");
+        File.WriteAllText(book, File.ReadAllText(book).Replace("\"Layer_02\": \"hair_01\"", "\"Layer_02\": \"\""));
+        run.Boot();
+        ReadToTheWardrobe(run, hair: "");
         run.RunFor(1);
         GameRun.Find<HudPresenter>().ShowWardrobe();
         var wardrobe = GameRun.Find<WardrobeCustomizationComponent>();

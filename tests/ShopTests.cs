@@ -76,6 +76,9 @@ public sealed class ShopTests : IDisposable
         var shop = OpenShop(tickets: true);
         Assert.Equal(2, Items(shop.TicketsContainer).Length);
         Assert.EndsWith("???!", shop.specialPrice.text);
+        shop.ActivateDiamondsTab();
+        Assert.True(shop.DiamondsTab.activeSelf);
+        Assert.EndsWith("???!", shop.specialPrice.text);
     }
 
     [Fact]
@@ -101,6 +104,7 @@ public sealed class ShopTests : IDisposable
     [Fact]
     public void AnApprovedPurchaseGrantsTheOfferOncePerTransaction()
     {
+        MenuTests.BackStack.Clear();
         run.Boot();
         var shop = OpenShop(tickets: false);
         int diamonds = Model.Diamonds, keys = Model.Keys;
@@ -111,20 +115,27 @@ public sealed class ShopTests : IDisposable
         Assert.Equal(diamonds + 300, Model.Diamonds);
         Assert.Equal(keys + 5, Model.Keys);
         Assert.Contains("order-1", Model.SavedTransactions);
+        // Each purchase popup closes on its own back-stack entry; the shop's stays.
+        var hud = GameRun.Find<HudPresenter>();
+        Get<RewardPopup>(hud, "rewardBuyDiamonds").ClosePopup();
+        Get<RewardPopup>(hud, "rewardBuyTickets").ClosePopup();
 
         // The store hands the same transaction over again: nothing more is granted.
-        var hud = GameRun.Find<HudPresenter>();
         hud.noInternet.gameObject.SetActive(false);
         shop.ClickOnSpecialOffer();
         run.RunFor(0.1f);
         Assert.Equal(diamonds + 300, Model.Diamonds);
         Assert.True(hud.noInternet.gameObject.activeSelf);
         Assert.False(IapManager.Instance.TransactionLock.Value);
+        Get<Button>(hud.noInternet, "back").onClick.Invoke();
 
         StandardPurchasingModule.TestApprovedTransaction = "order-2";
         Items(shop.DiamondsContainer)[1].ClickItem();
         run.RunFor(0.1f);
         Assert.Equal(diamonds + 325, Model.Diamonds);
+        Get<RewardPopup>(hud, "rewardBuyDiamonds").ClosePopup();
+        EngineLoop.PressKey(KeyCode.Escape);                                // the back button then closes the shop
+        Assert.True(run.RunUntil(() => !shop.canvasGroup.activeSelf, 2), run.Log.ToString());
     }
 
     [Fact]

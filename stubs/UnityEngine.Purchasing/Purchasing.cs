@@ -12,7 +12,7 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseFailureReason { ProductUnavailable }
 
-    public enum PurchaseProcessingResult { Complete }
+    public enum PurchaseProcessingResult { Complete, Pending }
 
     public interface IPurchasingModule { }
 
