@@ -144,7 +144,9 @@ public class MyBooksPopup : MonoBehaviour
 
     void ClearBooks()
     {
-        foreach (Transform child in favouriteBooksContent.transform)
+        // Walks a copy of the children, because detaching one shifts the rest and would skip the
+        // next.
+        foreach (Transform child in favouriteBooksContent.transform.Cast<Transform>().ToList())
         {
             Destroy(child.gameObject);
             // Destroy waits until the end of the frame, so detaching takes the child out of the
@@ -152,7 +154,7 @@ public class MyBooksPopup : MonoBehaviour
             child.parent = null;
         }
 
-        foreach (Transform child in completedBooksContent.transform)
+        foreach (Transform child in completedBooksContent.transform.Cast<Transform>().ToList())
         {
             Destroy(child.gameObject);
             child.parent = null;

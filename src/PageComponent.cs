@@ -16,8 +16,10 @@ public class PageComponent : MonoBehaviour
 
     public void Show(bool isBack = false)
     {
-        // Must be active before the coroutine starts.
+        // Must be active before the coroutine starts. A hide still sliding is stopped, so it cannot
+        // deactivate the page once shown.
         gameObject.SetActive(true);
+        StopAllCoroutines();
         StartCoroutine(ShowCoroutine(isBack));
     }
 

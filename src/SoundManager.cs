@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using Assets._CrimeStories._Scripts.Model;
 using Assets._CrimeStories._Scripts.Managers;
 using Assets._CrimeStories._Scripts.Observers.Events;
@@ -16,6 +17,9 @@ public class SoundManager : ManagerBase, SettingsManager.ILoadSettings
     public AudioSource backgroundMusicSource;
     public AudioSource soundEffectsSource;
     private Settings Setts;
+    // The fade running on each source (keyed by isSoundEffect); a later play or stop on that source
+    // stops it, so it cannot lower or stop what came after it.
+    private readonly Dictionary<bool, Coroutine> fades = new Dictionary<bool, Coroutine>();
 
     public override IEnumerator Init()
     {
@@ -43,9 +47,10 @@ public class SoundManager : ManagerBase, SettingsManager.ILoadSettings
         if (isSoundEffect) audioSource = soundEffectsSource;
         else audioSource = backgroundMusicSource;
 
+        StopFade(isSoundEffect, audioSource);
         // Fading runs as a coroutine, so the new clip starts about half a second after this call
         // returns.
-        if (fade) StartCoroutine(FadeAudio(audioSource, clip, loop));
+        if (fade) fades[isSoundEffect] = StartCoroutine(FadeAudio(audioSource, clip, loop));
         else
         {
             if (audioSource != null)
@@ -65,11 +70,20 @@ public class SoundManager : ManagerBase, SettingsManager.ILoadSettings
         if (isSoundEffect) audioSource = soundEffectsSource;
         else audioSource = backgroundMusicSource;
 
-        if (fade) StartCoroutine(FadeAudioToSilent(audioSource));
+        StopFade(isSoundEffect, audioSource);
+        if (fade) fades[isSoundEffect] = StartCoroutine(FadeAudioToSilent(audioSource));
         else
         {
             if (audioSource != null) audioSource.Stop();
         }
+    }
+
+    void StopFade(bool isSoundEffect, AudioSource audioSource)
+    {
+        if (!fades.TryGetValue(isSoundEffect, out var running)) return;
+        StopCoroutine(running);
+        // The volume goes back to the base level that a finished fade leaves.
+        audioSource.volume = 0.7f;
     }
 
     IEnumerator FadeAudioToSilent(AudioSource audioSource)

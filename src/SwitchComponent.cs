@@ -49,7 +49,8 @@ public class SwitchComponent : MonoBehaviour
     {
         IsChecked = !IsChecked;
         // The new value is set before the animation starts, because Animate reads IsChecked to
-        // pick the direction.
+        // pick the direction; an earlier animation still running is stopped first.
+        if (anim != null) StopCoroutine(anim);
         anim = StartCoroutine(Animate());
 
         // Listeners get the new value right away, while the handle is still moving.

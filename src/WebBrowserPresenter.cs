@@ -176,6 +176,7 @@ public class WebBrowserPresenter : MonoBehaviour, IAnimateObject
 
         this.canvas.transform.localScale = Vector3.one;
         this.canvas.alpha = 1f;
+        this.canvas.interactable = true;
     }
 
     private IEnumerator HideBrowser(bool nextStep = false)
@@ -196,7 +197,7 @@ public class WebBrowserPresenter : MonoBehaviour, IAnimateObject
         }
 
         // Scale is left at one while hidden, and ShowBrowser sets it to zero again before fading
-        // in.
+        // in; interactable stays false until the next show.
         this.canvas.transform.localScale = Vector3.one;
         this.canvas.alpha = 0;
         this.canvas.interactable = false;

@@ -172,6 +172,11 @@ public class MenuTests
         run.RunFor(0.3f);
         Assert.False(page.gameObject.activeSelf || Shown(Menu, "back"));
         Assert.True(((Component)Get<object>(browse, "browseCategoriesPanel")).gameObject.activeInHierarchy && Shown(Menu, "title"));
+
+        ((BrowseCategoryPanel)rows["Thriller"]).OnClick();                 // back during the page's slide
+        Menu.BackClick();
+        run.RunFor(0.3f);
+        Assert.True(((Component)Get<object>(browse, "browseCategoriesPanel")).gameObject.activeInHierarchy);
     }
 
     [Fact]
@@ -209,6 +214,7 @@ public class MenuTests
 
         Panel.OnResetClick();
         Get<Button>(PanelBox, "yes").onClick.Invoke();
+        Get<Button>(PanelBox, "no").onClick.Invoke();                      // a second tap during the fade does nothing
         run.RunFor(0.3f);
         Assert.Null(Model.GetLastReadChapter("book_01"));
         Assert.True(Shown(Cards[0], "playButton"));

@@ -165,8 +165,11 @@ public class ScreensTests
     static SetupPresenter ReadToTheNameInput(GameRun run)
     {
         Play(run, 1);
-        At(run, 2);
         var sound = SoundManager.Instance;
+        // The music is stopped with a fade, then the park music starts without one: at full volume.
+        Assert.True(run.RunUntil(() => sound.backgroundMusicSource.clip?.name == "music_park", 5), run.Log.ToString());
+        Assert.Equal(0.7f, sound.backgroundMusicSource.volume);
+        At(run, 2);
         Assert.Equal(("music_park", true, "sfx_rain"), (sound.backgroundMusicSource.clip?.name, sound.backgroundMusicSource.loop, sound.soundEffectsSource.clip?.name));
         Assert.Equal(("music_park", "sfx_rain"), (Model.ActualBook.ActualAudio, Model.ActualBook.ActualSoundEffect));
         Assert.Equal(((int)Directions.Left, "#A0A0A0"), (Model.ActualBook.ActualScenePosition, Model.ActualBook.ActualSceneColor));
@@ -185,6 +188,9 @@ public class ScreensTests
         var cards = Get<Transform>(browser, "articlesParent").Cast<Transform>().Select(t => t.GetComponent<BrowserArticleComponent>()).ToArray();
         Assert.Equal(new[] { "Park closed", "Weather" }, cards.Select(c => c.articleTitle.text));
         cards[0].OnButtonClick();
+        At(run, 54);                                                        // the browser opens again and takes clicks
+        Assert.True(run.RunUntil(() => browser.canvas.alpha == 1 && browser.canvas.interactable, 3), run.Log.ToString());
+        Get<Transform>(browser, "articlesParent").Cast<Transform>().Single().GetComponent<BrowserArticleComponent>().OnButtonClick();
         At(run, 13);
         run.RunFor(1);
         return GameRun.Find<SetupPresenter>();

@@ -37,9 +37,9 @@ namespace Assets._CrimeStories._Scripts.Menu
 			{
 				// The width is applied inside the callback, when the image arrives, rather than at
 				// once.
-				Image.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
 				if (Image)
 				{
+					Image.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
 					Image.sprite = s;
 				}
 

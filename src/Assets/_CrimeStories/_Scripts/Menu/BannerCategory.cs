@@ -62,6 +62,11 @@ namespace Assets._CrimeStories._Scripts.Menu
 
         public override void RemoveBook(string id)
         {
+            // The page step follows the remaining books, keeping its direction, as AddBook sets it.
+            if (this.Exists(id) && --bookCounter > 1)
+            {
+                offset = (offset < 0 ? -1 : 1) / (bookCounter - 1);
+            }
             this.Remove(id);
         }
 

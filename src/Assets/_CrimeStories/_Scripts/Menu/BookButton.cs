@@ -107,7 +107,7 @@ namespace Assets._CrimeStories._Scripts.Menu
 
         public override void Show(Action onShow)
         {
-            if (gameObject != null)
+            if (this != null)
             {
                 gameObject.SetActive(true);
                 Animator.Play("book_button_show_01");

@@ -47,24 +47,28 @@ namespace Assets._CrimeStories._Scripts.Menu
             if (backgroundButton)
                 backgroundButton.onClick.RemoveAllListeners();
             yes.onClick.RemoveAllListeners();
-            // The listener removes itself before running yesAction, so a second tap during the
-            // hide animation does nothing.
+            // The listener removes the buttons' listeners before running yesAction, so a second tap
+            // during the hide animation does nothing.
             yes.onClick.AddListener(()=> {
                 InputManager.OnCloseWindow();
                 StartCoroutine(HideAnimation());
                 yes.onClick.RemoveAllListeners();
+                no.onClick.RemoveAllListeners();
+                if (option) option.onClick.RemoveAllListeners();
                 yesAction();
             });
-            // With isNoAction false the "no" button keeps whatever listener and text an earlier
-            // Show left on it.
+            // With isNoAction false the "no" button keeps the text an earlier Show left on it, and
+            // no listener.
+            no.onClick.RemoveAllListeners();
             if (isNoAction)
             {
                 this.noText.text = noText;
-                no.onClick.RemoveAllListeners();
                 no.onClick.AddListener(() => {
                     InputManager.OnCloseWindow();
                     StartCoroutine(HideAnimation());
                     no.onClick.RemoveAllListeners();
+                    yes.onClick.RemoveAllListeners();
+                    if (option) option.onClick.RemoveAllListeners();
                     noAction();
                 });
             }
@@ -80,6 +84,8 @@ namespace Assets._CrimeStories._Scripts.Menu
                     InputManager.OnCloseWindow();
                     StartCoroutine(HideAnimation());
                     option.onClick.RemoveAllListeners();
+                    yes.onClick.RemoveAllListeners();
+                    no.onClick.RemoveAllListeners();
                     optionalAction();
                 });
             }

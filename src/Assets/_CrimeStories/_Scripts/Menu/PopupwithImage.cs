@@ -114,13 +114,15 @@ namespace Assets._CrimeStories._Scripts.Menu
             gameObject.transform.localScale = Vector3.one;
         }
         /// <summary>
-        /// Only the background listener is removed here; accept and back keep theirs until the next
-        /// Show.
+        /// All three listeners are removed here, so a second tap during the fade-out does nothing;
+        /// the next Show adds them again.
         /// </summary>
         private void Hide()
         {
             InputManager.OnCloseWindow();
             backgroundButton.onClick.RemoveAllListeners();
+            accept.onClick.RemoveAllListeners();
+            back.onClick.RemoveAllListeners();
             StartCoroutine(HideAnimation());
         }
         private IEnumerator HideAnimation()

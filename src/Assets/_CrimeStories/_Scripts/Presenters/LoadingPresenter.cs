@@ -167,13 +167,14 @@ namespace Assets._CrimeStories._Scripts.Presenters
             Hide();
 
             // The logo and start background come back immediately while only the loading group
-            // fades out, and the circle stops spinning.
+            // fades out, and the circle stops spinning until the next Show.
             canvasForLogo.gameObject.SetActive(true);
             canvasForStartBack.gameObject.SetActive(true);
 
             if (_animation != null)
             {
                 StopCoroutine(_animation);
+                _animation = null;
             }
         }
 
@@ -211,6 +212,10 @@ namespace Assets._CrimeStories._Scripts.Presenters
             canvasForStartBack.alpha = canvasForLogo.alpha = group.alpha = 1f;
             canvasForLogo.interactable = canvasForStartBack.interactable = true;
             canvasForLogo.blocksRaycasts = canvasForStartBack.blocksRaycasts = true;
+            if (_animation == null)
+            {
+                _animation = StartCoroutine(AnimateCircle());
+            }
 
             // Cancels a pending fade so a show that follows a hide is not undone when the fade's
             // callback deactivates the group.

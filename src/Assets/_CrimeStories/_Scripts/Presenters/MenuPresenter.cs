@@ -191,6 +191,8 @@ namespace Assets._CrimeStories._Scripts.Presenters
         protected virtual void OnDestroy()
         {
             Unbind();
+            IapManager.Instance.ShowShopAction -= InitShop;
+            IapManager.Instance.HideShopAction -= HideShop;
         }
 
         void Bind()
@@ -318,10 +320,10 @@ namespace Assets._CrimeStories._Scripts.Presenters
             if(Categories.Interactable)
                 InputManager.OnOpenWindow(OnCloseBookPanel);
 
-            // Marks the book as seen by adding its ID once. A null list gets a new local list, but
-            // that list is not written back to the model.
+            // Marks the book as seen by adding its ID once. A null list gets a new list, written
+            // back to the model.
             var ids = ModelManager.Instance.Model.NonNewBooks;
-            if(ids == null) ids = new List<string>();
+            if(ids == null) ids = ModelManager.Instance.Model.NonNewBooks = new List<string>();
 
             if(ids.Exists(x => book.ID == x) == false)
                 ids.Add(book.ID);
@@ -361,8 +363,10 @@ namespace Assets._CrimeStories._Scripts.Presenters
 
         public void OnShowMenu()
         {
-            // Shop handlers are added on every show and never removed here, so repeated shows
-            // stack duplicate handlers.
+            // Shop handlers are removed before they are added, so repeated shows do not stack
+            // them; OnDestroy removes them too.
+            IapManager.Instance.ShowShopAction -= InitShop;
+            IapManager.Instance.HideShopAction -= HideShop;
             IapManager.Instance.ShowShopAction += InitShop;
             IapManager.Instance.HideShopAction += HideShop;
 
