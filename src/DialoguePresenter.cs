@@ -76,11 +76,17 @@ public class DialoguePresenter : MonoBehaviour
     private void Unbind()
     {
         // Disposes in reverse order and empties the list, so calling this a second time does
-        // nothing.
+        // nothing. The two FlowManager events joined in RegisterFunctions are left too, so a
+        // FlowManager that outlives this presenter does not call into it through them.
         for (var i = this.binds.Count - 1; i >= 0; i--)
         {
             this.binds[i].Dispose();
             this.binds.RemoveAt(i);
+        }
+        if (FlowManager.Instance != null)
+        {
+            FlowManager.Instance.BackToShopAction -= this.BackToMenu;
+            FlowManager.Instance.ShowWardrobeAction -= this.HideForWardrobe;
         }
     }
 

@@ -29,6 +29,14 @@ public class DotsAnimation : MonoBehaviour
     private int destroyIndex;
     private Action onDestroy;
 
+    // Resting positions, so a skip mid-jump does not shift where the next run starts.
+    private List<Vector3> startPositions;
+
+    private void Awake()
+    {
+        startPositions = dots.ConvertAll(dot => dot.transform.localPosition);
+    }
+
     public void Init(Color color, Action destroy)
     {
         gameObject.SetActive(true);
@@ -56,7 +64,7 @@ public class DotsAnimation : MonoBehaviour
     private IEnumerator Animate(int index)
     {
         yield return new WaitForSeconds(offset * index);
-        var startPosition = dots[index].transform.localPosition;
+        var startPosition = startPositions[index];
         // One full up-and-down takes timeForLoop seconds: the first half rises height units with
         // QuadOut, the second half falls with QuadIn.
         var rateInit = 1f / timeForLoop;

@@ -271,9 +271,9 @@ public class FadingText : MonoBehaviour
                 if (textInfo.characterInfo[i].isVisible == false)
                 {
                     invisibleSignsCounter++;
-                    // A text made only of invisible characters would otherwise never reach the end
-                    // condition.
-                    if (invisibleSignsCounter == characterCount)
+                    // Invisible characters left at the end (a text ending in a space or newline, or
+                    // an empty text) would otherwise never reach the end condition.
+                    if (invisibleSignsCounter >= characterCount - startingCharacterRange)
                     {
                         isRangeMax = true;
                     }
@@ -394,7 +394,7 @@ public class FadingText : MonoBehaviour
                 if (textInfo.characterInfo[i].isVisible == false)
                 {
                     invisibleSignsCounter++;
-                    if (invisibleSignsCounter == characterCount)
+                    if (invisibleSignsCounter >= characterCount - startingCharacterRange)
                     {
                         isRangeMax = true;
                     }
@@ -510,7 +510,7 @@ public class FadingText : MonoBehaviour
                 int currentVertIndex = textInfo.characterInfo[i].vertexIndex;
                 for (var index = 0; index < m_TextComponent.textInfo.meshInfo.Length; index++)
                 {
-                    copyOfVertices[materialIndex] = m_TextComponent.textInfo.meshInfo[index].mesh.vertices;
+                    copyOfVertices[index] = m_TextComponent.textInfo.meshInfo[index].mesh.vertices;
                 }
 
                 copyOfVertices[materialIndex][currentVertIndex] = cachedCharVertices[currentVertIndex] + offset;

@@ -110,6 +110,11 @@ public class ScenePresenter : MonoBehaviour,
             binds[i].Dispose();
             binds.RemoveAt(i);
         }
+        if (FlowManager.Instance != null)
+        {
+            FlowManager.Instance.BackToShopAction -= BackToMenu;
+            FlowManager.Instance.ShowWardrobeAction -= WardrobeAction;
+        }
     }
 
     private void RegisterFunctions()
@@ -691,6 +696,7 @@ public class ScenePresenter : MonoBehaviour,
                 FlowManager.Instance.readedBook.ActualSceneColor = String.Empty;
                 FlowManager.Instance.readedBook.ActualScenePosition = 0;
                 FlowManager.Instance.readedBook.SpeakerDeviation = 0;
+                FlowManager.Instance.readedBook.blur = false;
                 StartCoroutine(HideSceneAnimation(true));
             }
         };
@@ -731,6 +737,10 @@ public class ScenePresenter : MonoBehaviour,
         {
             ResourceManager.Instance.LoadParticle(dialog.Particle, p =>
             {
+                if (particles.ContainsKey(dialog.Particle))
+                {
+                    return;
+                }
                 particleFromDic = Instantiate(p.gameObject, particleContainer.transform);
 
                 // Particle coordinates go from 0 to 1000 across the main sprite, with Y measured
@@ -740,8 +750,8 @@ public class ScenePresenter : MonoBehaviour,
                 var posY = SceneBundle.MainSpriteRect.height - SceneBundle.MainSpriteRect.height * ((float)dialog.ParticleYPosition / 1000) - SceneBundle.MainSpriteRect.height / 2;
                 particleFromDic.transform.localPosition = new Vector3(posX, posY);
 
-                // The id is added only when loading finishes, so a second call before that spawns
-                // a duplicate, and Add would then throw.
+                // The id is added only when loading finishes, so a second call before that is
+                // stopped by the check at the top of this callback instead of spawning a duplicate.
                 particles.Add(dialog.Particle, particleFromDic);
             });
         }
@@ -1004,10 +1014,12 @@ public class ScenePresenter : MonoBehaviour,
 
             yield return null;
         }
-        // The capture camera is switched off only after the blend; RTImage switches it on. Each
-        // blend allocates a new Texture2D.
+        // The capture camera is switched off only after the blend; RTImage switches it on. The
+        // captured texture and its sprite are destroyed once the blend ends.
         this.renderCamera.gameObject.SetActive(false);
         SetAlpha(1f);
+        Destroy(fadeMask.sprite);
+        Destroy(tex);
         fadeMask.sprite = prevSprite;
         SetMaskScale();
         fadeMask.color = previous;
@@ -1077,9 +1089,8 @@ public class ScenePresenter : MonoBehaviour,
         while (ti < 1f)
         {
             ti += Time.deltaTime * rateInit;
-            // The return target is x = 0 in every case; the actualScenePosition saved when the
-            // scene was shown is not used here.
-            scene.transform.localPosition = Vector3.Lerp(actualPosition, new Vector3(endXPosition, scene.transform.localPosition.y, 0), ti);
+            // The return target is the actualScenePosition saved when the scene was shown.
+            scene.transform.localPosition = Vector3.Lerp(actualPosition, new Vector3(endPosition.x, scene.transform.localPosition.y, 0), ti);
             yield return null; ;
         }
 

@@ -252,8 +252,9 @@ public class ShowBigCharacterComponent : MonoBehaviour, IAnimateObject
 
     public void FirstOptionClikc()
     {
-        // CanSpendDiamond is checked even for a free reply, so a cost of 0 has to pass it.
-        if (!ModelManager.Instance.CanSpendDiamond(cost1))
+        // CanSpendDiamond is checked even for a free reply, so a cost of 0 has to pass it. A tap
+        // while the screen is still animating, such as a second tap during the hide, does nothing.
+        if (animating || !ModelManager.Instance.CanSpendDiamond(cost1))
         {
             return;
         }
@@ -273,7 +274,7 @@ public class ShowBigCharacterComponent : MonoBehaviour, IAnimateObject
 
     public void SecondOptionClikc()
     {
-        if (!ModelManager.Instance.CanSpendDiamond(cost2))
+        if (animating || !ModelManager.Instance.CanSpendDiamond(cost2))
         {
             return;
         }

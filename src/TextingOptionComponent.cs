@@ -28,6 +28,7 @@ public class TextingOptionComponent : MonoBehaviour
     public bool InitOption(string text, Link outgoingLink, bool isPaidOption = false, Action disable = null)
     {
         textOption.text = text;
+        textSizeOption.text = text;
         OutgoingLink = outgoingLink;
         disableAction = disable;
 

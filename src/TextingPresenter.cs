@@ -178,7 +178,7 @@ public class TextingPresenter : MonoBehaviour, IAnimateObject
     {
         FlowManager.Instance.isInTextingMode = false;
         ModelManager.Instance.Model.ActualBook.conversationTextingTitle = string.Empty;
-        ModelManager.Instance.Model.ActualBook.oldTextsInTexting.Clear();
+        ModelManager.Instance.Model.ActualBook.oldTextsInTexting?.Clear();
         GoToNextDialogue();
     }
 
@@ -266,6 +266,11 @@ public class TextingPresenter : MonoBehaviour, IAnimateObject
 
         conversationName.text = book.conversationTextingTitle;
 
+        // The history list may be null in saved data, as in ShowDialogueFragment.
+        if(book.oldTextsInTexting == null)
+        {
+            book.oldTextsInTexting = new List<TextingData>();
+        }
         if(book.oldTextsInTexting.Count > 0)
         {
             book.oldTextsInTexting.RemoveAt(book.oldTextsInTexting.Count - 1);

@@ -48,6 +48,11 @@ public class VariablePresenter : MonoBehaviour
             binds[i].Dispose();
             binds.RemoveAt(i);
         }
+        if(FlowManager.Instance != null)
+        {
+            FlowManager.Instance.BackToShopAction -= RemoveVariable;
+            FlowManager.Instance.ShowWardrobeAction -= RemoveVariable;
+        }
     }
 
     void RegisterToFlowmanager()
@@ -96,6 +101,10 @@ public class VariablePresenter : MonoBehaviour
     void ShowVariable()
     {
         shouldHide = false;
+        if(show != null)
+        {
+            StopCoroutine(show);
+        }
         show = StartCoroutine(ShowCorutine());
     }
 
@@ -116,7 +125,9 @@ public class VariablePresenter : MonoBehaviour
     {
         if(variableToShow.Count > 0)
         {
+            var hidden = shouldHide;
             RemoveVariable();
+            shouldHide = hidden;
         }
         var list = FlowManager.Instance.actualDatabase.variables.Where(x => x.Name.Contains("ShowOnScreen")).ToList();
         foreach (var item in list)

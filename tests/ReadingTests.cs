@@ -76,6 +76,7 @@ public class ReadingTests
         Assert.True(run.RunUntil(() => GameRun.Find<DialoguePresenter>().NextButton.activeSelf, 5));
         Assert.Equal(("Detective Reed", "Another long night. Something is not right here."), (Speech.Name.text, Speech.Text.text));
         Tap(run, 3);
+        Assert.True(run.RunUntil(() => GameRun.Find<DialoguePresenter>().NextButton.activeSelf, 5));   // a line ending in a space
         Tap(run, 4);
 
         // Book.Courage 0 < 1: the Condition option is shown locked, and choosing it only flashes "no points".

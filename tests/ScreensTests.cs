@@ -56,14 +56,17 @@ public class ScreensTests
         Assert.Equal("key", DialogueLua.GetVariable("Book.Item").AsString);
     }
 
-    static void ReadPastTheItemScene(GameRun run)
+    // Returns where the scene stood (panned left by entry 32) when the item scene opened.
+    static float ReadPastTheItemScene(GameRun run)
     {
         ReadToTheWardrobe(run);
         GameRun.Find<DialoguePresenter>().NextButtonClick();
         At(run, 31);
         run.RunFor(2);
+        var x = GameRun.Find<ScenePresenter>().scene.localPosition.x;
         Call(Assert.Single(Scene.Items), "OnMouseDown");
         At(run, 41);
+        return x;
     }
 
     static Transform[] Particles => GameRun.Find<ScenePresenter>().particleContainer.transform.Cast<Transform>().ToArray();
@@ -72,7 +75,7 @@ public class ScreensTests
     public void ParticlesShakeAndTheArrowSceneAdvanceAsWrittenAndAnEmptyLoginKeepsTheVariable()
     {
         using var run = new GameRun();
-        ReadPastTheItemScene(run);
+        var x = ReadPastTheItemScene(run);
         var scene = GameRun.Find<ScenePresenter>();
         var dialogue = GameRun.Find<DialoguePresenter>();
         Assert.True(run.RunUntil(() => Particles.Length == 1, 0.1f), run.Log.ToString());
@@ -94,6 +97,8 @@ public class ScreensTests
         Assert.Empty(Particles);
         SignIn(run, "");
         Assert.False(scene.uiCanvas.gameObject.activeSelf);
+        Assert.NotEqual(0, x);
+        Assert.Equal(x, scene.scene.localPosition.x);                        // the item and arrow scenes hand the scene back where it stood
         Assert.Equal("1234", DialogueLua.GetVariable("Book.Password").AsString);
     }
 
@@ -144,7 +149,9 @@ public class ScreensTests
         var price = ModelManager.Instance.DeltaParameters.GetTierValue(1);
         Assert.Equal(("Will you help me?", "Later", "0", "Right now", price.ToString()), (big.Text.text, big.ButtonText.text, big.DiamondsCost1.text, big.ButtonText2.text, big.DiamondsCost2.text));
         var diamonds = Model.Diamonds;
+        run.RunFor(0.1f);
         big.SecondOptionClikc();
+        big.SecondOptionClikc();                                            // a second tap while it hides costs nothing more
         At(run, 51);
         Assert.Equal(diamonds - price, Model.Diamonds);
         Assert.True(run.RunUntil(() => Gift.gameObject.activeSelf && Gift.can.alpha == 1, 3), run.Log.ToString());
@@ -158,7 +165,16 @@ public class ScreensTests
         Gift.ClosePopup();
         Assert.Equal(diamonds - price + 5, Model.Diamonds);
         Assert.Contains("park_gift", Model.ConsumedGifts);
+        // The scene is taken away (entry 53), then a blurred scene blends in (54): the blur comes back,
+        // and the captured frame shown during the blend is let go after it.
+        var mask = Get<SpriteRenderer>(GameRun.Find<ScenePresenter>(), "fadeMask");
+        var plain = mask.sprite;
+        At(run, 54);
+        Assert.True(run.RunUntil(() => mask.sprite != plain, 3), run.Log.ToString());
+        var blend = mask.sprite;
+        Assert.True(MainCameraManager.Instance.superBlurFast.enabled);
         At(run, 28);
+        Assert.True(blend == null && mask.sprite == plain);
         Assert.True(run.RunUntil(() => !MainCameraManager.Instance.superBlurFast.enabled, 3), run.Log.ToString());
     }
 
@@ -219,6 +235,7 @@ public class ScreensTests
         setup.popupComponent.GoNext();
         At(run, 18);
         run.RunFor(1);
+        Assert.True(run.RunUntil(() => setup.docComponent.mainText.color.a == 1, 5));   // the reveal of a text ending in a space ends
         setup.docComponent.GoNext();
         At(run, 19);
         At(run, 21);
