@@ -150,8 +150,7 @@ public class SetupPresenter : MonoBehaviour, ModelManager.IOnDiamondsChange, IEv
         var crimeBook = FlowManager.Instance.readedBook;
         var dialogue = FlowManager.Instance.currentDialogue.Value;
         var actor = FlowManager.Instance.actualDatabase.actors.Where(x => x.id == dialogue.ActorID).FirstOrDefault();
-        ActorCustomization actorCust = crimeBook.Actors.Where(x => x.TechnicalName == actor.TechnicalName).FirstOrDefault();
-        return actorCust;
+        return crimeBook.Actors.Where(x => x.TechnicalName == actor.TechnicalName).FirstOrDefault();
     }
 
     private void SelectCharacterPart()

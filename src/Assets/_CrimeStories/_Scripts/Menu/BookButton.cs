@@ -59,7 +59,7 @@ namespace Assets._CrimeStories._Scripts.Menu
             // which activates it and plays the show animation.
             gameObject.SetActive(false);
            
-            var goName = gameObject.name = title.text = book.BookName;
+            gameObject.name = title.text = book.BookName;
             ResourceManager.Instance.LoadPromoArtImage(book.PromoArt, book.Cover, (s) =>
             {
                 // The tile may be destroyed before the load finishes; Unity's destroyed-object

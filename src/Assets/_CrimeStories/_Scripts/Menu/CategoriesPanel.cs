@@ -31,7 +31,7 @@ namespace Assets._CrimeStories._Scripts.Menu
                 var group = AddCategory(category);
                 float height = (group.transform as RectTransform).rect.height;
                 (group.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height+20);
-                var myBooksInfoText = Instantiate<GameObject>(myBooksInfo, this.Get(category.ID).content);
+                Instantiate<GameObject>(myBooksInfo, this.Get(category.ID).content);
                 this.Sort();
             }
         }
@@ -40,7 +40,7 @@ namespace Assets._CrimeStories._Scripts.Menu
         {
             if (!this.Exists(data.BookCategory.ID))
             {
-                var group = AddCategory(data.BookCategory);
+                AddCategory(data.BookCategory);
             }
             
             // Creates the category row on first use, then adds or reorders the book inside it.

@@ -38,8 +38,7 @@ namespace Assets._CrimeStories._Scripts.Menu
         public T CreateEmpty()
         {
             // The instance is not yet tracked; Add must be called to parent it and register it.
-            T newObj = Instantiate(prefab) as T;
-            return newObj;
+            return Instantiate(prefab);
         }
 
         public bool Exists(Y index)

@@ -282,8 +282,7 @@ namespace Assets._CrimeStories._Scripts.Presenters
                 ti += Time.deltaTime * rateInit;
 
                 //We can animate "ti" from 0 to 1 with any easing we want.
-                var alpha = Mathf.Lerp(1f, 0f, ti);
-                group.alpha = alpha;
+                group.alpha = Mathf.Lerp(1f, 0f, ti);
 
                 yield return null;
             }
