@@ -88,16 +88,16 @@ public class MyBooksPopup : MonoBehaviour
 
         // Holds the IDs already handled, because one book can appear in several categories and
         // must be counted once.
-        List<string> completedBooksList = new List<string>();
+        List<string> countedBookIDs = new List<string>();
         var dict = menuPresenter.bookCategoriesDictionary;
         var completeList = ModelManager.Instance.Model.CompletedBooksList;
         foreach (var item in dict.Values)
         {
             foreach (var book in item)
             {
-                if (!completedBooksList.Contains(book.BookConfig.ID))
+                if (!countedBookIDs.Contains(book.BookConfig.ID))
                 {
-                    completedBooksList.Add(book.BookConfig.ID);
+                    countedBookIDs.Add(book.BookConfig.ID);
                     var completeBook = completeList.Find(x => x.bookID == book.BookConfig.ID);
                     if (completeBook != null)
                     {

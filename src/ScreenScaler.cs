@@ -8,14 +8,14 @@ public class ScreenScaler : MonoBehaviour {
     }
 
     private void Awake() {
-        var scaleFactor = GetComponent<CanvasScaler>();
-        float canvasRatio = scaleFactor.referenceResolution.x / scaleFactor.referenceResolution.y;
+        var canvasScaler = GetComponent<CanvasScaler>();
+        float canvasRatio = canvasScaler.referenceResolution.x / canvasScaler.referenceResolution.y;
         float calibratedScreenRatio = (float)Screen.width / (float)Screen.height;
 
         // When the screen is narrower than the reference aspect, the canvas matches width so
         // content stays inside the screen; otherwise the inspector value is kept.
         if (calibratedScreenRatio < canvasRatio) {
-            scaleFactor.matchWidthOrHeight = 0f;
+            canvasScaler.matchWidthOrHeight = 0f;
         }
     }
 }

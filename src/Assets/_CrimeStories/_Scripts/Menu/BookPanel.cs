@@ -26,7 +26,7 @@ namespace Assets._CrimeStories._Scripts.Menu
         [SerializeField] private TextMeshProUGUI favMessageText = null;
 
         private Coroutine favCoroutine;
-        private BookConfig b;
+        private BookConfig book;
         private BookDeltaConfig delta;
         private int ChapterNumber;
         private Sprite posterSprite;
@@ -119,7 +119,7 @@ namespace Assets._CrimeStories._Scripts.Menu
             this.OnResetChapter = actions.OnResetChapter;
             this.OnAddToFavorite = actions.AddToFavorite;
             this.ReloadFav = actions.ReloadShop;
-            this.b = book;
+            this.book = book;
             this.BookID = book.ID;
 
             var lastBook = ModelManager.Instance.Model.GetLastReadChapter(BookID);
@@ -165,7 +165,7 @@ namespace Assets._CrimeStories._Scripts.Menu
 
             bool isFav = ModelManager.Instance.Model.BookInFavourites(this.BookID);
 
-            for (int i = 0; i < b.Chapters.Count; i++)
+            for (int i = 0; i < book.Chapters.Count; i++)
             {
                 // Earlier chapters are Passed and later ones Lock. The current one is Playable
                 // while in progress; otherwise it is Active on first read or when purchased, and
@@ -181,7 +181,7 @@ namespace Assets._CrimeStories._Scripts.Menu
                            : EChapterState.Lock;
 
                 ChapterPreview chapter = Instantiate(this.chapterPrefab, this.scrollSnapInst.content.transform);
-                chapter.Init(b.BookName, b.Chapters[i].Description, i + 1, b.Chapters.Count, b.MaxChapterCount, state, isFav,
+                chapter.Init(book.BookName, book.Chapters[i].Description, i + 1, book.Chapters.Count, book.MaxChapterCount, state, isFav,
                     this.posterSprite, OnPlayButton, this.FavouriteClick, this.delta);
                 chapterList.Add(chapter);
                 chapter.LoadUI(isLight);

@@ -36,9 +36,9 @@ namespace Assets._CrimeStories._Scripts.Menu
         {
             if (this.Objects != null)
             {
-                foreach (var book in this.Objects)
+                foreach (var category in this.Objects)
                 {
-                    book.Value.LoadUI(isLight);
+                    category.Value.LoadUI(isLight);
                 }
             }
         }
