@@ -23,13 +23,13 @@ public class BottomBarComponent : MonoBehaviour
     /// </summary>
     public void ButtonClick(int index)
     {
-        foreach (GameObject i in activeIcons)
+        foreach (GameObject icon in activeIcons)
         {
-            i.SetActive(false);
+            icon.SetActive(false);
         }
-        foreach (GameObject i in inactiveIcons)
+        foreach (GameObject icon in inactiveIcons)
         {
-            i.SetActive(true);
+            icon.SetActive(true);
         }
         activeIcons[index].SetActive(true);
         inactiveIcons[index].SetActive(false);

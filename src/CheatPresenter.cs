@@ -143,9 +143,9 @@ public class CheatPresenter : MonoBehaviour
         CheatManager.Instance.ChangeTickets(amount);
     }
 
-    public void AlwaysDownloadBundle(bool dow)
+    public void AlwaysDownloadBundle(bool alwaysDownload)
     {
-        AssetBundleManager.instance.AlwaysBundleDownload = dow;
+        AssetBundleManager.instance.AlwaysBundleDownload = alwaysDownload;
     }
 
     public void OnSkipTypeChange()

@@ -36,8 +36,8 @@ public class FPSComponent : MonoBehaviour
         }
     }
 
-    public void FPSSwitch(bool en)
+    public void FPSSwitch(bool enable)
     {
-        enableFPS = en;
+        enableFPS = enable;
     }
 }

@@ -28,7 +28,7 @@ public class MenuComponent : MonoBehaviour, ModelManager.IOnDiamondsChange, IEve
     public UnityEngine.UI.Image BackgroundImage;
     public UnityEngine.UI.Image TimeEventBackground;
     public UnityEngine.UI.Image TimeEventBar;
-    Coroutine cor;
+    Coroutine timerCoroutine;
     Coroutine hideCor;
     Link lastlink;
 
@@ -203,9 +203,9 @@ public class MenuComponent : MonoBehaviour, ModelManager.IOnDiamondsChange, IEve
     /// </summary>
     public void DisableAndRemove()
     {
-        if (cor!=null)
+        if (timerCoroutine!=null)
         {
-            StopCoroutine(cor);
+            StopCoroutine(timerCoroutine);
         }        
         hideCor = StartCoroutine(AnimateHide());
     }
@@ -268,7 +268,7 @@ public class MenuComponent : MonoBehaviour, ModelManager.IOnDiamondsChange, IEve
 
         if (timeEvent)
         {
-            cor = StartCoroutine(TimeEventAnimation(FlowManager.Instance.currentDialogue.Value.Time));
+            timerCoroutine = StartCoroutine(TimeEventAnimation(FlowManager.Instance.currentDialogue.Value.Time));
         }
         else
         {

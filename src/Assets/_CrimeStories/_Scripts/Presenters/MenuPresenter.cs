@@ -151,13 +151,13 @@ namespace Assets._CrimeStories._Scripts.Presenters
             // Sizes the bars to the device safe area in canvas units. For example, with a 2436 px
             // screen, a 2202 px safe area and a 1218-unit canvas, heightSplit is 2, toSafeArea is
             // 234 / 4 = 58.5, and the extra bottom padding is 40.
-            var cheight = canvasGroup.transform.AsRectTransform().rect.height;
-            var heightSplit = Screen.height / cheight;
-            var _X = Screen.height - Screen.safeArea.height;
+            var canvasHeight = canvasGroup.transform.AsRectTransform().rect.height;
+            var heightSplit = Screen.height / canvasHeight;
+            var unsafeHeight = Screen.height - Screen.safeArea.height;
 
             // Half of the unsafe height, converted to canvas units. The top bar grows by this
             // amount.
-            float toSafeArea = _X / (Screen.height / cheight * 2);
+            float toSafeArea = unsafeHeight / (Screen.height / canvasHeight * 2);
             if(toSafeArea < 0)
                 toSafeArea = 0;
 
@@ -168,13 +168,13 @@ namespace Assets._CrimeStories._Scripts.Presenters
 
             // Height left for the category list: the safe height in canvas units minus the
             // 180-unit bars, the padding, and plus the top inset.
-            var md = Screen.safeArea.height / heightSplit - (180 + iPhoneSize - toSafeArea + 0);
+            var categoriesHeight = Screen.safeArea.height / heightSplit - (180 + iPhoneSize - toSafeArea + 0);
 
             topBarBackground.transform.AsRectTransform().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, toSafeArea + topBarBackground.transform.AsRectTransform().rect.height);
             topBarForIphoneX2.transform.AsRectTransform().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, toSafeArea);
             bottomBarBackground.transform.AsRectTransform().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, iPhoneSize + bottomBarBackground.transform.AsRectTransform().rect.height);
 
-            Categories.ResizeToSafeArea(md);
+            Categories.ResizeToSafeArea(categoriesHeight);
         }
 
         /// <summary>
@@ -533,7 +533,7 @@ namespace Assets._CrimeStories._Scripts.Presenters
         /// <summary>
         /// Header shows only the close button while the shop is open. The parameter is not used.
         /// </summary>
-        void InitShop(bool x)
+        void InitShop(bool ticketsTab)
         {
             isInShop = true;
             title.SetActive(false);
