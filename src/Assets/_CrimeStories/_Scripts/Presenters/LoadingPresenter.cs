@@ -51,7 +51,7 @@ namespace Assets._CrimeStories._Scripts.Presenters
 
         private Sprite DefaultLoading { get; set; }
 
-        private bool Status { get; set; }
+        private bool IsLoadingOnly { get; set; }
 
         #region RUNTIME
 
@@ -73,7 +73,7 @@ namespace Assets._CrimeStories._Scripts.Presenters
 
             startText           = text.text;
             progressbar.fillAmount = 0f;
-            Status              = true;
+            IsLoadingOnly       = true;
 
             if (_animation != null)
             {
@@ -162,7 +162,7 @@ namespace Assets._CrimeStories._Scripts.Presenters
         public void OnDownloadAssetsEnd()
         {
             // Resets the flag so the next download batch starts counting from "loading" again.
-            Status = true;
+            IsLoadingOnly = true;
 
             Hide();
 
@@ -180,21 +180,21 @@ namespace Assets._CrimeStories._Scripts.Presenters
 
         public void OnDownloadAssetsStart(bool loading)
         {
-            // Once any start call passes false, Status stays false until assets end, so the label
+            // Once any start call passes false, IsLoadingOnly stays false until assets end, so the label
             // keeps showing the downloading text.
-            Status &= loading;
+            IsLoadingOnly &= loading;
 
             // The label is only rewritten while the start background is hidden, i.e. after the
             // loading group has taken over.
             if (!canvasForStartBack.gameObject.activeInHierarchy)
             {
-                text.text = Status ? LoadingStr : DownloadingStr;
+                text.text = IsLoadingOnly ? LoadingStr : DownloadingStr;
             }
 
             Show();
         }
 
-        public void OnDownloadConfigEnd(ShopConfig books)
+        public void OnDownloadConfigEnd(ShopConfig shopConfig)
         {
             text.text     = startText;
             progress.text = "0%";
