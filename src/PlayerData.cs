@@ -213,10 +213,10 @@ internal class PlayerData : DBModel, IStreamSerializable<PlayerData>, ISerializa
         }
         else
         {
-            var Allbooks = CompletedBooksList.Find(x => x.bookID == bookConfig.ID);
-            if (!Allbooks.chaptersIDs.Contains(chapConfig.ID))
+            var bookCompletion = CompletedBooksList.Find(x => x.bookID == bookConfig.ID);
+            if (!bookCompletion.chaptersIDs.Contains(chapConfig.ID))
             {
-                Allbooks.chaptersIDs.Add(chapConfig.ID);
+                bookCompletion.chaptersIDs.Add(chapConfig.ID);
             }
         }
     }

@@ -177,13 +177,13 @@ public class ResourceManager : ManagerBase, FlowManager.ILoadBook, Assets._Crime
 	{
 		// Dialog images for an actor live in a bundle named "<actorID>_dialog", with the image
 		// name as the asset name.
-		string text = $"{actorID}_{Dialog}";
-		if (CheckBundlesExist(text.ToLower()))
+		string bundleName = $"{actorID}_{Dialog}";
+		if (CheckBundlesExist(bundleName.ToLower()))
 		{
 			StartCoroutine(Load(imageName, new Assets._CrimeStories._Scripts.AssetBundles.BundleInfo
 			{
-				Name = text,
-				Version = Assets[text.ToLower()],
+				Name = bundleName,
+				Version = Assets[bundleName.ToLower()],
 				Type = global::Assets._CrimeStories._Scripts.AssetBundles.BundleType.Assets
 			}, onLoad));
 		}
@@ -191,19 +191,19 @@ public class ResourceManager : ManagerBase, FlowManager.ILoadBook, Assets._Crime
 
 	public void LoadCustomImage(string actorID, string imageName, int layer, Action<Sprite> onLoad, bool customizatiom = true)
 	{
-		string text = $"{actorID}_{Custom}";
+		string bundleName = $"{actorID}_{Custom}";
 		if (!customizatiom)
 		{
 			// With customization off, the asset name gets the "_dialog" suffix but still loads
 			// from the actor's custom bundle.
 			imageName = $"{imageName}_{Dialog}";
 		}
-		if (CheckBundlesExist(text.ToLower()))
+		if (CheckBundlesExist(bundleName.ToLower()))
 		{
 			StartCoroutine(Load(imageName, new Assets._CrimeStories._Scripts.AssetBundles.BundleInfo
 			{
-				Name = text,
-				Version = Assets[text.ToLower()],
+				Name = bundleName,
+				Version = Assets[bundleName.ToLower()],
 				Type = global::Assets._CrimeStories._Scripts.AssetBundles.BundleType.Assets
 			}, onLoad));
 		}
@@ -211,15 +211,15 @@ public class ResourceManager : ManagerBase, FlowManager.ILoadBook, Assets._Crime
 
 	public void LoadCustomImage(string actorID, string imageName, PixelCrushers.DialogueSystem.Humor humor, Action<Sprite> onLoad)
 	{
-		string text = $"{actorID}_{Custom}";
+		string bundleName = $"{actorID}_{Custom}";
 		// The humor value's name is appended, so each mood has its own asset in the custom bundle.
 		imageName = $"{imageName}_{humor}";
-		if (CheckBundlesExist(text.ToLower()))
+		if (CheckBundlesExist(bundleName.ToLower()))
 		{
 			StartCoroutine(Load(imageName, new Assets._CrimeStories._Scripts.AssetBundles.BundleInfo
 			{
-				Name = text,
-				Version = Assets[text.ToLower()],
+				Name = bundleName,
+				Version = Assets[bundleName.ToLower()],
 				Type = global::Assets._CrimeStories._Scripts.AssetBundles.BundleType.Assets
 			}, onLoad));
 		}
@@ -243,13 +243,13 @@ public class ResourceManager : ManagerBase, FlowManager.ILoadBook, Assets._Crime
 	public void LoadItemImage(string projectID, string imageName, Action<Sprite> onLoad)
 	{
 		// The bundle is named from BookID; the projectID argument is never used.
-		string text = $"{Items}_{BookID}";
-		if (CheckBundlesExist(text.ToLower()))
+		string bundleName = $"{Items}_{BookID}";
+		if (CheckBundlesExist(bundleName.ToLower()))
 		{
 			StartCoroutine(Load(imageName, new Assets._CrimeStories._Scripts.AssetBundles.BundleInfo
 			{
-				Name = text,
-				Version = Assets[text.ToLower()],
+				Name = bundleName,
+				Version = Assets[bundleName.ToLower()],
 				Type = global::Assets._CrimeStories._Scripts.AssetBundles.BundleType.Assets
 			}, onLoad));
 		}
@@ -267,13 +267,13 @@ public class ResourceManager : ManagerBase, FlowManager.ILoadBook, Assets._Crime
 
 	public void LoadVarImage(string bookID, string imageName, Action<Sprite> onLoad)
 	{
-		string text = $"{Vars}_{bookID}";
-		if (CheckBundlesExist(text.ToLower()))
+		string bundleName = $"{Vars}_{bookID}";
+		if (CheckBundlesExist(bundleName.ToLower()))
 		{
 			StartCoroutine(Load(imageName, new Assets._CrimeStories._Scripts.AssetBundles.BundleInfo
 			{
-				Name = text,
-				Version = Assets[text.ToLower()],
+				Name = bundleName,
+				Version = Assets[bundleName.ToLower()],
 				Type = global::Assets._CrimeStories._Scripts.AssetBundles.BundleType.Assets
 			}, onLoad));
 		}

@@ -257,10 +257,10 @@ namespace Assets._CrimeStories._Scripts.Managers
 		/// Even on failure, observers get OnConnectingEnd with the fallback config so startup
 		/// continues. Order: exception, then end, then Initialized.
 		/// </summary>
-		private void onError(Exception obj)
+		private void onError(Exception exception)
 		{
-			Debug.LogErrorFormat("Get config from deltaDNA failing {0}", obj);
-			onConnectingException(obj);
+			Debug.LogErrorFormat("Get config from deltaDNA failing {0}", exception);
+			onConnectingException(exception);
 			AppConfig = GetDefaultConfig();
 			OnConnectingEnd(AppConfig);
 			InitializationState.Value = EManagerInitState.Initialized;
@@ -270,13 +270,13 @@ namespace Assets._CrimeStories._Scripts.Managers
 		/// If "parameters" is missing, AppConfig keeps its earlier value, or falls back when it has
 		/// none.
 		/// </summary>
-		private void onCompleted(Engagement obj)
+		private void onCompleted(Engagement engagement)
 		{
 			if (useDelta)
 			{
-				if (obj.JSON.ContainsKey("parameters"))
+				if (engagement.JSON.ContainsKey("parameters"))
 				{
-					var parameters = obj.JSON["parameters"] as Dictionary<string, object>;
+					var parameters = engagement.JSON["parameters"] as Dictionary<string, object>;
 					AppConfig = new AppConfig(parameters);
 					
 					Database.GetTable<AppConfig>().Add(AppConfig, deltaConfigID);

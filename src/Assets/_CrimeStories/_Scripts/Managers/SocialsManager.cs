@@ -123,13 +123,13 @@ namespace Assets._CrimeStories._Scripts.Managers
 				// SocialAuth flag.
 				if (!Social.localUser.authenticated)
 				{
-					Socials.Authenticate((s, u, c) =>
+					Socials.Authenticate((status, user, authCode) =>
 					{
-						if (s)
+						if (status)
 						{
 							// Passes on the user and the auth-code provider; the code is fetched
 							// only when a listener calls it.
-							onSocialsLogin.Invoke(u, c);
+							onSocialsLogin.Invoke(user, authCode);
 						}
 						else
 						{

@@ -45,9 +45,9 @@ namespace Assets._CrimeStories._Scripts.Model
                     recommendations.Add(id);
                 }
             }
-            long rCount = 0;
-            TryGetValue("chapter_release_count", parameters, ref rCount);
-            for (int i = 1; i <= rCount; i++)
+            long releaseCount = 0;
+            TryGetValue("chapter_release_count", parameters, ref releaseCount);
+            for (int i = 1; i <= releaseCount; i++)
             {
                 long number = 0;
                 if (TryGetValue(string.Format("chapter_release_number_{0}", i), parameters, ref number))

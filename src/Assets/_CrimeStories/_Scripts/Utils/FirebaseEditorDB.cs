@@ -144,17 +144,17 @@ namespace Assets._CrimeStories._Scripts.Utils
             PutFile(storage, config.ShopBundleInfo(), path, ref sended);
             PutFile(storage, config.LocalizationBundleInfo(), path, ref sended);
 
-            foreach (var i in config.Books)
+            foreach (var book in config.Books)
             {
-                PutFile(storage, i.UIInfo(), path, ref sended);
-                PutFile(storage, i.PromoArtInfo(), path, ref sended);
+                PutFile(storage, book.UIInfo(), path, ref sended);
+                PutFile(storage, book.PromoArtInfo(), path, ref sended);
                 yield return WaitForPut();
-                foreach (var x in i.Chapters)
+                foreach (var chapter in book.Chapters)
                 {
-                    PutFile(storage, x.BookInfo(), path, ref sended);
-                    foreach (var y in x.AssetInfo())
+                    PutFile(storage, chapter.BookInfo(), path, ref sended);
+                    foreach (var bundleInfo in chapter.AssetInfo())
                     {
-                        PutFile(storage, y, path, ref sended);
+                        PutFile(storage, bundleInfo, path, ref sended);
                     }
                     yield return WaitForPut();
                 }
@@ -170,14 +170,14 @@ namespace Assets._CrimeStories._Scripts.Utils
         {
             List<string> sended = new List<string>();
 
-            foreach (var i in config.Books)
+            foreach (var book in config.Books)
             {
-                PutFile(storage, i.UIInfo(), path, ref sended);
-                PutFile(storage, i.PromoArtInfo(), path, ref sended);
+                PutFile(storage, book.UIInfo(), path, ref sended);
+                PutFile(storage, book.PromoArtInfo(), path, ref sended);
                 yield return WaitForPut();
-                foreach (var x in i.Chapters)
+                foreach (var chapter in book.Chapters)
                 {
-                    PutFile(storage, x.BookInfo(), path, ref sended);
+                    PutFile(storage, chapter.BookInfo(), path, ref sended);
                 }
             }
             yield return WaitForPut();
