@@ -7,21 +7,21 @@ public class SaveDebugComponent : MonoBehaviour
     /// <summary>
     /// Save name given to Init and passed on to the cheat manager's load and delete.
     /// </summary>
-    private string name;
+    private string saveName;
 
     public void Init(string save)
     {
-        name = save;
+        saveName = save;
         label.text = save;
     }
 
     public void Load()
     {
-        CheatManager.Instance.LoadSave(name);
+        CheatManager.Instance.LoadSave(saveName);
     }
 
     public void Delete()
     {
-        CheatManager.Instance.DeleteSave(name);
+        CheatManager.Instance.DeleteSave(saveName);
     }
 }

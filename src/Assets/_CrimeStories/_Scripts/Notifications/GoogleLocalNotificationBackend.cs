@@ -5,7 +5,7 @@ namespace Assets._CrimeStories._Scripts.Notifications
 {
     class GoogleLocalNotificationBackend : ILocalNotificationBackend
     {
-        const string F = "<ScheduleLocalNotification> : {0}";
+        const string LogFormat = "<ScheduleLocalNotification> : {0}";
 
         NotificationsPPrefsIDStorage storage = new NotificationsPPrefsIDStorage();
 
@@ -64,7 +64,7 @@ namespace Assets._CrimeStories._Scripts.Notifications
 
             NotificationCustomPlugin.ScheduleNotification(notification, actualDelay);
 
-            Debug.LogFormat(F, string.Format("Send: [{0}] [{1}] [{2}] [{3}] [{4}]", id, title, body, delay, actualDelay));
+            Debug.LogFormat(LogFormat, string.Format("Send: [{0}] [{1}] [{2}] [{3}] [{4}]", id, title, body, delay, actualDelay));
             // Stored after scheduling so that Cancel(id) can later find the notification ID for
             // this id.
             storage.Store(id, notification.ID);

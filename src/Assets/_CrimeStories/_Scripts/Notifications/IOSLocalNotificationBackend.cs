@@ -7,7 +7,7 @@ namespace Assets._CrimeStories._Scripts.Notifications
     /// </summary>
     class IOSLocalNotificationBackend : ILocalNotificationBackend
     {
-        const string F = "<ScheduleLocalNotification> : {0}";
+        const string LogFormat = "<ScheduleLocalNotification> : {0}";
 
         public IOSLocalNotificationBackend() { }
 

@@ -8,7 +8,7 @@ namespace Assets._CrimeStories._Scripts.Notifications
     /// </summary>
     class NullLocalNotificationBackend : ILocalNotificationBackend
     {
-        const string F = "<NullLocalNotificationBackend> : {0}";
+        const string LogFormat = "<NullLocalNotificationBackend> : {0}";
 
         public NullLocalNotificationBackend() { }
 
