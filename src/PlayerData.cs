@@ -167,7 +167,7 @@ internal class PlayerData : DBModel, IStreamSerializable<PlayerData>, ISerializa
     {
         var stream = new MemoryStream();
         var binary = new BinaryFormatter();
-        (this as ISerializationCallbackReceiver).OnBeforeSerialize();
+        OnBeforeSerialize();
         binary.Serialize(stream, JsonUtility.ToJson(this));
         return stream;
     }

@@ -21,8 +21,7 @@ namespace Assets._CrimeStories._Scripts.Model
         public BaseDeltaModel Deserialzie(Stream stream)
         {
             var binary = new BinaryFormatter();
-            var model = (BaseDeltaModel)binary.Deserialize(stream);
-            return model;
+            return (BaseDeltaModel)binary.Deserialize(stream);
         }
 
         protected bool TryGetValue<T>(string name, Dictionary<string, object> parameters, ref T param)

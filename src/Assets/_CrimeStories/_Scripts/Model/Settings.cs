@@ -55,8 +55,7 @@ namespace Assets._CrimeStories._Scripts.Model
 		{
 			var binary = new BinaryFormatter();
 			binary.Binder = new StringPayloadBinder();
-			Settings model = JsonUtility.FromJson<Settings>(binary.Deserialize(stream) as string);
-			return model;
+			return JsonUtility.FromJson<Settings>(binary.Deserialize(stream) as string);
 		}
 
 		public Stream Serialize()

@@ -15,8 +15,8 @@ namespace Assets._CrimeStories._Scripts.Observers
         {
             // Both observers target this instance, so Bind inspects the concrete subclass by
             // reflection.
-            this.EventObserver = new EventObserver(this as IEventObservable);
-            this.MethodObserver = new Methods.MethodObserver(this as Methods.IMethodObservable);
+            this.EventObserver = new EventObserver(this);
+            this.MethodObserver = new Methods.MethodObserver(this);
         }
 
         EventObserver EventObserver { get; set; }
