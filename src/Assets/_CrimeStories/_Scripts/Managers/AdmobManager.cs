@@ -119,13 +119,13 @@ namespace Assets._CrimeStories._Scripts.Managers
 
             // SDK callbacks are queued rather than raised directly, so observers run inside
             // Update.
-            RewardBasedVideo.OnAdLoaded += (obj, eve) => Actions.Enqueue(() => onAdLoaded(obj, eve));
-            RewardBasedVideo.OnAdFailedToLoad += (obj, eve) => Actions.Enqueue(() => onAdFailedToLoad(obj, eve));
-            RewardBasedVideo.OnAdOpening += (obj, eve) => Actions.Enqueue(() => onAdOpening(obj, eve));
-            RewardBasedVideo.OnAdStarted += (obj, eve) => Actions.Enqueue(() => onAdStarted(obj, eve));
-            RewardBasedVideo.OnAdRewarded += (obj, eve) => Actions.Enqueue(() => onAdRewarded(obj, eve));
-            RewardBasedVideo.OnAdClosed += (obj, eve) => Actions.Enqueue(() => onAdClosed(obj, eve));
-            RewardBasedVideo.OnAdLeavingApplication += (obj, eve) => Actions.Enqueue(() => onAdLeavingApplication(obj, eve));
+            RewardBasedVideo.OnAdLoaded += (sender, args) => Actions.Enqueue(() => onAdLoaded(sender, args));
+            RewardBasedVideo.OnAdFailedToLoad += (sender, args) => Actions.Enqueue(() => onAdFailedToLoad(sender, args));
+            RewardBasedVideo.OnAdOpening += (sender, args) => Actions.Enqueue(() => onAdOpening(sender, args));
+            RewardBasedVideo.OnAdStarted += (sender, args) => Actions.Enqueue(() => onAdStarted(sender, args));
+            RewardBasedVideo.OnAdRewarded += (sender, args) => Actions.Enqueue(() => onAdRewarded(sender, args));
+            RewardBasedVideo.OnAdClosed += (sender, args) => Actions.Enqueue(() => onAdClosed(sender, args));
+            RewardBasedVideo.OnAdLeavingApplication += (sender, args) => Actions.Enqueue(() => onAdLeavingApplication(sender, args));
 
             // The first load is requested before the manager is marked as initialized.
             RequestRewardBasedVideo();
