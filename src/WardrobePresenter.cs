@@ -72,9 +72,9 @@ public class WardrobePresenter : MonoBehaviour, IWardrobeOpen, ModelManager.IOnD
 
         var actor = FlowManager.Instance.actualDatabase.actors.Where(x => x.id == actual.ActorID).FirstOrDefault();
 
-        foreach(var aa in actual.outgoingLinks)
+        foreach(var link in actual.outgoingLinks)
         {
-            var dialogue = FlowManager.Instance.actualConversation.Value.dialogueEntries.Where(x => x.id == aa.destinationDialogueID).FirstOrDefault();
+            var dialogue = FlowManager.Instance.actualConversation.Value.dialogueEntries.Where(x => x.id == link.destinationDialogueID).FirstOrDefault();
             if(dialogue != null && dialogue.Image != null && dialogue.AddItemToWardrobe)
             {
                 if(actual.LayerSecond > 0)
@@ -95,7 +95,7 @@ public class WardrobePresenter : MonoBehaviour, IWardrobeOpen, ModelManager.IOnD
     /// already in that layer, so repeated scenes never add duplicates. Layers other than 1–3 are
     /// ignored.
     /// </summary>
-    void AddItemToList(string technicalID, int layer, string item, int cost, string title, string description)
+    void AddItemToList(string technicalID, int layer, string imageName, int cost, string title, string description)
     {
         var readed = FlowManager.Instance.readedBook;
         var wardrobForActorInBook = readed.WardrobeElements.Where(x => x.TechnicalID == technicalID).FirstOrDefault();
@@ -110,7 +110,7 @@ public class WardrobePresenter : MonoBehaviour, IWardrobeOpen, ModelManager.IOnD
 
         var itemModel = new WardrobeItem()
         {
-            ImageName = item,
+            ImageName = imageName,
             Cost = cost,
             Description = description,
             Title = title
@@ -119,19 +119,19 @@ public class WardrobePresenter : MonoBehaviour, IWardrobeOpen, ModelManager.IOnD
         switch(layer)
         {
             case 1:
-                if(!wardrobForActorInBook.Layer1Elements.Where(x => x.ImageName == item).Any())
+                if(!wardrobForActorInBook.Layer1Elements.Where(x => x.ImageName == imageName).Any())
                 {
                     wardrobForActorInBook.Layer1Elements.Add(itemModel);
                 }
                 break;
             case 2:
-                if(!wardrobForActorInBook.Layer2Elements.Where(x => x.ImageName == item).Any())
+                if(!wardrobForActorInBook.Layer2Elements.Where(x => x.ImageName == imageName).Any())
                 {
                     wardrobForActorInBook.Layer2Elements.Add(itemModel);
                 }
                 break;
             case 3:
-                if(!wardrobForActorInBook.Layer3Elements.Where(x => x.ImageName == item).Any())
+                if(!wardrobForActorInBook.Layer3Elements.Where(x => x.ImageName == imageName).Any())
                 {
                     wardrobForActorInBook.Layer3Elements.Add(itemModel);
                 }
