@@ -98,12 +98,12 @@ public class WardrobeCustomizationComponent : MonoBehaviour, IPointerDownHandler
     Action<bool> flashParticleAction;
     Action<bool> premiumParticleAction;
 
-    public void Init(ActorCustomization actor, WardrobeForActor war, Action<bool> flash, Action<bool> premium)
+    public void Init(ActorCustomization actor, WardrobeForActor wardrobeForActor, Action<bool> flash, Action<bool> premium)
     {
         flashParticleAction = flash;
         premiumParticleAction = premium;
         Actor = actor;
-        wardrobe = war;
+        wardrobe = wardrobeForActor;
         SetupView(true);
     }
 
@@ -382,20 +382,20 @@ public class WardrobeCustomizationComponent : MonoBehaviour, IPointerDownHandler
     /// The button is hidden first, so slots past the end of the list stay hidden on the last page.
     /// Old listeners are removed so that one click picks only the current page's item.
     /// </summary>
-    void SetOptionButton(Image option, TextMeshProUGUI label, List<WardrobeItem> elements, int layer, int actualTarget)
+    void SetOptionButton(Image option, TextMeshProUGUI label, List<WardrobeItem> elements, int layer, int itemIndex)
     {
         option.gameObject.SetActive(false);
-        if (elements.Count > actualTarget)
+        if (elements.Count > itemIndex)
         {
             var button = option.GetComponent<Button>();
             button.onClick.RemoveAllListeners();
             button.onClick.AddListener(() =>
             {
-                // actualTarget is captured by value for each button. The lambda selects that exact
+                // itemIndex is captured by value for each button. The lambda selects that exact
                 // item, even after the page changes.
-                SetupCustomizationOption(layer, elements[actualTarget]);
+                SetupCustomizationOption(layer, elements[itemIndex]);
             });
-            label.text = elements[actualTarget].Title.ToLower();
+            label.text = elements[itemIndex].Title.ToLower();
             if (!string.IsNullOrEmpty(label.text))
             {
                 // The title is lower-cased, then its first letter is upper-cased. For example,
@@ -403,7 +403,7 @@ public class WardrobeCustomizationComponent : MonoBehaviour, IPointerDownHandler
                 label.text = char.ToUpperInvariant(label.text[0]) + label.text.Remove(0, 1);
             }
             var priceTier = 0;
-            priceTier = ModelManager.Instance.DeltaParameters.GetTierValue(elements[actualTarget].Cost);
+            priceTier = ModelManager.Instance.DeltaParameters.GetTierValue(elements[itemIndex].Cost);
 
             // Items whose price maps to a tier above zero get the gold button sprite.
             ResourceManager.Instance.LoadUIElements(priceTier > 0 ? buttongoldPostfix : buttonPostfix, (Sprite s) =>
@@ -428,14 +428,14 @@ public class WardrobeCustomizationComponent : MonoBehaviour, IPointerDownHandler
             GameObject.Destroy(ball.gameObject);
 
         // Any layer other than 2 falls back to the hairstyle list.
-        var actualList = layerToSet == 2 ? wardrobe.Layer2Elements : wardrobe.Layer3Elements;
+        var layerItems = layerToSet == 2 ? wardrobe.Layer2Elements : wardrobe.Layer3Elements;
         SpritesToChoose.Clear();
         SpritesNames.Clear();
         SpritesCost.Clear();
         Titles.Clear();
         TextDescription.Clear();
-        int indexer = 0;
-        foreach (WardrobeItem wardrobeItem in actualList)
+        int itemIndex = 0;
+        foreach (WardrobeItem wardrobeItem in layerItems)
         {
             // Each sprite goes to its item's slot, so the list stays aligned with the names and prices
             // whatever order the loads finish in.
@@ -467,9 +467,9 @@ public class WardrobeCustomizationComponent : MonoBehaviour, IPointerDownHandler
             // matches, index keeps its previous value.
             if (wardrobeItem.ImageName == selectedItem.ImageName)
             {
-                index = indexer;
+                index = itemIndex;
             }
-            indexer++;
+            itemIndex++;
         }
 
         Text.text = selectedItem.Description;
@@ -1179,15 +1179,15 @@ public class WardrobeCustomizationComponent : MonoBehaviour, IPointerDownHandler
     public void OnPointerUp(PointerEventData eventData)
     {
         Vector3 positionUp = eventData.pointerCurrentRaycast.screenPosition;
-        Vector3 sub = (positionUp - positionDown);
+        Vector3 direction = (positionUp - positionDown);
         // A horizontal drag of more than 35 screen pixels counts as a swipe. Dragging right shows
         // the previous item and dragging left shows the next one, the reverse of the arrow names.
         // Smaller moves are treated as taps and ignored here.
-        if (sub.x > 35f)
+        if (direction.x > 35f)
         {
             OnLeftButtonClick();
         }
-        else if (sub.x < -35f)
+        else if (direction.x < -35f)
         {
             OnRightButtonClick();
         }
