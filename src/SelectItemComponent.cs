@@ -43,7 +43,7 @@ public class SelectItemComponent : MonoBehaviour, IAnimateObject
     private int ConfirmationIndex;
     private bool needConfirmation;
     private Link lastLink;
-    private Coroutine cor;
+    private Coroutine countdown;
     private float time;
     private List<bool> spritesLoaded = new List<bool>();
 
@@ -106,8 +106,8 @@ public class SelectItemComponent : MonoBehaviour, IAnimateObject
             var humor = dialog.Humor;
             var cost = dialog.Cost;
             // An option counts as paid when its cost maps to a positive tier value.
-            var costb = ModelManager.Instance.DeltaParameters.GetTierValue(cost) > 0;
-            optioncomponent.Init(count, currentDialogue.outgoingLinks.Count, OnClick,costb,humor);
+            var isPremium = ModelManager.Instance.DeltaParameters.GetTierValue(cost) > 0;
+            optioncomponent.Init(count, currentDialogue.outgoingLinks.Count, OnClick,isPremium,humor);
             ResourceManager.Instance.LoadItemImage(resourceid, s =>
             {
                 optioncomponent.itemImage.sprite = s;
@@ -296,16 +296,16 @@ public class SelectItemComponent : MonoBehaviour, IAnimateObject
         // The countdown starts only after the popup has fully appeared.
         if (time > 0f)
         {
-            cor = StartCoroutine(TimeEventAnimation(time));
+            countdown = StartCoroutine(TimeEventAnimation(time));
         }
     }
 
     private IEnumerator HideAnimation()
     {
         // Stops the countdown, so a popup being hidden does not auto-advance later.
-        if (cor != null)
+        if (countdown != null)
         {
-            StopCoroutine(cor);
+            StopCoroutine(countdown);
         }
         float rateInit = 5f;
         float ti = 0f;
