@@ -78,7 +78,7 @@ public class ShopPresenter : MonoBehaviour
     public void LoadUI(bool isLight)
     {
         Color color = Color.white;
-        bool ok = ColorUtility.TryParseHtmlString(isLight ? "#292A4B" : "#AA167A", out color);
+        ColorUtility.TryParseHtmlString(isLight ? "#292A4B" : "#AA167A", out color);
         specialName.color = color;
         ticketsLabel.color = color;
         diamondsLabel.color = color;
@@ -142,19 +142,19 @@ public class ShopPresenter : MonoBehaviour
             }
         }
         //DiamondSpecial
-        var val = config[config.DiamondOfferSpecial.IAPName];
+        var specialModel = config[config.DiamondOfferSpecial.IAPName];
         // When the special IAP is not found, the special name and item from the previous call are
         // left as they were.
-        if (val != null)
+        if (specialModel != null)
         {
             specialOfferDiamondsName = config.DiamondOfferSpecial.OfferName;
-            specialOfferDiamonds = new ShopItem(val);
+            specialOfferDiamonds = new ShopItem(specialModel);
         }
-        val = config[config.KeyOfferSpecial.IAPName];
-        if (val != null)
+        specialModel = config[config.KeyOfferSpecial.IAPName];
+        if (specialModel != null)
         {
             specialOfferTicketsName = config.KeyOfferSpecial.OfferName;
-            specialOfferTickets = new ShopItem(val);
+            specialOfferTickets = new ShopItem(specialModel);
         }
     }
 
