@@ -67,9 +67,9 @@ public class RewardPopup : MonoBehaviour, IAnimateObject
         Color myCol;
         // Light theme uses a warm accent for the lead-in text and a dark text color; the other
         // theme uses white and grey.
-        bool colStatus = ColorUtility.TryParseHtmlString(isLight?"#F5A000":"#FFFFFF", out myCol);
+        ColorUtility.TryParseHtmlString(isLight?"#F5A000":"#FFFFFF", out myCol);
         beforeReward.color = myCol;
-        colStatus = ColorUtility.TryParseHtmlString(isLight?"#29284E":"#737373", out myCol);
+        ColorUtility.TryParseHtmlString(isLight?"#29284E":"#737373", out myCol);
         rewardLabel.color = myCol;
         ResourceManager.Instance.LoadUIMenu(UIMenuNames.icon03, isLight, sprite => { currency.sprite = sprite;});
         ResourceManager.Instance.LoadUIMenu(UIMenuNames.acceptIcon, isLight, sprite => { accept.sprite = sprite; });
@@ -227,9 +227,9 @@ public class RewardPopup : MonoBehaviour, IAnimateObject
         // A reward of zero or less skips the loop and goes straight to the final wait.
         for (int i = 1; i <= rewardMax; i++)
         {
-            FlyingDiamondComponent diam = Instantiate(diamondPrefab, can.transform);
-            diam.transform.position = (diamond.transform as RectTransform).position;
-            diam.Fly(new Vector3((can.transform as RectTransform).rect.width / 2, (can.transform as RectTransform).rect.height / 2), OnflyingObjectDestroy);
+            FlyingDiamondComponent flyingDiamond = Instantiate(diamondPrefab, can.transform);
+            flyingDiamond.transform.position = (diamond.transform as RectTransform).position;
+            flyingDiamond.Fly(new Vector3((can.transform as RectTransform).rect.width / 2, (can.transform as RectTransform).rect.height / 2), OnflyingObjectDestroy);
             // Label counts down in even steps of reward / rewardMax; with reward 120 and rewardMax
             // 50 each step is 2.4, so after coin 10 the label shows 120 - 24 = 96 and after coin
             // 50 it shows 0.
