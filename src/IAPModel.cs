@@ -57,10 +57,10 @@ public class IAPModel : BaseDeltaModel
     
     public IAPModel(int index, Dictionary<string, object> parameters)
     {
-        var real = string.Empty;
-        TryGetValue($"iap_offer_{index}", parameters, ref real);
+        var offerValue = string.Empty;
+        TryGetValue($"iap_offer_{index}", parameters, ref offerValue);
 
-        var splited = real.Split(new [] {";?/"}, System.StringSplitOptions.RemoveEmptyEntries);
+        var splited = offerValue.Split(new [] {";?/"}, System.StringSplitOptions.RemoveEmptyEntries);
 
         if (splited.Length == 8)
         {

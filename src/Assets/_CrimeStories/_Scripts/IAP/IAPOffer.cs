@@ -17,10 +17,10 @@ namespace Assets._CrimeStories._Scripts.IAP
         public IAPOffer(string index, GameProductType type, Dictionary<string, object> parameters)
         {
             {
-                var real = string.Empty;
-                TryGetValue($"iap_{type}_offer_{index}", parameters, ref real);
+                var offerValue = string.Empty;
+                TryGetValue($"iap_{type}_offer_{index}", parameters, ref offerValue);
 
-                var splited = real.Split(new[] {";?/"}, System.StringSplitOptions.RemoveEmptyEntries);
+                var splited = offerValue.Split(new[] {";?/"}, System.StringSplitOptions.RemoveEmptyEntries);
 
                 if (splited.Length == 4)
                 {
