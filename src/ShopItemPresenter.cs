@@ -48,7 +48,7 @@ public class ShopItemPresenter : MonoBehaviour
         // Amount without the bonus percentage, truncated and rounded down to a multiple of 10.
         // Example: amount 130, bonus 20 gives 130*100/120 = 108.3, truncated to 108, then shown as
         // 100.
-        amountBeforeBonusLabel.text = (((int)((float)item.Model.VG1Amount * 100f / (100f + (float)model.Bonus))/10) * 10).ToString();
+        amountBeforeBonusLabel.text = (((int)(item.Model.VG1Amount * 100f / (100f + model.Bonus))/10) * 10).ToString();
         if (model.VG1 == GameProductType.diamond)
         {
             background.sprite = BackgroundDiamonds;
