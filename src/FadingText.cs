@@ -167,12 +167,12 @@ public class FadingText : MonoBehaviour
         // "<...>" before searching again.
         while (preparedText.Contains("</"))
         {
-            var a = preparedText.IndexOf("<");
-            var b = preparedText.IndexOf(">");
+            var tagStart = preparedText.IndexOf("<");
+            var tagEnd = preparedText.IndexOf(">");
             // The loop stops at the first '>' that comes before a '<', or when no '<' is left.
-            if (a < b && a != (-1))
+            if (tagStart < tagEnd && tagStart != (-1))
             {
-                if (preparedText.Substring(a, b - a).Contains("fast") || preparedText.Substring(a, b - a).Contains("slow") || preparedText.Substring(a, b - a).Contains("shake"))
+                if (preparedText.Substring(tagStart, tagEnd - tagStart).Contains("fast") || preparedText.Substring(tagStart, tagEnd - tagStart).Contains("slow") || preparedText.Substring(tagStart, tagEnd - tagStart).Contains("shake"))
                 {
                     if (preparedText.Contains("<fast>"))
                         fastIndex = preparedText.IndexOf("<fast>");
@@ -194,7 +194,7 @@ public class FadingText : MonoBehaviour
                         endShakeIndex = preparedText.IndexOf("</shake>");
                 }
 
-                preparedText = preparedText.Remove(a, b - a + 1);
+                preparedText = preparedText.Remove(tagStart, tagEnd - tagStart + 1);
             }
             else break;
         }
@@ -468,7 +468,6 @@ public class FadingText : MonoBehaviour
         // no shake span exists.
         Vector3[] cachedVertexInfo = cachedMeshInfo[m_TextComponent.textInfo.characterInfo[0].materialReferenceIndex]
             .vertices;
-        float g = 0;
 
         int counter = 0;
         float time = 1;

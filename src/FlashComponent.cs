@@ -11,18 +11,18 @@ public class FlashComponent : MonoBehaviour
 {
     private Vector2 StartPosition;
     private Image image;
-    private Coroutine f;
+    private Coroutine flashCoroutine;
 
     public void FlashAfter(float time)
     {
         image = GetComponent<Image>();
 
-        if (f != null)
+        if (flashCoroutine != null)
         {
-            StopCoroutine(f);
+            StopCoroutine(flashCoroutine);
         }
 
-        f = StartCoroutine(Flash(time));
+        flashCoroutine = StartCoroutine(Flash(time));
     }
 
     IEnumerator Flash(float time)
