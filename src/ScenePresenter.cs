@@ -157,26 +157,26 @@ public class ScenePresenter : MonoBehaviour,
 
     private void BlurBackground()
     {
-        var a = FlowManager.Instance.currentDialogue.Value;
+        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
         var blur = FlowManager.Instance.readedBook.blur;
         // Nothing happens when the requested blur already matches the saved book state, so a
         // repeated toggle starts no second coroutine.
-        if (blur == a.BlurBackgroundToggle)
+        if (blur == currentDialogue.BlurBackgroundToggle)
         {
             return;
         }
-        FlowManager.Instance.readedBook.blur = a.BlurBackgroundToggle;
+        FlowManager.Instance.readedBook.blur = currentDialogue.BlurBackgroundToggle;
 
         // Blur reuses the saturation duration; for example, SaturateTimeInMS 500 gives a 0.5
         // second blur.
-        var time = a.SaturateTimeInMS / 1000f;
+        var time = currentDialogue.SaturateTimeInMS / 1000f;
 
         if (this.blurCoroutine != null)
         {
             StopCoroutine(blurCoroutine);
         }
 
-        if (a.BlurBackgroundToggle)
+        if (currentDialogue.BlurBackgroundToggle)
         {
             this.blurCoroutine = StartCoroutine(MainCameraManager.Instance.ToggleBlur(true, time));
         }
@@ -197,24 +197,24 @@ public class ScenePresenter : MonoBehaviour,
     /// </summary>
     private void SaturateBackground(bool nextScene = true)
     {
-        var a = FlowManager.Instance.currentDialogue.Value;
+        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
         var actualColor = Color.white;
         // The colour string is saved before parsing, so LoadSavedEnviroment can restore it; an
         // empty string means saturation is off.
-        FlowManager.Instance.readedBook.ActualSceneColor = a.SaturateColor;
+        FlowManager.Instance.readedBook.ActualSceneColor = currentDialogue.SaturateColor;
 
-        var time = a.SaturateTimeInMS / 1000f;
+        var time = currentDialogue.SaturateTimeInMS / 1000f;
 
         if (this.satCoroutine != null)
         {
             StopCoroutine(this.satCoroutine);
         }
 
-        if (!string.IsNullOrEmpty(a.SaturateColor))
+        if (!string.IsNullOrEmpty(currentDialogue.SaturateColor))
         {
-            Debug.Log("Saturation color: " + a.SaturateColor);
+            Debug.Log("Saturation color: " + currentDialogue.SaturateColor);
             // If parsing fails, the parse output is used as the colour, not the white set earlier.
-            ColorUtility.TryParseHtmlString(a.SaturateColor, out actualColor);
+            ColorUtility.TryParseHtmlString(currentDialogue.SaturateColor, out actualColor);
             this.satCoroutine = StartCoroutine(this.SaturateCoroutine(actualColor, time, nextScene));
         }
         else
@@ -338,10 +338,9 @@ public class ScenePresenter : MonoBehaviour,
         approveAnimation.transform.localScale = new Vector2(widthConstant, heightConstant);
         disapproveAnimation.transform.localScale = new Vector2(widthConstant, heightConstant);
 
-        var a = FlowManager.Instance.currentDialogue.Value;
-        var varName = a.VariableName;
-        var rewardValue = a.RewardValue;
-        if (a.ShowApproveParticle)
+        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
+        var rewardValue = currentDialogue.RewardValue;
+        if (currentDialogue.ShowApproveParticle)
         {
             if (rewardValue > 0)
             {
@@ -362,8 +361,8 @@ public class ScenePresenter : MonoBehaviour,
 
         premiumAnimation.transform.localScale = new Vector2(widthConstant, heightConstant);
 
-        var a = FlowManager.Instance.currentDialogue.Value;
-        if (a.ShowApproveParticle)
+        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
+        if (currentDialogue.ShowApproveParticle)
         {
             premiumAnimation.SetActive(true);
         }
@@ -419,7 +418,7 @@ public class ScenePresenter : MonoBehaviour,
                 FlowManager.Instance.readedBook.ActualSoundEffect = url;
                 FlowManager.Instance.readedBook.LoopSoundEffect = loop;
 
-                ResourceManager.Instance.LoadAudio(url, a => SoundManager.Instance.PlayEfxClip(isSoundEffect, a, loop, fade));
+                ResourceManager.Instance.LoadAudio(url, clip => SoundManager.Instance.PlayEfxClip(isSoundEffect, clip, loop, fade));
             }
             else
             {
@@ -433,7 +432,7 @@ public class ScenePresenter : MonoBehaviour,
                 FlowManager.Instance.readedBook.ActualAudio = url;
                 FlowManager.Instance.readedBook.LoopAudio = loop;
 
-                ResourceManager.Instance.LoadAudio(url, a => SoundManager.Instance.PlayEfxClip(isSoundEffect, a, loop, fade));
+                ResourceManager.Instance.LoadAudio(url, clip => SoundManager.Instance.PlayEfxClip(isSoundEffect, clip, loop, fade));
             }
             else
             {
@@ -534,7 +533,7 @@ public class ScenePresenter : MonoBehaviour,
         // Saved tracks are replayed with the fade set to true; an invalid saved URL is cleared.
         if (!string.IsNullOrEmpty(FlowManager.Instance.readedBook.ActualAudio) && !FlowManager.Instance.readedBook.ActualAudio.Contains("0x0000000000000000"))
         {
-            ResourceManager.Instance.LoadAudio(FlowManager.Instance.readedBook.ActualAudio, a => SoundManager.Instance.PlayEfxClip(false, a, FlowManager.Instance.readedBook.LoopAudio, true));
+            ResourceManager.Instance.LoadAudio(FlowManager.Instance.readedBook.ActualAudio, clip => SoundManager.Instance.PlayEfxClip(false, clip, FlowManager.Instance.readedBook.LoopAudio, true));
         }
         else
         {
@@ -543,7 +542,7 @@ public class ScenePresenter : MonoBehaviour,
 
         if (!string.IsNullOrEmpty(FlowManager.Instance.readedBook.ActualSoundEffect) && !FlowManager.Instance.readedBook.ActualSoundEffect.Contains("0x0000000000000000"))
         {
-            ResourceManager.Instance.LoadAudio(FlowManager.Instance.readedBook.ActualSoundEffect, a => SoundManager.Instance.PlayEfxClip(true, a, FlowManager.Instance.readedBook.LoopSoundEffect, true));
+            ResourceManager.Instance.LoadAudio(FlowManager.Instance.readedBook.ActualSoundEffect, clip => SoundManager.Instance.PlayEfxClip(true, clip, FlowManager.Instance.readedBook.LoopSoundEffect, true));
         }
         else
         {
@@ -578,10 +577,10 @@ public class ScenePresenter : MonoBehaviour,
         yield return null;
         FlowManager.Instance.AfterHideAction += () =>
         {
-            Color c = Color.black;
+            Color maskColor = Color.black;
             // The mask goes back to black here while keeping its current opacity.
-            c.a = NAlpha;
-            fadeMask.color = c;
+            maskColor.a = NAlpha;
+            fadeMask.color = maskColor;
             // The fade speed is reset to 1 second for the next scene.
             hideTime = 1;
             this.particles.Clear();
@@ -596,13 +595,13 @@ public class ScenePresenter : MonoBehaviour,
 
     private void ChangeBackgroundColorAndSpeed()
     {
-        var a = FlowManager.Instance.currentDialogue.Value;
-        if (a.TimeInMS > 0)
+        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
+        if (currentDialogue.TimeInMS > 0)
         {
-            hideTime = a.TimeInMS / 1000f;
+            hideTime = currentDialogue.TimeInMS / 1000f;
         }
         var actualColor = Color.black;
-        if (!string.IsNullOrEmpty(a.BackColor) && ColorUtility.TryParseHtmlString(a.BackColor, out actualColor))
+        if (!string.IsNullOrEmpty(currentDialogue.BackColor) && ColorUtility.TryParseHtmlString(currentDialogue.BackColor, out actualColor))
         {
             actualColor.a = NAlpha;
             fadeMask.color = actualColor;
