@@ -94,9 +94,9 @@ public class HudPresenter : MonoBehaviour, IapManager.INoInternet, Assets._Crime
 		(ifIphoneX.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, addicionalSpace);
 	}
 
-    private void ManagerBase_OnPreInit(Action<IEventObserver> arg1, Action<IMethodObserver> arg2)
+    private void ManagerBase_OnPreInit(Action<IEventObserver> addEventObserver, Action<IMethodObserver> addMethodObserver)
 	{
-		arg1(this);
+		addEventObserver(this);
 	}
 
 	protected virtual void OnDestroy()
@@ -138,8 +138,8 @@ public class HudPresenter : MonoBehaviour, IapManager.INoInternet, Assets._Crime
 		// A chapter that ends back in the menu drops the back-button entry EnableHUD pushed.
 		FlowManager.Instance.RegisterAction(ArticyFunction.ChapterEnd, InputManager.OnCloseWindow);
 		FlowManager.Instance.WardrobeButtonEnable += EnableWardrobeButton;
-		FlowManager.Instance.RegisterAction((ArticyFunction)Functions.HideIcons, (Action)DisableHUD);
-		FlowManager.Instance.RegisterAction((ArticyFunction)Functions.ShowGift, (Action)ShowGift);
+		FlowManager.Instance.RegisterAction((ArticyFunction)Functions.HideIcons, DisableHUD);
+		FlowManager.Instance.RegisterAction((ArticyFunction)Functions.ShowGift, ShowGift);
 		// LoadUI reads settings, so it waits until the config arrives; settings must already be
 		// set by then.
 		StartCoroutine(LoadUIAfterConfigGet());
@@ -466,23 +466,22 @@ public class HudPresenter : MonoBehaviour, IapManager.INoInternet, Assets._Crime
 		if(noPointsCorutine!= null)
 			StopCoroutine(noPointsCorutine);
 
-		noPointsCorutine = StartCoroutine(ShowFavMessage());
+		noPointsCorutine = StartCoroutine(ShowNoPointsMessage());
 	}
 
 	/// <summary>
 	/// Fades the message in over 0.2 seconds, holds it 0.3 seconds, then fades out over 0.2
 	/// seconds.
 	/// </summary>
-	IEnumerator ShowFavMessage()
+	IEnumerator ShowNoPointsMessage()
 	{
-		CanvasGroup canvas = NoPoints;
 		float rateInit = 1.0f / 0.2f;
 		float ti = 0;
 
 		while (ti < 1f)
 		{
 			ti += Time.deltaTime * rateInit;
-			canvas.alpha = Mathf.Lerp(0, 1, ti);
+			NoPoints.alpha = Mathf.Lerp(0, 1, ti);
 			yield return null;
 		}
 
@@ -494,11 +493,11 @@ public class HudPresenter : MonoBehaviour, IapManager.INoInternet, Assets._Crime
 		while (ti < 1f)
 		{
 			ti += Time.deltaTime * rateInit;
-			canvas.alpha = Mathf.Lerp(1, 0, ti);
+			NoPoints.alpha = Mathf.Lerp(1, 0, ti);
 			yield return null;
 		}
 
-		canvas.alpha = 0;
+		NoPoints.alpha = 0;
 	}
 
 	public void OnDDNAException(Exception exception)

@@ -79,9 +79,9 @@ public class ScenePresenter : MonoBehaviour,
         leftArrow.OnPress = MoveLeftButton;
     }
 
-    void ManagerBase_OnPreInit(Action<IEventObserver> arg1, Action<IMethodObserver> arg2)
+    void ManagerBase_OnPreInit(Action<IEventObserver> addEventObserver, Action<IMethodObserver> addMethodObserver)
     {
-        arg1(this);
+        addEventObserver(this);
     }
 
     protected virtual void OnDestroy()
