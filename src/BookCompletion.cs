@@ -21,8 +21,7 @@ public class BookCompletion : IStreamSerializable<BookCompletion>, IValidation
     {
         var binary = new BinaryFormatter();
         binary.Binder = new StringPayloadBinder();
-        var model = JsonUtility.FromJson<BookCompletion>(binary.Deserialize(stream) as string);
-        return model;
+        return JsonUtility.FromJson<BookCompletion>(binary.Deserialize(stream) as string);
     }
 
     public Stream Serialize()

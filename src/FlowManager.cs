@@ -353,7 +353,7 @@ public class FlowManager : ManagerBase, ShopConfigManager.IDownloadConfigEnd, IE
                 // neededString and showOptionWhenUnavailable; its result is not used.
                 foreach (var item in currentDialogue.Value.outgoingLinks)
                 {
-                    var t = CheckIsCondition(item);
+                    CheckIsCondition(item);
 
                 }
                 // In branches the choice index turns in order, so repeated skips walk through
@@ -564,16 +564,16 @@ public class FlowManager : ManagerBase, ShopConfigManager.IDownloadConfigEnd, IE
 
     public void AddStepInformationToDeltaDNA()
     {
-       string before = string.Empty;
+       string stepPhrase = string.Empty;
         if(!string.IsNullOrEmpty(currentDialogue.Value.MenuText))
         {
-            before = currentDialogue.Value.MenuText;
+            stepPhrase = currentDialogue.Value.MenuText;
         }
         else if (!string.IsNullOrEmpty(currentDialogue.Value.DialogueText))
         {
-            before = currentDialogue.Value.DialogueText;
+            stepPhrase = currentDialogue.Value.DialogueText;
         }
-        OnSteptChapter(readedBook.BookID,readedBook.ChapterID,readedBook.ChapterNumber,currentDialogue.Value.ArticyId, before);
+        OnSteptChapter(readedBook.BookID,readedBook.ChapterID,readedBook.ChapterNumber,currentDialogue.Value.ArticyId, stepPhrase);
     }
 
     private void RunFunction()

@@ -452,7 +452,6 @@ public class ScenePresenter : MonoBehaviour,
             var actor =
                 FlowManager.Instance.actualDatabase.actors.Where(x => x.id == FlowManager.Instance.currentDialogue.Value.ActorID)
                     .FirstOrDefault();
-            var book = FlowManager.Instance.readedBook;
             if (actor != null)
             {
                 if (FlowManager.Instance.readedBook.actorsFlip == null)
@@ -476,7 +475,7 @@ public class ScenePresenter : MonoBehaviour,
                 var lastDeviation = (Directions)FlowManager.Instance.readedBook.SpeakerDeviation;
                 // The scene only moves when the direction changes, and the new direction is saved
                 // at once, so a call made while a move is running compares against the target.
-                if((int)lastDeviation != (int)direction)
+                if(lastDeviation != direction)
                 {
                     StartCoroutine(Move(lastDeviation, direction));
                     FlowManager.Instance.readedBook.SpeakerDeviation = (int)direction;
@@ -952,7 +951,7 @@ public class ScenePresenter : MonoBehaviour,
         // into the new one instead of fading through a colour.
         var tex = RTImage();
 
-        fadeMask.sprite = Sprite.Create(tex, new Rect(0, 0, (float)tex.width, (float)tex.height), new Vector2(0.5f, 0.5f));
+        fadeMask.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
         // A white tint shows the captured image unchanged. The previous colour and sprite are put
         // back at the end.
         fadeMask.color = Color.white;
@@ -1075,9 +1074,6 @@ public class ScenePresenter : MonoBehaviour,
         this.uiCanvas.gameObject.SetActive(false);
 
         Debug.Log("Hide scene for arrow XXXXXXXXXX");
-
-        float startXPosition = 0f;
-        float endXPosition = 0;
 
         var actualPosition = scene.transform.localPosition;
         var endPosition = this.actualScenePosition;

@@ -182,9 +182,6 @@ public class ShowBigCharacterComponent : MonoBehaviour, IAnimateObject
         Text.text = actual.DialogueText;
 
         index = 0;
-        var actor = FlowManager.Instance.actualDatabase.actors.Where(x => x.id == actual.ActorID).FirstOrDefault();
-
-        var angleIndex = 0;
 
         LayerContainer.GetComponent<CanvasGroup>().alpha = 0;
 

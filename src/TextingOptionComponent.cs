@@ -74,7 +74,6 @@ public class TextingOptionComponent : MonoBehaviour
                     else {
                         enableOption = DialogueLua.GetVariable(FlowManager.Instance.neededCurrency).asInt < -FlowManager.Instance.neededAmount;
                     }
-                    var callNameSplit = FlowManager.Instance.neededCurrency.Split('.');
                     // A numeric option that fails can stay visible but locked when
                     // showOptionWhenUnavailable is set. Bool and string options that fail are
                     // always removed.

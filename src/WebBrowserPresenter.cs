@@ -108,8 +108,6 @@ public class WebBrowserPresenter : MonoBehaviour, IAnimateObject
 
     private void BrowserClose()
     {
-        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
-
         FlowManager.Instance.isInBrowserMode = false;
 
         // Uses Close rather than Hide, so the dialogue moves on once the fade-out ends.
