@@ -19,8 +19,8 @@ public class ShowDocumentComponent : MonoBehaviour, IAnimateObject
     public FadingText textAnim;
     public ScrollRect scrollview;
     public GameObject skipButton;
-    private string itemN;
-    private string text;
+    private string backgroundImageName;
+    private string buttonText;
     private string textOnDoc;
     private bool isAnimating;
     public void Init(string backgroundName, string textButton, string main, Directions rotation)
@@ -29,8 +29,8 @@ public class ShowDocumentComponent : MonoBehaviour, IAnimateObject
         // Left gives no tilt, Right tilts 5 degrees, and any other direction tilts -5 degrees; the
         // rotation is reset first so tilts do not add up across calls.
         this.background.transform.Rotate(new Vector3(0, 0, 1f), rotation == Directions.Left ? 0 : rotation == Directions.Right ? 5 : -5);
-        itemN = backgroundName;
-        text = textButton;
+        backgroundImageName = backgroundName;
+        buttonText = textButton;
         textOnDoc = main;
         FlowManager.Instance.AfterHideAction += Show;
         FlowManager.Instance.RunHideAnimation(false);
@@ -41,14 +41,14 @@ public class ShowDocumentComponent : MonoBehaviour, IAnimateObject
         {
             button.sprite = s;
         });
-        ResourceManager.Instance.LoadItemImage(itemN, (s) =>
+        ResourceManager.Instance.LoadItemImage(backgroundImageName, (s) =>
         {
             background.sprite = s;
             // The grow animation waits for the page image, so a load that never calls back leaves
             // the document at zero scale.
             StartCoroutine(ShowAnimation());
         });
-        textbutton.text = text;
+        textbutton.text = buttonText;
         mainText.text = textOnDoc;
         gameObject.SetActive(true);
     }

@@ -23,12 +23,12 @@ public class ShowPopupComponent : MonoBehaviour, IAnimateObject
     public TextMeshProUGUI title;
 
     //имя предмета
-    private string itemN;
+    private string itemImageName;
 
     //текст кнопки
-    private string text;
+    private string buttonText;
 
-    private string descriptioN;
+    private string descriptionText;
 
     /// <summary>
     ///     Запуск показа попапа с предметом
@@ -38,9 +38,9 @@ public class ShowPopupComponent : MonoBehaviour, IAnimateObject
     /// <param name="description"></param>
     public void Init(string itemName, string textButton, string description)
     {
-        itemN = itemName;
-        text = textButton;
-        descriptioN = description;
+        itemImageName = itemName;
+        buttonText = textButton;
+        descriptionText = description;
         // Show is queued to run only after the flow manager's hide animation finishes, so the
         // popup appears once the previous screen is gone.
         FlowManager.Instance.AfterHideAction += Show;
@@ -59,11 +59,11 @@ public class ShowPopupComponent : MonoBehaviour, IAnimateObject
 
         ResourceManager.Instance.LoadUIElements(buttonPostfix, s => { button.sprite = s; });
 
-        ResourceManager.Instance.LoadItemImage(itemN, s => { item.sprite = s; });
+        ResourceManager.Instance.LoadItemImage(itemImageName, s => { item.sprite = s; });
 
-        title.text = descriptioN;
+        title.text = descriptionText;
 
-        textbutton.text = text;
+        textbutton.text = buttonText;
 
         gameObject.SetActive(true);
     }
