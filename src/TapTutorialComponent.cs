@@ -3,16 +3,16 @@ using UnityEngine;
 
 public class TapTutorialComponent : MonoBehaviour
 {
-    private Coroutine cor;
+    private Coroutine blinkCoroutine;
     private CanvasGroup canvas;
 
     private void OnEnable()
     {
         // Re-enabling restarts the blink cycle from the beginning instead of running two loops at
         // once.
-        if (cor != null) StopCoroutine(cor);
+        if (blinkCoroutine != null) StopCoroutine(blinkCoroutine);
         canvas = GetComponent<CanvasGroup>();
-        cor = StartCoroutine(Animate());
+        blinkCoroutine = StartCoroutine(Animate());
     }
 
     //анимация мигания подсказки

@@ -31,11 +31,11 @@ public class TextingMessageComponent : MonoBehaviour
     private GameObject next;
 
     //инициализация компонента
-    public void Init(string actorName, string t, bool isOld, Color color, bool withAnimation, GameObject nextButton = null)
+    public void Init(string actorName, string message, bool isOld, Color color, bool withAnimation, GameObject nextButton = null)
     {
-        text.text = t;
+        text.text = message;
         // The same text goes into a second label, which is named as a sizing copy.
-        textForSize.text = t;
+        textForSize.text = message;
 
         name.text = FlowManager.Instance.ReplaceVariablesInText(actorName);
         // Later messages in a row hide the name plate and arrow.

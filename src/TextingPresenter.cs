@@ -37,7 +37,7 @@ public class TextingPresenter : MonoBehaviour, IAnimateObject
     /// Actor of the previous bubble. Consecutive lines from the same actor are grouped: no spacer
     /// is added and the bubble is marked as old.
     /// </summary>
-    Actor old;
+    Actor oldActor;
 
     readonly List<IDisposable> binds = new List<IDisposable>();
 
@@ -203,16 +203,16 @@ public class TextingPresenter : MonoBehaviour, IAnimateObject
     void ShowDialogueFragment(DialogueEntry currentDialogue)
     {
         tapMessage.text = "Tap to continue";
-        var mess = FlowManager.Instance.ReplaceVariablesInText(currentDialogue.DialogueText);
+        var message = FlowManager.Instance.ReplaceVariablesInText(currentDialogue.DialogueText);
         // Entries with empty dialogue text fall back to their menu text.
-        if(string.IsNullOrEmpty(mess))
+        if(string.IsNullOrEmpty(message))
         {
-            mess = FlowManager.Instance.ReplaceVariablesInText(currentDialogue.MenuText);
+            message = FlowManager.Instance.ReplaceVariablesInText(currentDialogue.MenuText);
         }
 
         var actor = FlowManager.Instance.actualDatabase.actors.Where(x => x.id == currentDialogue.ActorID).FirstOrDefault();
-        var isOld = old == actor;
-        old = actor;
+        var isOld = oldActor == actor;
+        oldActor = actor;
         if(!isOld)
         {
             Instantiate(space, messageContainer.transform);
@@ -236,12 +236,12 @@ public class TextingPresenter : MonoBehaviour, IAnimateObject
             name = container.CurrentName;
         }
 
-        actualFragment.Init(name, mess, isOld, color, true, nextButton);
+        actualFragment.Init(name, message, isOld, color, true, nextButton);
 
         var textingData = new TextingData()
         {
             actorName = name,
-            message = mess,
+            message = message,
             isOld = isOld,
             isPlayer = actor == whoSeeScreen,
             color = currentDialogue.BackColor

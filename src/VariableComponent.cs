@@ -19,7 +19,7 @@ public class VariableComponent : MonoBehaviour
 
     //текст компонента
     public TextMeshProUGUI text;
-    private string var;
+    private string variableName;
 
     //инициализация компонента
     public void Init(string variableName, bool shouldShow)
@@ -27,7 +27,7 @@ public class VariableComponent : MonoBehaviour
         // The widget stays hidden until the icon has loaded, and the load callback turns it on
         // only when shouldShow is true.
         gameObject.SetActive(false);
-        var = variableName;
+        this.variableName = variableName;
         text.text = DialogueLua.GetVariable(variableName).AsFloat.ToString();
 
         ResourceManager.Instance.LoadUIElements(backgroundPostfix, s => { background.sprite = s; });
@@ -50,7 +50,7 @@ public class VariableComponent : MonoBehaviour
     public void UpdateVariable()
     {
         var oldValue = text.text;
-        text.text = DialogueLua.GetVariable(var).AsFloat.ToString();
+        text.text = DialogueLua.GetVariable(variableName).AsFloat.ToString();
         // The animation runs only when the displayed text changes, so updates that leave the
         // number the same do nothing.
         if (oldValue != text.text)
