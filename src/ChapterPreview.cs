@@ -85,7 +85,7 @@ public class ChapterPreview : MonoBehaviour
         poster.sprite = Poster;
         star.gameObject.SetActive(isFav);
         Cost.text = "1";
-        // "X" shows only if a lookup never calls back; the callbacks must run before line 185
+        // "X" shows only if a lookup never calls back; the callbacks must run before MaxLabel
         // reads these values.
         string fully = "X";
         string notFully = "X";
