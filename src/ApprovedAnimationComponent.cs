@@ -9,8 +9,8 @@ using UnityEngine.UI;
 /// </summary>
 public class ApprovedAnimationComponent : MonoBehaviour
 {
-    private const string appName = "approve_icon";
-    private const string dissName = "disapprove_icon";
+    private const string approveIconName = "approve_icon";
+    private const string disapproveIconName = "disapprove_icon";
     private Vector3 startPosition;
     public CanvasGroup ApproveCanvas;
     public Image approveIcon;
@@ -21,17 +21,17 @@ public class ApprovedAnimationComponent : MonoBehaviour
     /// A custom image is used unless it is empty or contains the all-zero marker; otherwise the
     /// default approve or disapprove icon is used.
     /// </summary>
-    public void Show(bool approve, string text, string Image)
+    public void Show(bool approve, string text, string imageName)
     {
-        if (!string.IsNullOrEmpty(Image) && !Image.Contains("0x0000000000000000"))
+        if (!string.IsNullOrEmpty(imageName) && !imageName.Contains("0x0000000000000000"))
         {
-            ResourceManager.Instance.LoadVarImage(Image, (sr) =>
+            ResourceManager.Instance.LoadVarImage(imageName, (sr) =>
             {
                 approveIcon.sprite = sr;
             });
         } else
         {
-            ResourceManager.Instance.LoadUIElements(approve ? appName : dissName, (sr) =>
+            ResourceManager.Instance.LoadUIElements(approve ? approveIconName : disapproveIconName, (sr) =>
             {
                 approveIcon.sprite = sr;
             });

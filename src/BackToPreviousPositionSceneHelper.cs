@@ -4,9 +4,9 @@
 public class BackToPreviousPositionSceneHelper : IAnimateObject
 {
     private ScenePresenter presenter;
-    public BackToPreviousPositionSceneHelper(ScenePresenter pr)
+    public BackToPreviousPositionSceneHelper(ScenePresenter presenter)
     {
-        presenter = pr;
+        this.presenter = presenter;
     }
 
     public void Hide()

@@ -67,10 +67,10 @@ public class DialogueOptionsComponent : MonoBehaviour, IPointerDownHandler, IPoi
             {
                 // The variable is lowercased before comparing, so neededString has to be lowercase
                 // to ever match.
-                var theString = DialogueLua.GetVariable(FlowManager.Instance.neededCurrency).AsString.ToLower();
+                var valueForCheck = DialogueLua.GetVariable(FlowManager.Instance.neededCurrency).AsString.ToLower();
                 enableOption = FlowManager.Instance.neededAmount > 0 &&
-                               theString == FlowManager.Instance.neededString ||
-                               FlowManager.Instance.neededAmount <= 0 && theString != FlowManager.Instance.neededString;
+                               valueForCheck == FlowManager.Instance.neededString ||
+                               FlowManager.Instance.neededAmount <= 0 && valueForCheck != FlowManager.Instance.neededString;
 
                 paidOptions.SetActive(false);
                 if (enableOption)

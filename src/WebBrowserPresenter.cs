@@ -87,18 +87,18 @@ public class WebBrowserPresenter : MonoBehaviour, IAnimateObject
 
         // Each link is resolved by conversation ID, then entry ID. Only targets with the
         // BrowserArticle function become articles, and all other links are skipped.
-        foreach (var dialogueEntry in currentDialogue.outgoingLinks)
+        foreach (var outgoingLink in currentDialogue.outgoingLinks)
         {
-            var item = FlowManager.Instance.actualDatabase.conversations.Where(x => x.id == dialogueEntry.destinationConversationID)
-                .FirstOrDefault().dialogueEntries.Where(x => x.id == dialogueEntry.destinationDialogueID).FirstOrDefault();
+            var articleEntry = FlowManager.Instance.actualDatabase.conversations.Where(x => x.id == outgoingLink.destinationConversationID)
+                .FirstOrDefault().dialogueEntries.Where(x => x.id == outgoingLink.destinationDialogueID).FirstOrDefault();
 
-            if (item.FunctionID != ArticyFunction.BrowserArticle)
+            if (articleEntry.FunctionID != ArticyFunction.BrowserArticle)
                 continue;
 
-            var tagScript = Instantiate(articlePrefab, articlesParent).
+            var article = Instantiate(articlePrefab, articlesParent).
                 GetComponent<BrowserArticleComponent>();
 
-            tagScript.InitArticle(item);
+            article.InitArticle(articleEntry);
         }
 
         // Show runs only after the dialogue UI's hide animation, so the two do not overlap.
