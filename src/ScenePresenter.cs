@@ -493,9 +493,9 @@ public class ScenePresenter : MonoBehaviour,
             {
                 if (sceneBundle)
                 {
-                    var scen = Instantiate(sceneBundle, scene);
-                    scen.SetScale(this.scene.rect.height);
-                    scen.SetMaterialForSprites(this.saturationMaterial);
+                    var newScene = Instantiate(sceneBundle, scene);
+                    newScene.SetScale(this.scene.rect.height);
+                    newScene.SetMaterialForSprites(this.saturationMaterial);
 
                     if (!string.IsNullOrEmpty(actual.ActualSceneColor))
                     {
@@ -514,7 +514,7 @@ public class ScenePresenter : MonoBehaviour,
 
                     // Resuming passes false for both flags, so restoring a save never advances the
                     // dialogue or starts a saturation change.
-                    StartCoroutine(ShowSceneAnimation(scen, (Directions)actual.ActualScenePosition, (Directions)actual.SpeakerDeviation, scen.Ratio, false, false));
+                    StartCoroutine(ShowSceneAnimation(newScene, (Directions)actual.ActualScenePosition, (Directions)actual.SpeakerDeviation, newScene.Ratio, false, false));
                 }
             });
         }
@@ -615,8 +615,8 @@ public class ScenePresenter : MonoBehaviour,
 
     private void ShowWardrobe()
     {
-        var scen = Instantiate(wardrobe, scene);
-        scen.SetScale(this.scene.rect.height);
+        var newScene = Instantiate(wardrobe, scene);
+        newScene.SetScale(this.scene.rect.height);
 
         particles.Clear();
         foreach (Transform child in particleContainer.transform)
@@ -624,7 +624,7 @@ public class ScenePresenter : MonoBehaviour,
             Destroy(child.gameObject);
         }
 
-        StartCoroutine(ShowSceneAnimation(scen, Directions.Center, Directions.Center, scen.Ratio, false, false));
+        StartCoroutine(ShowSceneAnimation(newScene, Directions.Center, Directions.Center, newScene.Ratio, false, false));
         if (GetComponent<Animation>() != null)
         {
             Destroy(GetComponent<Animation>());
@@ -646,9 +646,9 @@ public class ScenePresenter : MonoBehaviour,
                 {
                     if (s)
                     {
-                        var scen = Instantiate(s, scene);
-                        scen.SetScale(this.scene.rect.height);
-                        scen.SetMaterialForSprites(this.saturationMaterial);
+                        var newScene = Instantiate(s, scene);
+                        newScene.SetScale(this.scene.rect.height);
+                        newScene.SetMaterialForSprites(this.saturationMaterial);
 
                         FlowManager.Instance.readedBook.ActualScene = FlowManager.Instance.currentDialogue.Value.Image;
                         FlowManager.Instance.readedBook.ActualScenePosition = (int)FlowManager.Instance.currentDialogue.Value.StartPoint;
@@ -668,13 +668,13 @@ public class ScenePresenter : MonoBehaviour,
                         }
                         if (!FlowManager.Instance.currentDialogue.Value.BlendScenes)
                         {
-                            StartCoroutine(ShowSceneAnimation(scen, FlowManager.Instance.currentDialogue.Value.StartPoint,
-                                FlowManager.Instance.currentDialogue.Value.SpeakerDeviation, scen.Ratio, true, true));
+                            StartCoroutine(ShowSceneAnimation(newScene, FlowManager.Instance.currentDialogue.Value.StartPoint,
+                                FlowManager.Instance.currentDialogue.Value.SpeakerDeviation, newScene.Ratio, true, true));
                         }
                         else
                         {
-                            StartCoroutine(ShowSceneAnimationWithBlend(scen, FlowManager.Instance.currentDialogue.Value.StartPoint,
-                                FlowManager.Instance.currentDialogue.Value.SpeakerDeviation, scen.Ratio, true, true));
+                            StartCoroutine(ShowSceneAnimationWithBlend(newScene, FlowManager.Instance.currentDialogue.Value.StartPoint,
+                                FlowManager.Instance.currentDialogue.Value.SpeakerDeviation, newScene.Ratio, true, true));
                         }
                     }
                 });
@@ -1167,14 +1167,14 @@ public class ScenePresenter : MonoBehaviour,
         {
             if (sceneBundle)
             {
-                var scen = Instantiate(sceneBundle, scene);
-                scen.SetScale(this.scene.rect.height);
+                var newScene = Instantiate(sceneBundle, scene);
+                newScene.SetScale(this.scene.rect.height);
 
                 Debug.LogFormat("CHEAT Change scene {0}", bundle);
                 // A cheat scene keeps the saved position and does not advance the dialogue or
                 // change the saved scene name.
-                StartCoroutine(ShowSceneAnimation(scen, (Directions)FlowManager.Instance.readedBook.ActualScenePosition,
-                    (Directions)FlowManager.Instance.readedBook.SpeakerDeviation, scen.Ratio, false, false));
+                StartCoroutine(ShowSceneAnimation(newScene, (Directions)FlowManager.Instance.readedBook.ActualScenePosition,
+                    (Directions)FlowManager.Instance.readedBook.SpeakerDeviation, newScene.Ratio, false, false));
             }
         });
     }

@@ -187,12 +187,12 @@ public class ShowBigCharacterComponent : MonoBehaviour, IAnimateObject
 
         // On screens narrower than the reference aspect, the scaler leans toward height (0.75);
         // the hide coroutines put it back to 0 on the same condition.
-        var cs = GetComponentInParent<CanvasScaler>();
-        float mainRatio = cs.referenceResolution.x / cs.referenceResolution.y;
+        var scaler = GetComponentInParent<CanvasScaler>();
+        float mainRatio = scaler.referenceResolution.x / scaler.referenceResolution.y;
         float inputRatio = ((float)Screen.width) / ((float)Screen.height);
         if (inputRatio < mainRatio)
         {
-            cs.matchWidthOrHeight = 0.75f;
+            scaler.matchWidthOrHeight = 0.75f;
         }
 
         Button2.SetActive(false);
@@ -423,12 +423,12 @@ public class ShowBigCharacterComponent : MonoBehaviour, IAnimateObject
         // Deactivating first leaves this coroutine running to the end; it does not stop the
         // coroutine.
         gameObject.SetActive(false);
-        var cs = GetComponentInParent<CanvasScaler>();
-        float mainRatio = cs.referenceResolution.x / cs.referenceResolution.y;
+        var scaler = GetComponentInParent<CanvasScaler>();
+        float mainRatio = scaler.referenceResolution.x / scaler.referenceResolution.y;
         float inputRatio = ((float)Screen.width) / ((float)Screen.height);
         if (inputRatio < mainRatio)
         {
-            cs.matchWidthOrHeight = 0f;
+            scaler.matchWidthOrHeight = 0f;
         }
 
         FlowManager.Instance.EnablePremiumParticles(false);
@@ -468,12 +468,12 @@ public class ShowBigCharacterComponent : MonoBehaviour, IAnimateObject
         }
         
         gameObject.SetActive(false);
-        var cs = GetComponentInParent<CanvasScaler>();
-        float mainRatio = cs.referenceResolution.x / cs.referenceResolution.y;
+        var scaler = GetComponentInParent<CanvasScaler>();
+        float mainRatio = scaler.referenceResolution.x / scaler.referenceResolution.y;
         float inputRatio = ((float)Screen.width) / ((float)Screen.height);
         if (inputRatio < mainRatio)
         {
-            cs.matchWidthOrHeight = 0f;
+            scaler.matchWidthOrHeight = 0f;
         }
 
         animating = false;

@@ -129,11 +129,11 @@ public class VariablePresenter : MonoBehaviour
             RemoveVariable();
             shouldHide = hidden;
         }
-        var list = FlowManager.Instance.actualDatabase.variables.Where(x => x.Name.Contains("ShowOnScreen")).ToList();
-        foreach (var item in list)
+        var variablesOnScreen = FlowManager.Instance.actualDatabase.variables.Where(x => x.Name.Contains("ShowOnScreen")).ToList();
+        foreach (var item in variablesOnScreen)
         {
-            var variable = Instantiate(varPrefab, container.transform);
-            var component = variable.GetComponent<VariableComponent>();
+            var variableObject = Instantiate(varPrefab, container.transform);
+            var component = variableObject.GetComponent<VariableComponent>();
             variableToShow.Add(component);
             component.Init(item.Name, !shouldHide);
         }
