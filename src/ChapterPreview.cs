@@ -336,7 +336,7 @@ public class ChapterPreview : MonoBehaviour
     public void LoadUI(bool isLight)
     {
         Color color = Color.white;
-        bool success = ColorUtility.TryParseHtmlString(isLight ? "#F5A000" : "#FFFFFF", out color);
+        ColorUtility.TryParseHtmlString(isLight ? "#F5A000" : "#FFFFFF", out color);
         chapter.color = color;
         ReleaseLabel.color = color;
 
@@ -345,7 +345,7 @@ public class ChapterPreview : MonoBehaviour
         ResourceManager.Instance.LoadUIMenu(UIMenuNames.playButton, isLight, (sprite) => { playButtonImage.sprite = sprite; });
         ResourceManager.Instance.LoadUIMenu(UIMenuNames.playButton, isLight, (sprite) => { payButtonImage.sprite = sprite; });
         ResourceManager.Instance.LoadUIMenu(UIMenuNames.addToFavourite, isLight, (sprite) => { starBack.sprite = sprite; });
-        success = ColorUtility.TryParseHtmlString(isLight ? "#29284E" : "#B3B3B3", out color);
+        ColorUtility.TryParseHtmlString(isLight ? "#29284E" : "#B3B3B3", out color);
         descriptions.color = color;
         MaxLabel.color = color;
     }

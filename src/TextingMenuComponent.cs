@@ -10,7 +10,7 @@ public class TextingMenuComponent : MonoBehaviour
     public List<GameObject> OptionsContainer = new List<GameObject>();
 
     //корутины анимации компонента
-    private Coroutine cor;
+    private Coroutine showCor;
     private Coroutine hideCor;
 
     //префаб элемента варианта ответа
@@ -81,7 +81,7 @@ public class TextingMenuComponent : MonoBehaviour
     /// </summary>
     public void DisableAndRemove()
     {
-        if (cor != null) StopCoroutine(cor);
+        if (showCor != null) StopCoroutine(showCor);
 
         hideCor = StartCoroutine(AnimateHide());
     }
@@ -115,8 +115,6 @@ public class TextingMenuComponent : MonoBehaviour
     //анимация компонента текстинга
     private IEnumerator AnimateHide()
     {
-        var rateInit = 5f;
-        var ti = 0f;
         // The options are destroyed at once; no shrink tween runs.
         foreach (var child in OptionsContainer) Destroy(child);
 
