@@ -79,9 +79,9 @@ public class ScenePresenter : MonoBehaviour,
         leftArrow.OnPress = MoveLeftButton;
     }
 
-    void ManagerBase_OnPreInit(Action<IEventObserver> arg1, Action<IMethodObserver> arg2)
+    void ManagerBase_OnPreInit(Action<IEventObserver> addEventObserver, Action<IMethodObserver> addMethodObserver)
     {
-        arg1(this);
+        addEventObserver(this);
     }
 
     protected virtual void OnDestroy()
@@ -157,26 +157,26 @@ public class ScenePresenter : MonoBehaviour,
 
     private void BlurBackground()
     {
-        var a = FlowManager.Instance.currentDialogue.Value;
+        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
         var blur = FlowManager.Instance.readedBook.blur;
         // Nothing happens when the requested blur already matches the saved book state, so a
         // repeated toggle starts no second coroutine.
-        if (blur == a.BlurBackgroundToggle)
+        if (blur == currentDialogue.BlurBackgroundToggle)
         {
             return;
         }
-        FlowManager.Instance.readedBook.blur = a.BlurBackgroundToggle;
+        FlowManager.Instance.readedBook.blur = currentDialogue.BlurBackgroundToggle;
 
         // Blur reuses the saturation duration; for example, SaturateTimeInMS 500 gives a 0.5
         // second blur.
-        var time = a.SaturateTimeInMS / 1000f;
+        var time = currentDialogue.SaturateTimeInMS / 1000f;
 
         if (this.blurCoroutine != null)
         {
             StopCoroutine(blurCoroutine);
         }
 
-        if (a.BlurBackgroundToggle)
+        if (currentDialogue.BlurBackgroundToggle)
         {
             this.blurCoroutine = StartCoroutine(MainCameraManager.Instance.ToggleBlur(true, time));
         }
@@ -197,24 +197,24 @@ public class ScenePresenter : MonoBehaviour,
     /// </summary>
     private void SaturateBackground(bool nextScene = true)
     {
-        var a = FlowManager.Instance.currentDialogue.Value;
+        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
         var actualColor = Color.white;
         // The colour string is saved before parsing, so LoadSavedEnviroment can restore it; an
         // empty string means saturation is off.
-        FlowManager.Instance.readedBook.ActualSceneColor = a.SaturateColor;
+        FlowManager.Instance.readedBook.ActualSceneColor = currentDialogue.SaturateColor;
 
-        var time = a.SaturateTimeInMS / 1000f;
+        var time = currentDialogue.SaturateTimeInMS / 1000f;
 
         if (this.satCoroutine != null)
         {
             StopCoroutine(this.satCoroutine);
         }
 
-        if (!string.IsNullOrEmpty(a.SaturateColor))
+        if (!string.IsNullOrEmpty(currentDialogue.SaturateColor))
         {
-            Debug.Log("Saturation color: " + a.SaturateColor);
+            Debug.Log("Saturation color: " + currentDialogue.SaturateColor);
             // If parsing fails, the parse output is used as the colour, not the white set earlier.
-            ColorUtility.TryParseHtmlString(a.SaturateColor, out actualColor);
+            ColorUtility.TryParseHtmlString(currentDialogue.SaturateColor, out actualColor);
             this.satCoroutine = StartCoroutine(this.SaturateCoroutine(actualColor, time, nextScene));
         }
         else
@@ -338,10 +338,9 @@ public class ScenePresenter : MonoBehaviour,
         approveAnimation.transform.localScale = new Vector2(widthConstant, heightConstant);
         disapproveAnimation.transform.localScale = new Vector2(widthConstant, heightConstant);
 
-        var a = FlowManager.Instance.currentDialogue.Value;
-        var varName = a.VariableName;
-        var rewardValue = a.RewardValue;
-        if (a.ShowApproveParticle)
+        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
+        var rewardValue = currentDialogue.RewardValue;
+        if (currentDialogue.ShowApproveParticle)
         {
             if (rewardValue > 0)
             {
@@ -362,8 +361,8 @@ public class ScenePresenter : MonoBehaviour,
 
         premiumAnimation.transform.localScale = new Vector2(widthConstant, heightConstant);
 
-        var a = FlowManager.Instance.currentDialogue.Value;
-        if (a.ShowApproveParticle)
+        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
+        if (currentDialogue.ShowApproveParticle)
         {
             premiumAnimation.SetActive(true);
         }
@@ -419,7 +418,7 @@ public class ScenePresenter : MonoBehaviour,
                 FlowManager.Instance.readedBook.ActualSoundEffect = url;
                 FlowManager.Instance.readedBook.LoopSoundEffect = loop;
 
-                ResourceManager.Instance.LoadAudio(url, a => SoundManager.Instance.PlayEfxClip(isSoundEffect, a, loop, fade));
+                ResourceManager.Instance.LoadAudio(url, clip => SoundManager.Instance.PlayEfxClip(isSoundEffect, clip, loop, fade));
             }
             else
             {
@@ -433,7 +432,7 @@ public class ScenePresenter : MonoBehaviour,
                 FlowManager.Instance.readedBook.ActualAudio = url;
                 FlowManager.Instance.readedBook.LoopAudio = loop;
 
-                ResourceManager.Instance.LoadAudio(url, a => SoundManager.Instance.PlayEfxClip(isSoundEffect, a, loop, fade));
+                ResourceManager.Instance.LoadAudio(url, clip => SoundManager.Instance.PlayEfxClip(isSoundEffect, clip, loop, fade));
             }
             else
             {
@@ -453,7 +452,6 @@ public class ScenePresenter : MonoBehaviour,
             var actor =
                 FlowManager.Instance.actualDatabase.actors.Where(x => x.id == FlowManager.Instance.currentDialogue.Value.ActorID)
                     .FirstOrDefault();
-            var book = FlowManager.Instance.readedBook;
             if (actor != null)
             {
                 if (FlowManager.Instance.readedBook.actorsFlip == null)
@@ -477,7 +475,7 @@ public class ScenePresenter : MonoBehaviour,
                 var lastDeviation = (Directions)FlowManager.Instance.readedBook.SpeakerDeviation;
                 // The scene only moves when the direction changes, and the new direction is saved
                 // at once, so a call made while a move is running compares against the target.
-                if((int)lastDeviation != (int)direction)
+                if(lastDeviation != direction)
                 {
                     StartCoroutine(Move(lastDeviation, direction));
                     FlowManager.Instance.readedBook.SpeakerDeviation = (int)direction;
@@ -495,9 +493,9 @@ public class ScenePresenter : MonoBehaviour,
             {
                 if (sceneBundle)
                 {
-                    var scen = Instantiate(sceneBundle, scene);
-                    scen.SetScale(this.scene.rect.height);
-                    scen.SetMaterialForSprites(this.saturationMaterial);
+                    var newScene = Instantiate(sceneBundle, scene);
+                    newScene.SetScale(this.scene.rect.height);
+                    newScene.SetMaterialForSprites(this.saturationMaterial);
 
                     if (!string.IsNullOrEmpty(actual.ActualSceneColor))
                     {
@@ -516,7 +514,7 @@ public class ScenePresenter : MonoBehaviour,
 
                     // Resuming passes false for both flags, so restoring a save never advances the
                     // dialogue or starts a saturation change.
-                    StartCoroutine(ShowSceneAnimation(scen, (Directions)actual.ActualScenePosition, (Directions)actual.SpeakerDeviation, scen.Ratio, false, false));
+                    StartCoroutine(ShowSceneAnimation(newScene, (Directions)actual.ActualScenePosition, (Directions)actual.SpeakerDeviation, newScene.Ratio, false, false));
                 }
             });
         }
@@ -534,7 +532,7 @@ public class ScenePresenter : MonoBehaviour,
         // Saved tracks are replayed with the fade set to true; an invalid saved URL is cleared.
         if (!string.IsNullOrEmpty(FlowManager.Instance.readedBook.ActualAudio) && !FlowManager.Instance.readedBook.ActualAudio.Contains("0x0000000000000000"))
         {
-            ResourceManager.Instance.LoadAudio(FlowManager.Instance.readedBook.ActualAudio, a => SoundManager.Instance.PlayEfxClip(false, a, FlowManager.Instance.readedBook.LoopAudio, true));
+            ResourceManager.Instance.LoadAudio(FlowManager.Instance.readedBook.ActualAudio, clip => SoundManager.Instance.PlayEfxClip(false, clip, FlowManager.Instance.readedBook.LoopAudio, true));
         }
         else
         {
@@ -543,7 +541,7 @@ public class ScenePresenter : MonoBehaviour,
 
         if (!string.IsNullOrEmpty(FlowManager.Instance.readedBook.ActualSoundEffect) && !FlowManager.Instance.readedBook.ActualSoundEffect.Contains("0x0000000000000000"))
         {
-            ResourceManager.Instance.LoadAudio(FlowManager.Instance.readedBook.ActualSoundEffect, a => SoundManager.Instance.PlayEfxClip(true, a, FlowManager.Instance.readedBook.LoopSoundEffect, true));
+            ResourceManager.Instance.LoadAudio(FlowManager.Instance.readedBook.ActualSoundEffect, clip => SoundManager.Instance.PlayEfxClip(true, clip, FlowManager.Instance.readedBook.LoopSoundEffect, true));
         }
         else
         {
@@ -578,10 +576,10 @@ public class ScenePresenter : MonoBehaviour,
         yield return null;
         FlowManager.Instance.AfterHideAction += () =>
         {
-            Color c = Color.black;
+            Color maskColor = Color.black;
             // The mask goes back to black here while keeping its current opacity.
-            c.a = NAlpha;
-            fadeMask.color = c;
+            maskColor.a = NAlpha;
+            fadeMask.color = maskColor;
             // The fade speed is reset to 1 second for the next scene.
             hideTime = 1;
             this.particles.Clear();
@@ -596,13 +594,13 @@ public class ScenePresenter : MonoBehaviour,
 
     private void ChangeBackgroundColorAndSpeed()
     {
-        var a = FlowManager.Instance.currentDialogue.Value;
-        if (a.TimeInMS > 0)
+        var currentDialogue = FlowManager.Instance.currentDialogue.Value;
+        if (currentDialogue.TimeInMS > 0)
         {
-            hideTime = a.TimeInMS / 1000f;
+            hideTime = currentDialogue.TimeInMS / 1000f;
         }
         var actualColor = Color.black;
-        if (!string.IsNullOrEmpty(a.BackColor) && ColorUtility.TryParseHtmlString(a.BackColor, out actualColor))
+        if (!string.IsNullOrEmpty(currentDialogue.BackColor) && ColorUtility.TryParseHtmlString(currentDialogue.BackColor, out actualColor))
         {
             actualColor.a = NAlpha;
             fadeMask.color = actualColor;
@@ -617,8 +615,8 @@ public class ScenePresenter : MonoBehaviour,
 
     private void ShowWardrobe()
     {
-        var scen = Instantiate(wardrobe, scene);
-        scen.SetScale(this.scene.rect.height);
+        var newScene = Instantiate(wardrobe, scene);
+        newScene.SetScale(this.scene.rect.height);
 
         particles.Clear();
         foreach (Transform child in particleContainer.transform)
@@ -626,7 +624,7 @@ public class ScenePresenter : MonoBehaviour,
             Destroy(child.gameObject);
         }
 
-        StartCoroutine(ShowSceneAnimation(scen, Directions.Center, Directions.Center, scen.Ratio, false, false));
+        StartCoroutine(ShowSceneAnimation(newScene, Directions.Center, Directions.Center, newScene.Ratio, false, false));
         if (GetComponent<Animation>() != null)
         {
             Destroy(GetComponent<Animation>());
@@ -648,9 +646,9 @@ public class ScenePresenter : MonoBehaviour,
                 {
                     if (s)
                     {
-                        var scen = Instantiate(s, scene);
-                        scen.SetScale(this.scene.rect.height);
-                        scen.SetMaterialForSprites(this.saturationMaterial);
+                        var newScene = Instantiate(s, scene);
+                        newScene.SetScale(this.scene.rect.height);
+                        newScene.SetMaterialForSprites(this.saturationMaterial);
 
                         FlowManager.Instance.readedBook.ActualScene = FlowManager.Instance.currentDialogue.Value.Image;
                         FlowManager.Instance.readedBook.ActualScenePosition = (int)FlowManager.Instance.currentDialogue.Value.StartPoint;
@@ -670,13 +668,13 @@ public class ScenePresenter : MonoBehaviour,
                         }
                         if (!FlowManager.Instance.currentDialogue.Value.BlendScenes)
                         {
-                            StartCoroutine(ShowSceneAnimation(scen, FlowManager.Instance.currentDialogue.Value.StartPoint,
-                                FlowManager.Instance.currentDialogue.Value.SpeakerDeviation, scen.Ratio, true, true));
+                            StartCoroutine(ShowSceneAnimation(newScene, FlowManager.Instance.currentDialogue.Value.StartPoint,
+                                FlowManager.Instance.currentDialogue.Value.SpeakerDeviation, newScene.Ratio, true, true));
                         }
                         else
                         {
-                            StartCoroutine(ShowSceneAnimationWithBlend(scen, FlowManager.Instance.currentDialogue.Value.StartPoint,
-                                FlowManager.Instance.currentDialogue.Value.SpeakerDeviation, scen.Ratio, true, true));
+                            StartCoroutine(ShowSceneAnimationWithBlend(newScene, FlowManager.Instance.currentDialogue.Value.StartPoint,
+                                FlowManager.Instance.currentDialogue.Value.SpeakerDeviation, newScene.Ratio, true, true));
                         }
                     }
                 });
@@ -953,7 +951,7 @@ public class ScenePresenter : MonoBehaviour,
         // into the new one instead of fading through a colour.
         var tex = RTImage();
 
-        fadeMask.sprite = Sprite.Create(tex, new Rect(0, 0, (float)tex.width, (float)tex.height), new Vector2(0.5f, 0.5f));
+        fadeMask.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
         // A white tint shows the captured image unchanged. The previous colour and sprite are put
         // back at the end.
         fadeMask.color = Color.white;
@@ -1077,9 +1075,6 @@ public class ScenePresenter : MonoBehaviour,
 
         Debug.Log("Hide scene for arrow XXXXXXXXXX");
 
-        float startXPosition = 0f;
-        float endXPosition = 0;
-
         var actualPosition = scene.transform.localPosition;
         var endPosition = this.actualScenePosition;
 
@@ -1172,14 +1167,14 @@ public class ScenePresenter : MonoBehaviour,
         {
             if (sceneBundle)
             {
-                var scen = Instantiate(sceneBundle, scene);
-                scen.SetScale(this.scene.rect.height);
+                var newScene = Instantiate(sceneBundle, scene);
+                newScene.SetScale(this.scene.rect.height);
 
                 Debug.LogFormat("CHEAT Change scene {0}", bundle);
                 // A cheat scene keeps the saved position and does not advance the dialogue or
                 // change the saved scene name.
-                StartCoroutine(ShowSceneAnimation(scen, (Directions)FlowManager.Instance.readedBook.ActualScenePosition,
-                    (Directions)FlowManager.Instance.readedBook.SpeakerDeviation, scen.Ratio, false, false));
+                StartCoroutine(ShowSceneAnimation(newScene, (Directions)FlowManager.Instance.readedBook.ActualScenePosition,
+                    (Directions)FlowManager.Instance.readedBook.SpeakerDeviation, newScene.Ratio, false, false));
             }
         });
     }
