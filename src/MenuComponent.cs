@@ -37,9 +37,9 @@ public class MenuComponent : MonoBehaviour, ModelManager.IOnDiamondsChange, IEve
         ManagerBase.OnPreInit += ManagerBase_OnPreInit;
     }
 
-    private void ManagerBase_OnPreInit(Action<IEventObserver> arg1, Action<IMethodObserver> arg2)
+    private void ManagerBase_OnPreInit(Action<IEventObserver> addEventObserver, Action<IMethodObserver> addMethodObserver)
     {
-        arg1(this);
+        addEventObserver(this);
     }
     public void InitGraphicsElements()
     {

@@ -63,9 +63,9 @@ public class OptionsPopup : MonoBehaviour, IOnSignInSocials, IOnSignInFacebook, 
         gameObject.SetActive(false);
     }
 
-    private void ManagerBase_OnPreInit(System.Action<IEventObserver> arg1, System.Action<IMethodObserver> arg2)
+    private void ManagerBase_OnPreInit(System.Action<IEventObserver> addEventObserver, System.Action<IMethodObserver> addMethodObserver)
     {
-        arg1(this);
+        addEventObserver(this);
     }
 
     void Start()

@@ -52,9 +52,9 @@ public class OptionsPopupForGame : MonoBehaviour, HelpShiftManager.IOnHelp, IEve
         gameObject.SetActive(false);
     }
 
-    private void ManagerBase_OnPreInit(System.Action<IEventObserver> arg1, System.Action<IMethodObserver> arg2)
+    private void ManagerBase_OnPreInit(System.Action<IEventObserver> addEventObserver, System.Action<IMethodObserver> addMethodObserver)
     {
-        arg1(this);
+        addEventObserver(this);
     }
 
     void Start()

@@ -28,9 +28,9 @@ public class SetupPresenter : MonoBehaviour, ModelManager.IOnDiamondsChange, IEv
     /// Registers this presenter through the event-observer callback; the method-observer callback
     /// is not called here.
     /// </summary>
-    private void ManagerBase_OnPreInit(System.Action<IEventObserver> arg1, System.Action<IMethodObserver> arg2)
+    private void ManagerBase_OnPreInit(System.Action<IEventObserver> addEventObserver, System.Action<IMethodObserver> addMethodObserver)
     {
-        arg1(this);
+        addEventObserver(this);
     }
 
     protected virtual void OnDestroy()

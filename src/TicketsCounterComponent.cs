@@ -23,9 +23,9 @@ public class TicketsCounterComponent : MonoBehaviour, ModelManager.IOnCooldownTi
         Bind();
     }
 
-    private void ManagerBase_OnPreInit(Action<IEventObserver> arg1, Action<IMethodObserver> arg2)
+    private void ManagerBase_OnPreInit(Action<IEventObserver> addEventObserver, Action<IMethodObserver> addMethodObserver)
     {
-        arg1(this);
+        addEventObserver(this);
     }
 
     protected virtual void OnDestroy()

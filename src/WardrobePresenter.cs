@@ -25,9 +25,9 @@ public class WardrobePresenter : MonoBehaviour, IWardrobeOpen, ModelManager.IOnD
     /// <summary>
     /// Registers itself as an event observer when the managers run their pre-init.
     /// </summary>
-    private void ManagerBase_OnPreInit(System.Action<IEventObserver> arg1, System.Action<Assets._CrimeStories._Scripts.Observers.Methods.IMethodObserver> arg2)
+    private void ManagerBase_OnPreInit(System.Action<IEventObserver> addEventObserver, System.Action<Assets._CrimeStories._Scripts.Observers.Methods.IMethodObserver> addMethodObserver)
     {
-        arg1.Invoke(this);
+        addEventObserver.Invoke(this);
     }
 
     protected virtual void OnDestroy()

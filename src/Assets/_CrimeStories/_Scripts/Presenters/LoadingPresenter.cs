@@ -87,9 +87,9 @@ namespace Assets._CrimeStories._Scripts.Presenters
         /// Registers once and then unsubscribes, so a later pre-init raise does not register this
         /// presenter a second time.
         /// </summary>
-        private void ManagerBase_OnPreInit(Action<IEventObserver> arg1, Action<Observers.Methods.IMethodObserver> arg2)
+        private void ManagerBase_OnPreInit(Action<IEventObserver> addEventObserver, Action<Observers.Methods.IMethodObserver> addMethodObserver)
         {
-            arg1(this);
+            addEventObserver(this);
 
             ManagerBase.OnPreInit -= ManagerBase_OnPreInit;
         }

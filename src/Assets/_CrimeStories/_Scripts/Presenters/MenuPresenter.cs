@@ -180,10 +180,10 @@ namespace Assets._CrimeStories._Scripts.Presenters
         /// <summary>
         /// Hands this object to the event and method observer registries once, then unsubscribes.
         /// </summary>
-        void ManagerBase_OnPreInit(Action<IEventObserver> arg1, Action<IMethodObserver> arg2)
+        void ManagerBase_OnPreInit(Action<IEventObserver> addEventObserver, Action<IMethodObserver> addMethodObserver)
         {
-            arg1(this);
-            arg2(this);
+            addEventObserver(this);
+            addMethodObserver(this);
 
             ManagerBase.OnPreInit -= ManagerBase_OnPreInit;
         }
